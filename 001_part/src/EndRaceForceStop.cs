@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class EndRaceForceStop : MonoBehaviour
+{
+    public float lapCountWidth = 20f;
+
+    IRDSStatistics statistics;
+    IRDSWPManager manager;
+    IRDSManager mainManager;
+
+    void Start()
+    {
+        mainManager = FindObjectOfType(typeof(IRDSManager)) as IRDSManager;
+        // Lap counting uses the manager's road width, so this value overrides it.
+        mainManager.roadWidth = lapCountWidth;
+
+        statistics = FindObjectOfType(typeof(IRDSStatistics)) as IRDSStatistics;
+    }
+
+    void FixedUpdate()
+    {
+        foreach (IRDSCarControllerAI car in statistics.GetAllDrivers())
+        {
+            // Disabling the AI below makes this branch run only once per finished car.
+            if (car.GetEndRace() == true && car.enabled == true)
+            {
+                IRDSCarControllInput carp = car.GetCarInputs();
+
+                car.enabled = false;
+                carp.setThrottleInput(0);
+                carp.setBrakeInput(1);
+                carp.setHandBrakeInput(1);
+            }
+        }
+    }
+}

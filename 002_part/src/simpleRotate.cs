@@ -1,0 +1,17 @@
+using System;
+using Boo.Lang.Runtime;
+using Boo.Lang.Runtime.DynamicDispatching;
+using UnityEngine;
+
+[Serializable]
+public partial class simpleRotate : MonoBehaviour
+{
+	public simpleRotate() => this.speed = 30f;
+
+	/// <summary>
+	/// Rotates around local right at speed degrees per second, 30 by default.
+	/// </summary>
+	public void Update() => this.transform.Rotate(
+		Vector3.right, this.speed * Time.deltaTime
+	);
+}

@@ -1,0 +1,17 @@
+using System;
+using Boo.Lang.Runtime;
+using Boo.Lang.Runtime.DynamicDispatching;
+using UnityEngine;
+
+[Serializable]
+public partial class simpleRotateOpposite : MonoBehaviour
+{
+	public simpleRotateOpposite() => this.speed = 30f;
+
+	/// <summary>
+	/// Vector3.left spins opposite to the right-axis rotators at the same speed.
+	/// </summary>
+	public void Update() => this.transform.Rotate(
+		Vector3.left, this.speed * Time.deltaTime
+	);
+}
