@@ -1,0 +1,210 @@
+// Stand-in for the Unity engine's SceneManager, AsyncOperation, Input, Debug and Application, driven by Engine
+// and by the host's typed commands.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		internal static readonly List<Scene> loaded = new List<Scene>();
+		internal static Scene active;
+		internal static float loadTime;
+		static readonly List<AsyncOperation> loading = new List<AsyncOperation>();
+
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		public static int sceneCount => loaded.Count;
+		public static int sceneCountInBuildSettings => 0;
+		public static Scene GetActiveScene() => active;
+		public static Scene GetSceneAt(int index) => loaded[index];
+		public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
+		public static bool SetActiveScene(Scene scene)
+		{
+			if (!scene.isLoaded) return false;
+			Scene old = active;
+			active = scene;
+			Engine.TargetScene = scene;
+			activeSceneChanged?.Invoke(old, scene);
+			return true;
+		}
+
+		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+		public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.QueueSceneOp(() => Engine.LoadNow(sceneName, mode, out _));
+
+		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		{
+			var op = new AsyncOperation(() => Engine.LoadNow(sceneName, mode, out _));
+			loading.Add(op);
+			return op;
+		}
+
+		[Obsolete("Use SceneManager.UnloadSceneAsync.")]
+		public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
+		[Obsolete("Use SceneManager.UnloadSceneAsync.")]
+		public static bool UnloadScene(Scene scene)
+		{
+			if (!scene.isLoaded) return false;
+			Engine.UnloadNow(scene);
+			return true;
+		}
+		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+		public static AsyncOperation UnloadSceneAsync(Scene scene)
+		{
+			if (!scene.isLoaded) return null;
+			var op = new AsyncOperation(() => { Engine.UnloadNow(scene); return true; });
+			loading.Add(op);
+			return op;
+		}
+
+		internal static void MarkUnloaded(Scene s)
+		{
+			loaded.Remove(s);
+			s.SetUnloaded();
+			sceneUnloaded?.Invoke(s);
+		}
+		internal static void RaiseLoaded(Scene s, LoadSceneMode mode)
+		{
+			if (mode == LoadSceneMode.Single) loadTime = Time.time;
+			sceneLoaded?.Invoke(s, mode);
+		}
+
+		/// <summary>Async loads take 5 frames to reach 0.9, then finish when activation is allowed.</summary>
+		internal static void Tick()
+		{
+			foreach (AsyncOperation op in loading.ToArray())
+			{
+				if (op.progress < 0.9f) op.progress = Mathf.Min(0.9f, op.progress + 0.18f);
+				else if (op.allowSceneActivation)
+				{
+					loading.Remove(op);
+					op.Finish();
+				}
+			}
+		}
+		internal static void Reset()
+		{
+			loaded.Clear(); loading.Clear(); active = default; loadTime = 0;
+		}
+	}
+}
+
+namespace UnityEngine
+{
+	public class AsyncOperation : YieldInstruction
+	{
+		readonly Func<bool> action;
+		internal AsyncOperation(Func<bool> action) { this.action = action; }
+		public float progress { get; internal set; }
+		public bool isDone { get; private set; }
+		public bool allowSceneActivation { get; set; } = true;
+		public int priority { get; set; }
+		public event Action<AsyncOperation> completed;
+		internal void Finish()
+		{
+			action();
+			progress = 1f;
+			isDone = true;
+			completed?.Invoke(this);
+		}
+	}
+
+	public static class Input
+	{
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> releaseAfterFrame = new HashSet<KeyCode>();
+
+		/// <summary>Host: the key goes down for the next frame; with stayDown it stays held until Release.</summary>
+		public static void Press(KeyCode key, bool stayDown = false)
+		{
+			if (!held.Contains(key)) down.Add(key);
+			held.Add(key);
+			if (!stayDown) releaseAfterFrame.Add(key);
+		}
+		/// <summary>Host: the key comes up.</summary>
+		public static void Release(KeyCode key)
+		{
+			if (held.Remove(key)) up.Add(key);
+		}
+		internal static void EndFrame()
+		{
+			down.Clear(); up.Clear();
+			foreach (KeyCode k in releaseAfterFrame) held.Remove(k);
+			releaseAfterFrame.Clear();
+		}
+		internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); releaseAfterFrame.Clear(); }
+
+		public static bool GetKey(KeyCode key) => held.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+		public static bool anyKey => held.Count > 0;
+		public static bool anyKeyDown => down.Count > 0;
+		public static float GetAxis(string axisName) => GetAxisRaw(axisName);
+		public static float GetAxisRaw(string axisName)
+		{
+			switch (axisName)
+			{
+				case "Horizontal": return (GetKey(KeyCode.RightArrow) ? 1 : 0) - (GetKey(KeyCode.LeftArrow) ? 1 : 0);
+				case "Vertical": return (GetKey(KeyCode.UpArrow) ? 1 : 0) - (GetKey(KeyCode.DownArrow) ? 1 : 0);
+				default: return 0;
+			}
+		}
+		public static bool GetButton(string buttonName) => false;
+		public static bool GetButtonDown(string buttonName) => false;
+		public static Vector3 mousePosition => Vector3.zero;
+		public static Vector3 acceleration => Vector3.zero;
+		public static bool GetMouseButtonDown(int button) => false;
+	}
+
+	public enum KeyCode
+	{
+		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127,
+		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+		KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
+		UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+		Mouse0 = 323, Mouse1, Mouse2,
+		JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5,
+		JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message) => Engine.Print("log: " + message);
+		public static void Log(object message, Object context) => Log(message);
+		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+		public static void LogWarning(object message) => Engine.Print("warning: " + message);
+		public static void LogWarning(object message, Object context) => LogWarning(message);
+		public static void LogError(object message) => Engine.Print("error: " + message);
+		public static void LogError(object message, Object context) => LogError(message);
+		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+		public static void LogException(Exception exception) => Engine.Exception(exception);
+		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
+		public static bool isDebugBuild => true;
+	}
+
+	public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer }
+
+	public static class Application
+	{
+		public static void Quit() => Engine.QuitRequested = true;
+		public static bool isPlaying => true;
+		public static bool isEditor => false;
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static string version => "1.0";
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static string persistentDataPath => Environment.CurrentDirectory;
+		public static string dataPath => AppContext.BaseDirectory;
+		public static void OpenURL(string url) => Engine.Print("url: " + url);
+	}
+}
