@@ -756,7 +756,7 @@ public class EventMenuController : MenuController
             textChampionshipDetails2.text = string.Format(LanguageManager.Instance.GetTextValue(TEXT_CHAMPIONSHIP_DETAILS_2_KEY), 
                 eventConfiguration.prizes[0],
                 eventConfiguration.prizes[1],
-                eventConfiguration.prizes[1]);                
+                eventConfiguration.prizes[2]);                
 
             foreach (Transform tr in panelRaces.transform)
             {

@@ -281,7 +281,7 @@ public class InterfaceController : MenuController
 
 						int prizeCoins = GameController.instance.GetPrize(0);
 
-						playerData.UpdateTimeTrialScore(playerData.lastTimeTrialId, lapTimeInt, -1, ignoreBestScore: true);
+						playerData.UpdateTimeTrialScore(playerData.lastTimeTrialId, lapTimeInt, -1, isPrizeClaimed: true);
 						playerData.coins += prizeCoins;
 						PlayerDataManager.Save();
 					}

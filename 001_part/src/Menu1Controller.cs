@@ -84,7 +84,7 @@ public class Menu1Controller : MenuController
 		// the last button lands.
 		seq.Insert(0.6f,  buttonMultiplayer.transform.DOMoveX(buttonOptionsOriginalX, 0.05f)).OnComplete(() =>
 		{
-			StartCoroutine(AnimateText(LanguageManager.Instance.GetTextValue("Soon"), textSoon));
+			StartCoroutine(AnimateText(LanguageManager.Instance.GetTextValue("Soon"), textSoon, 0.01f));
 		});
 	}
 

@@ -36,6 +36,13 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; }
 		public float spatialBlend { get; set; }
 		public float time { get; set; }
+		public float minDistance { get; set; } = 1f;
+		public float maxDistance { get; set; } = 500f;
+		public float dopplerLevel { get; set; } = 1f;
+		public float spread { get; set; }
+		public float panStereo { get; set; }
+		public float reverbZoneMix { get; set; } = 1f;
+		public AudioRolloffMode rolloffMode { get; set; }
 		float playingUntil = -1;
 		public bool isPlaying => playingUntil >= 0 && (loop || Time.unscaledTime < playingUntil);
 
@@ -57,6 +64,8 @@ namespace UnityEngine
 		public void Pause() => playingUntil = -1;
 		public void UnPause() => Play();
 	}
+
+	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public class AudioListener : Behaviour
 	{
@@ -124,9 +133,12 @@ namespace UnityEngine
 	{
 		public Color color { get; set; } = Color.white;
 		public Material() { }
-		public Material(Material source) { name = source.name; color = source.color; }
+		public Material(Material source) { name = source.name; color = source.color; floats = new System.Collections.Generic.Dictionary<string, float>(source.floats); }
 		public void SetColor(string property, Color value) => color = value;
 		public Color GetColor(string property) => color;
+		readonly System.Collections.Generic.Dictionary<string, float> floats = new System.Collections.Generic.Dictionary<string, float>();
+		public void SetFloat(string property, float value) => floats[property] = value;
+		public float GetFloat(string property) => floats.TryGetValue(property, out float v) ? v : 0f;
 	}
 
 	public class Renderer : Component
@@ -144,6 +156,11 @@ namespace UnityEngine
 		internal protected override void OnCloned() => _material = null;
 	}
 	public class MeshRenderer : Renderer { }
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite { get; set; }
+		public Color color { get; set; } = Color.white;
+	}
 	public class SkinnedMeshRenderer : Renderer { }
 	public class MeshFilter : Component { }
 
@@ -209,6 +226,17 @@ namespace UnityEngine
 		public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
 		public static int GetQualityLevel() => level;
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
+	}
+
+	public struct LayerMask
+	{
+		static readonly System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		/// <summary>A layer's number by name; a name not yet seen gets the next free layer, as if the project defined it.</summary>
+		public static int NameToLayer(string layerName)
+		{
+			if (!names.Contains(layerName)) names.Add(layerName);
+			return names.IndexOf(layerName);
+		}
 	}
 
 	public enum CursorLockMode { None, Locked, Confined }

@@ -67,7 +67,7 @@ namespace UnityEngine
 		}
 	}
 
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52 }
+	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
 	public sealed class GameObject : Object
 	{

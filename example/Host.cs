@@ -1,0 +1,149 @@
+// The host's command loop: typed commands become key presses, clicks, waits and scene loads on the stand-in engine.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Example
+{
+	public class Host
+	{
+		public bool Finished => Engine.QuitRequested;
+
+		/// <summary>Registers the scenes, builds the persistent objects and loads the first scene, Company.</summary>
+		public void Start()
+		{
+			Engine.Reset();
+			Scenes.RegisterAll();
+			Engine.Build(Persistent.Build);
+			SceneManager.LoadScene("Company");
+			Engine.Step();
+		}
+
+		public void Execute(string line)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) return;
+			string rest = line.Trim().Substring(words[0].Length).Trim();
+			try
+			{
+				switch (words[0])
+				{
+					case "press":
+						foreach (string k in words.Skip(1)) Input.Press(Key(k));
+						Engine.Step();
+						break;
+					case "hold":
+						KeyCode key = Key(words[1]);
+						Input.Press(key, true);
+						Engine.Run(Seconds(words[2]));
+						Input.Release(key);
+						Engine.Step();
+						break;
+					case "click":
+						EventSystem.current.Click(Find(rest));
+						Engine.Step();
+						break;
+					case "select":
+						EventSystem.current.SetSelectedGameObject(Find(rest));
+						Engine.Step();
+						break;
+					case "type":
+						Type(rest);
+						Engine.Step();
+						break;
+					case "wait":
+						Engine.Run(Seconds(words[1]));
+						break;
+					case "load":
+						SceneManager.LoadScene(rest);
+						Engine.Step();
+						break;
+					case "show":
+						Show();
+						Engine.Step();
+						break;
+					case "inspect":
+						Inspect(Find(rest));
+						Engine.Step();
+						break;
+					case "remote":
+						if (words[1] == "join") PhotonHost.RemoteJoin(string.Join(" ", words.Skip(2)));
+						else if (words[1] == "rpc") PhotonHost.RemoteRpc(words[2], words.Skip(3).ToArray());
+						else throw new ArgumentException("remote join NAME | remote rpc METHOD [ARGS…]");
+						Engine.Step();
+						break;
+					case "steam":
+						Steamworks.SteamAPI.ClientPresent = words[1] != "offline";
+						Engine.Step();
+						break;
+					case "quit":
+						Application.Quit();
+						break;
+					default:
+						Engine.Print("unknown command: " + words[0]);
+						break;
+				}
+			}
+			catch (HostError e)
+			{
+				Engine.Print(e.Message);
+			}
+		}
+
+		class HostError : Exception { public HostError(string m) : base(m) { } }
+
+		static KeyCode Key(string name) =>
+			Enum.TryParse(name, true, out KeyCode k) ? k : throw new HostError("unknown key: " + name);
+
+		static float Seconds(string s) =>
+			float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : throw new HostError("not a number of seconds: " + s);
+
+		static GameObject Find(string name) => GameObject.Find(name) ?? throw new HostError("no active object: " + name);
+
+		static void Type(string text)
+		{
+			GameObject selected = EventSystem.current.currentSelectedGameObject;
+			InputField field = selected ? selected.GetComponent<InputField>() : null;
+			if (field == null) throw new HostError("the selection is no input field");
+			field.HostType(text);
+		}
+
+		public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+		static void Show()
+		{
+			for (int i = 0; i < SceneManager.sceneCount; i++) Engine.Print("scene: " + SceneManager.GetSceneAt(i).name);
+			GameObject selected = EventSystem.current ? EventSystem.current.currentSelectedGameObject : null;
+			Engine.Print("selected: " + (selected ? selected.name : "none"));
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			{
+				string text = TextOf(go);
+				if (!string.IsNullOrEmpty(text)) Engine.Print(PathOf(go.transform) + ": " + text.Replace("\n", " "));
+			}
+		}
+
+		static string TextOf(GameObject go)
+		{
+			foreach (IDisplayedText t in go.GetComponents<IDisplayedText>())
+				if (!(t is Behaviour b) || b.enabled) return t.displayedText;
+			return null;
+		}
+
+		static void Inspect(GameObject go)
+		{
+			Transform t = go.transform;
+			var sb = new StringBuilder();
+			sb.Append(PathOf(t)).Append(" active ").Append(go.activeInHierarchy)
+				.Append(" position ").Append(t.position).Append(" rotation ").Append(t.eulerAngles).Append(" scale ").Append(t.localScale);
+			Engine.Print(sb.ToString());
+			foreach (Component c in go.GetComponents<Component>())
+				Engine.Print("  " + c.GetType().Name + (c is Behaviour b ? (b.enabled ? " enabled" : " disabled") : ""));
+		}
+	}
+}

@@ -1,0 +1,62 @@
+// The scene list: one builder per scene name, as the game's build settings would have them.
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		public static void RegisterAll()
+		{
+			Engine.RegisterScene("Company", Company);
+			Engine.RegisterScene("Intro", Intro);
+			Engine.RegisterScene("MainMenu", MainMenu);
+			Engine.RegisterScene("MainMenu2", MainMenu2);
+			Engine.RegisterScene("Credits", () => Kit.Wire(Kit.Menu<CreditsController>("CreditsCanvas")));
+			Engine.RegisterScene("ReleaseNotes", () => Kit.Wire(Kit.Menu<ReleaseNotesController>("ReleaseNotesCanvas")));
+			RegisterMenus();
+			RegisterRaces();
+		}
+
+		static partial void RegisterMenus();
+		static partial void RegisterRaces();
+
+		/// <summary>Sets the button fields to labelled buttons under the parent: field name, then language key.</summary>
+		public static void Buttons(Component script, Transform parent, params string[] fieldsAndKeys)
+		{
+			for (int i = 0; i < fieldsAndKeys.Length; i += 2)
+				script.GetType().GetField(fieldsAndKeys[i]).SetValue(script, Kit.Button(fieldsAndKeys[i], parent, fieldsAndKeys[i + 1]));
+		}
+
+		static void Company() => Kit.Wire(Kit.Menu<CompanyMenuController>());
+
+		static void Intro() => Kit.Wire(Kit.Menu<IntroMenuController>());
+
+		static void MainMenu()
+		{
+			Menu1Controller menu = Kit.Menu<Menu1Controller>();
+			Buttons(menu, menu.transform.parent, "buttonSinglePlayer", "Single Player", "buttonMultiplayer", "Multiplayer");
+			Kit.Wire(menu, menu.transform.parent);
+		}
+
+		static void MainMenu2()
+		{
+			Menu2Controller menu = Kit.Menu<Menu2Controller>();
+			Transform canvas = menu.transform.parent;
+			menu.mainCanvas = canvas.GetComponent<Canvas>();
+			Buttons(menu, canvas, "buttonContinue", "Continue", "buttonNewGame", "New Game", "buttonQuickRace", "Quick Race",
+				"buttonOptions", "Options", "buttonCredits", "Credits", "buttonExitGame", "Exit Game", "buttonReleaseNotes", "Release Notes");
+			Kit.Wire(menu, canvas);
+			MenuMusic();
+		}
+
+		/// <summary>The menu music object that the menus share (it survives scene loads itself).</summary>
+		public static void MenuMusic()
+		{
+			var music = new GameObject("MainMenuMusic", typeof(AudioSource)).AddComponent<MainMenuMusic>();
+			music.audioSourceDistantPass = Kit.UI<AudioSource>("audioSourceDistantPass", music.transform);
+		}
+	}
+}
