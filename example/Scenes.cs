@@ -16,12 +16,14 @@ namespace Example
 			Engine.RegisterScene("MainMenu2", MainMenu2);
 			Engine.RegisterScene("Credits", () => Kit.Wire(Kit.Menu<CreditsController>("CreditsCanvas")));
 			Engine.RegisterScene("ReleaseNotes", () => Kit.Wire(Kit.Menu<ReleaseNotesController>("ReleaseNotesCanvas")));
-			RegisterMenus();
+			RegisterOptions();
+			RegisterNewGame();
+			RegisterGarage();
+			RegisterEvents();
 			RegisterRaces();
+			RegisterTimeTrials();
+			RegisterOnline();
 		}
-
-		static partial void RegisterMenus();
-		static partial void RegisterRaces();
 
 		/// <summary>Sets the button fields to labelled buttons under the parent: field name, then language key.</summary>
 		public static void Buttons(Component script, Transform parent, params string[] fieldsAndKeys)
