@@ -39,26 +39,28 @@ namespace Example
 						Engine.Step();
 						break;
 					case "hold":
-						KeyCode key = Key(words[1]);
+						KeyCode key = Key(Arg(words, 1));
+						float seconds = Seconds(Arg(words, 2));
 						Input.Press(key, true);
-						Engine.Run(Seconds(words[2]));
+						Engine.Run(seconds);
 						Input.Release(key);
 						Engine.Step();
 						break;
 					case "click":
-						EventSystem.current.Click(Find(rest));
-						Engine.Step();
+						GameObject clicked = Find(rest);
+						Engine.Step(() => EventSystem.current.Hover(clicked));
+						Engine.Step(() => EventSystem.current.Click(clicked));
 						break;
 					case "select":
-						EventSystem.current.SetSelectedGameObject(Find(rest));
-						Engine.Step();
+						GameObject chosen = Find(rest);
+						Engine.Step(() => EventSystem.current.SetSelectedGameObject(chosen));
 						break;
 					case "type":
-						Type(rest);
-						Engine.Step();
+						InputField field = SelectedField();
+						Engine.Step(() => field.HostType(rest));
 						break;
 					case "wait":
-						Engine.Run(Seconds(words[1]));
+						Engine.Run(Seconds(Arg(words, 1)));
 						break;
 					case "load":
 						SceneManager.LoadScene(rest);
@@ -69,17 +71,17 @@ namespace Example
 						Engine.Step();
 						break;
 					case "inspect":
-						Inspect(Find(rest));
+						Inspect(FindAny(rest));
 						Engine.Step();
 						break;
 					case "remote":
-						if (words[1] == "join") PhotonHost.RemoteJoin(string.Join(" ", words.Skip(2)));
-						else if (words[1] == "rpc") PhotonHost.RemoteRpc(words[2], words.Skip(3).ToArray());
-						else throw new ArgumentException("remote join NAME | remote rpc METHOD [ARGS…]");
+						if (Arg(words, 1) == "join") PhotonHost.RemoteJoin(string.Join(" ", words.Skip(2)));
+						else if (words[1] == "rpc") PhotonHost.RemoteRpc(Arg(words, 2), words.Skip(3).ToArray());
+						else throw new HostError("remote join NAME | remote rpc METHOD [ARGS…]");
 						Engine.Step();
 						break;
 					case "steam":
-						Steamworks.SteamAPI.ClientPresent = words[1] != "offline";
+						Steamworks.SteamAPI.ClientPresent = Arg(words, 1) != "offline";
 						Engine.Step();
 						break;
 					case "quit":
@@ -104,14 +106,30 @@ namespace Example
 		static float Seconds(string s) =>
 			float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : throw new HostError("not a number of seconds: " + s);
 
+		static string Arg(string[] words, int i) => i < words.Length ? words[i] : throw new HostError(words[0] + ": missing argument");
+
 		static GameObject Find(string name) => GameObject.Find(name) ?? throw new HostError("no active object: " + name);
 
-		static void Type(string text)
+		/// <summary>An object by name or path end, inactive ones too (in the loaded scenes and the DontDestroyOnLoad one).</summary>
+		static GameObject FindAny(string name)
+		{
+			GameObject found = GameObject.Find(name);
+			if (found) return found;
+			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).ToList();
+			if (EventSystem.current) scenes.Add(EventSystem.current.gameObject.scene);
+			foreach (Transform t in scenes.SelectMany(s => s.GetRootGameObjects()).SelectMany(g => g.GetComponentsInChildren<Transform>(true)))
+			{
+				string path = PathOf(t);
+				if (name.Contains('/') ? path == name || path.EndsWith("/" + name) : t.name == name) return t.gameObject;
+			}
+			throw new HostError("no object: " + name);
+		}
+
+		static InputField SelectedField()
 		{
 			GameObject selected = EventSystem.current.currentSelectedGameObject;
 			InputField field = selected ? selected.GetComponent<InputField>() : null;
-			if (field == null) throw new HostError("the selection is no input field");
-			field.HostType(text);
+			return field ?? throw new HostError("the selection is no input field");
 		}
 
 		public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
@@ -128,8 +146,12 @@ namespace Example
 			}
 		}
 
+		/// <summary>The text a player sees there: none when it or a canvas group above it is faded out.</summary>
 		static string TextOf(GameObject go)
 		{
+			if (go.GetComponent<Graphic>() is Graphic g && g.color.a <= 0) return null;
+			for (Transform t = go.transform; t != null; t = t.parent)
+				if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0) return null;
 			foreach (IDisplayedText t in go.GetComponents<IDisplayedText>())
 				if (!(t is Behaviour b) || b.enabled) return t.displayedText;
 			return null;

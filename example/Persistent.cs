@@ -48,7 +48,7 @@ namespace Example
 
 			Preload preload = Kit.UI<Preload>("Preload", null);
 			preload.background = Kit.UI<CanvasGroup>("background", preload.transform);
-			preload.textLoading = Kit.UI<TextMeshProUGUI>("textLoading", preload.background.transform);
+			preload.textLoading = Kit.Label("textLoading", preload.background.transform, "Loading");
 			preload.cogInternal = Kit.UI("cogInternal", preload.background.transform).transform;
 			PreloadFade fade = Kit.UI<PreloadFade>("PreloadFade", null);
 			fade.background = Kit.UI<CanvasGroup>("background", fade.transform);

@@ -14,8 +14,8 @@ namespace Example
 			Engine.RegisterScene("Intro", Intro);
 			Engine.RegisterScene("MainMenu", MainMenu);
 			Engine.RegisterScene("MainMenu2", MainMenu2);
-			Engine.RegisterScene("Credits", () => Kit.Wire(Kit.Menu<CreditsController>("CreditsCanvas")));
-			Engine.RegisterScene("ReleaseNotes", () => Kit.Wire(Kit.Menu<ReleaseNotesController>("ReleaseNotesCanvas")));
+			Engine.RegisterScene("Credits", () => Overlay(Kit.Menu<CreditsController>("CreditsCanvas"), "Credits"));
+			Engine.RegisterScene("ReleaseNotes", () => Overlay(Kit.Menu<ReleaseNotesController>("ReleaseNotesCanvas"), "Release Notes"));
 			RegisterOptions();
 			RegisterNewGame();
 			RegisterGarage();
@@ -30,6 +30,14 @@ namespace Example
 		{
 			for (int i = 0; i < fieldsAndKeys.Length; i += 2)
 				script.GetType().GetField(fieldsAndKeys[i]).SetValue(script, Kit.Button(fieldsAndKeys[i], parent, fieldsAndKeys[i + 1]));
+		}
+
+		/// <summary>A screen loaded over the main menu: its title and the Continue button that closes it.</summary>
+		static void Overlay(MenuController menu, string titleKey)
+		{
+			Transform canvas = menu.transform.parent;
+			Kit.Label("textTitle", canvas, titleKey);
+			Buttons(menu, canvas, "buttonContinue", "Continue");
 		}
 
 		static void Company() => Kit.Wire(Kit.Menu<CompanyMenuController>());

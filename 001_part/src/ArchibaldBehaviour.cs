@@ -1,4 +1,5 @@
 using System.Collections;
+using DG.Tweening;
 using SmartLocalization;
 using TMPro;
 using UnityEngine;
@@ -34,6 +35,8 @@ public class ArchibaldBehaviour : MonoBehaviour
         fullText = LanguageManager.Instance.GetTextValue(WELCOME_TEXT_KEY);
         textWelcome.text = string.Empty;
         runningText = true;
+        // The welcome screen hides the face right after this call; it grows back in as Archibald starts talking.
+        archibaldFace.DOScale(1f, 0.3f).SetUpdate(true);
         typewriter = StartCoroutine(TypewriterCR());
     }
 

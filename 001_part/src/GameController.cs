@@ -23,6 +23,7 @@ public class GameController : MonoBehaviour
     public bool raceStarted;
     public bool raceEnded;
     public bool isLastChampionshipRace;
+    private int championshipPosition;
 
     public Dictionary<int, RaceResult> raceResults = new Dictionary<int, RaceResult>();
 
@@ -230,8 +231,8 @@ public class GameController : MonoBehaviour
         {
             ConfigurationController.EventConfiguration ec = ConfigurationController.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
             // On the last championship race the player gets the race prize plus the event prize
-            // for the same position, and playerPosition - 1 must be a valid index into ec.prizes.
-            playerData.coins += ec.prizes[playerPosition - 1];
+            // for the final standing (set by UpdateChampionshipPoints when the player finished).
+            playerData.coins += ec.prizes[championshipPosition - 1];
             eventProfile.championship = playerData.currentChampionship;
             // The finished championship is copied into the event profile before ResetChampionship
             // runs, so these two lines must stay in this order.
@@ -799,7 +800,7 @@ public class GameController : MonoBehaviour
 
             // Each of these achievements is checked only right after its own event is played, and
             // only when the player won it.
-            if (lastPlayedEventConfiguration.id == 5)
+            if (lastPlayedEventConfiguration?.id == 5)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(5);
                 if (eventProfile != null)
@@ -811,7 +812,7 @@ public class GameController : MonoBehaviour
                 }
             }
 
-            if (lastPlayedEventConfiguration.id == 15)
+            if (lastPlayedEventConfiguration?.id == 15)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(15);
                 if (eventProfile != null)
@@ -823,7 +824,7 @@ public class GameController : MonoBehaviour
                 }
             }
 
-            if (lastPlayedEventConfiguration.id == 10)
+            if (lastPlayedEventConfiguration?.id == 10)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(10);
                 if (eventProfile != null)
@@ -835,7 +836,7 @@ public class GameController : MonoBehaviour
                 }
             }
 
-            if (lastPlayedEventConfiguration.id == 18)
+            if (lastPlayedEventConfiguration?.id == 18)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(18);
                 if (eventProfile != null)
@@ -848,7 +849,7 @@ public class GameController : MonoBehaviour
             }
 
 
-            if (lastPlayedEventConfiguration.id == 19)
+            if (lastPlayedEventConfiguration?.id == 19)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(19);
                 if (eventProfile != null)
@@ -860,7 +861,7 @@ public class GameController : MonoBehaviour
                 }
             }
 
-            if (lastPlayedEventConfiguration.id == 22)
+            if (lastPlayedEventConfiguration?.id == 22)
             {
                 PlayerData.EventProfile eventProfile = playerData.GetEventById(22);
                 if (eventProfile != null)
@@ -1030,7 +1031,7 @@ public class GameController : MonoBehaviour
                 KeyValuePair<int, RaceResult> k = raceResultList[i];
                 if (k.Key == 0)
                 {
-                    playerPosition = i + 1;
+                    playerPosition = championshipPosition = i + 1;
                     break;
                 }
             }

@@ -89,7 +89,7 @@ public class GarageMenuController : MenuController
 
     private void Start()
     {
-        colorButtons = panelPopup.transform.GetComponentsInChildren<ColorButton>();
+        colorButtons = panelPopup.transform.GetComponentsInChildren<ColorButton>(true);
 
         // Every category panel is assumed to be as tall as the first one. All scrolling steps by
         // this height.

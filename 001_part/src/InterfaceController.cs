@@ -199,12 +199,12 @@ public class InterfaceController : MenuController
 
 			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById(playerData.lastTimeTrialId);
 			textGoalTime.text = Utils.GetTime(timeTrialConfiguration.time);
-			buttonPauseExit.GetComponentInChildren<TextMeshProUGUI>().text = LanguageManager.Instance.GetTextValue("Complete Event");
+			buttonPauseExit.GetComponentInChildren<TextMeshProUGUI>(true).text = LanguageManager.Instance.GetTextValue("Complete Event");
 			textCompleteEvent.gameObject.SetActive(true);
         }
         else
         {
-			buttonPauseExit.GetComponentInChildren<TextMeshProUGUI>().text = LanguageManager.Instance.GetTextValue("Exit Race");
+			buttonPauseExit.GetComponentInChildren<TextMeshProUGUI>(true).text = LanguageManager.Instance.GetTextValue("Exit Race");
 			bestLap.SetActive(false);
 			goalLap.SetActive(false);
 			textLapTime.gameObject.SetActive(false);
@@ -501,7 +501,7 @@ public class InterfaceController : MenuController
                 int upgradeLevel = (int)photonPlayer.customProperties["upgradeLevel"];
 
                 racerLine.textName.text = driver.GetDriverName();
-				racerLine.textCar.text = photonPlayer.name;
+				racerLine.textCar.text = UnitySingleton<ConfigurationController>.instance.GetCarById(carId).carName;
                 racerLine.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(avatarHelmetId).sprite;
 				racerLine.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(avatarGoggleId).sprite;
 				racerLine.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(avatarMoustacheId).sprite;

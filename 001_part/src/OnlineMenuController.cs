@@ -225,6 +225,7 @@ public class OnlineMenuController : MenuController {
     /// </summary>
     private void OnDisconnectedFromPhoton_Online() {
         textOnlineMessage.text = SmartLocalization.LanguageManager.Instance.GetTextValue("OnDisconnectedFromPhoton");
+        ShowOnlineMessage(true);
 
         DOVirtual.DelayedCall(1.5f, () => {
             ShowOnlineMessage(false);

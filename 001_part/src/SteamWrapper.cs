@@ -472,7 +472,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
     {
         steamState = SteamState.RECEIVING_STATS;
 
-        SteamUserStats.RequestCurrentStats();
+        if (!SteamUserStats.RequestCurrentStats()) steamState = SteamState.RECEIVING_STATS_ERROR;
 
         while (steamState == SteamState.RECEIVING_STATS)
         {

@@ -1,5 +1,13 @@
-// The host's scene builders for every race scene named in Configuration.json.
+// The host's scene builders for every race scene named in Configuration.json: the IRDS race system sized to the
+// race (lap length, laps), cameras and minimap, race music and ambience, the network RPC object, GameController and
+// the in-race interface (HUD, countdown, pause, prize, results, time-trial and online panels).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
+using UnityStandardAssets.Utility;
 
 namespace Example
 {
@@ -7,6 +15,176 @@ namespace Example
 	{
 		static void RegisterRaces()
 		{
+			// Scenes are registered before the persistent objects exist, so the race list is read from the file itself.
+			string json = System.IO.File.ReadAllText(Persistent.Resource("Configuration.json"));
+			foreach (string scene in JsonUtility.FromJson<RaceList>(json).racesConfiguration.Select(r => r.sceneName).Distinct())
+				Engine.RegisterScene(scene, () => RaceScene(scene));
+		}
+
+		[Serializable] class RaceList { public List<ConfigurationController.RaceConfiguration> racesConfiguration = new List<ConfigurationController.RaceConfiguration>(); }
+
+		static void RaceScene(string scene)
+		{
+			var race = ConfigurationController.instance.racesConfiguration.First(r => r.sceneName == scene);
+			var system = new GameObject("IRDS", typeof(IRDSManager), typeof(IRDSStatistics), typeof(IRDSPlaceCars), typeof(EndRaceForceStop));
+			var variables = system.AddComponent<IRDSLevelLoadVariables>();
+			variables.trackLength = race.length;
+			variables.laps = race.laps;
+			new GameObject("Waypoints", typeof(IRDSWPManager));
+
+			new GameObject("Main Camera", typeof(Camera), typeof(AudioListener), typeof(IRDSCarCamera)).tag = "MainCamera";
+			var minimapCamera = new GameObject("Minimap Camera", typeof(Camera), typeof(FollowTarget));
+			minimapCamera.tag = "MinimapCamera";
+			minimapCamera.GetComponent<Camera>().orthographic = true;
+			minimapCamera.GetComponent<FollowTarget>().offset = new Vector3(0, 100, 0);
+			new GameObject("Minimap");
+
+			new GameObject("MainRaceMusic", typeof(AudioSource), typeof(MainRaceMusic));
+			new GameObject("AmbienceArea Start", typeof(AmbienceArea));
+			new GameObject("AmbienceArea Forest", typeof(AmbienceArea));
+			var rpc = new GameObject("RPCManager", typeof(PhotonView), typeof(RPCManager));
+			rpc.GetComponent<PhotonView>().viewID = 1;
+
+			GameController game = new GameObject("GameController").AddComponent<GameController>();
+			game.carIndicatorPrefab = Kit.UI("carIndicatorPrefab", Kit.Prefabs(game.transform), typeof(SpriteRenderer), typeof(CarIndicator));
+			Kit.Wire(game, 1, "carTestPrefab", "playerCar");
+
+			RaceInterface();
+			RaceScenery(new GameObject("Scenery").transform);
+		}
+
+		static void RaceInterface()
+		{
+			InterfaceController ui = Kit.Menu<InterfaceController>();
+			Transform canvas = ui.transform.parent;
+			ui.mainCanvas = canvas.GetComponent<Canvas>();
+			Transform prefabs = Kit.Prefabs(canvas);
+
+			// The HUD: lap, position, lap times, gauges, messages.
+			Transform hud = Kit.UI("HUD", canvas).transform;
+			RacePut(ui, hud, "lapGroup", "positionGroup", "lapTime", "gauges", "signChecker", "panelWrongWay", "newLap:New Lap", "finalLap:Final Lap",
+				"txtFinish:Finish", "bestLap", "goalLap", "textLapTime", "textCompleteEvent:Complete Event", "playerNamePanel");
+			Kit.Label("Lap", ui.lapGroup.transform, "Lap");
+			RacePut(ui, ui.lapGroup.transform, "txtPlayerLap", "txtEndLap");
+			Kit.Label("Position", ui.positionGroup.transform, "Position");
+			RacePut(ui, ui.positionGroup.transform, "txtPosition");
+			RacePut(ui, ui.lapTime.transform, "textTime");
+			ui.lapTimesUI = new LapTimeUI[6];
+			for (int i = 0; i < 6; i++)
+			{
+				LapTimeUI row = Kit.UI<LapTimeUI>("LapTimeUI " + (i + 1), ui.lapTime.transform);
+				row.id = i;
+				row.textLapTime = Kit.UI<TextMeshProUGUI>("textLapTime", row.transform);
+				row.star = Kit.Label("star", row.transform, "Best Lap").gameObject;
+				ui.lapTimesUI[i] = row;
+			}
+			RacePut(ui, ui.gauges.transform, "rpmNeedle", "speedNeedle");
+			ui.rpmNeedleSpeed = ui.speedNeedleSpeed = 5f;
+			Kit.Label("Wrong Way", ui.panelWrongWay.transform, "Wrong Way");
+			ui.panelWrongWay.AddComponent<CanvasGroup>().alpha = 0;
+			ui.playerNamePanel.AddComponent<CanvasGroup>();
+			Kit.Label("Best Lap", ui.bestLap.transform, "Best Lap");
+			RacePut(ui, ui.bestLap.transform, "textBestTime");
+			Kit.Label("Goal Time", ui.goalLap.transform, "Goal Time");
+			RacePut(ui, ui.goalLap.transform, "textGoalTime");
+
+			RacePut(ui, canvas, "panelCounter", "panelOnlineCounter", "panelOnlineMessage", "panelOnlineFail", "panelBackgroundOverlay",
+				"panelPause", "panelPrize", "panelResults", "panelChampionshipResults", "panelTimeTrialResultSuccess",
+				"panelTimeTrialResultFail", "panelTimeTrialUploadScore", "panelTimeTrialNoNetwork", "panelTimeTrialResults");
+			RacePut(ui, ui.panelCounter.transform, "txtCounter");
+			Kit.Label("Race Starts In", ui.panelOnlineCounter.transform, "Race Starts In");
+			RacePut(ui, ui.panelOnlineCounter.transform, "txtOnlineCounter");
+			RacePut(ui, ui.panelOnlineMessage.transform, "textOnlineMessage");
+			RacePut(ui, ui.panelOnlineFail.transform, "buttonOnlineFailContinue:Continue");
+
+			Kit.Label("Pause", ui.panelPause.transform, "Pause");
+			RacePut(ui, ui.panelPause.transform, "buttonPauseContinue:Continue", "buttonPauseRestart:Restart", "buttonPauseOptions:Options", "buttonPauseExit");
+			Kit.UI<TextMeshProUGUI>("Text", ui.buttonPauseExit.transform);   // its label is set by the script (race or time trial)
+
+			// The prize: a cup for the first three places, the place's name for the others, the coins won.
+			ui.panelPrize.AddComponent<CanvasGroup>();
+			RacePut(ui, ui.panelPrize.transform, "panelPrize1", "panelPrize2", "panelPrize3", "panelPrizeOther", "panelFireworks", "textEndRace",
+				"textPrizeLabel:Prize", "textPrize", "textPrizePosition", "buttonContinuePrize:Continue");
+			for (int i = 1; i <= 3; i++)
+			{
+				Transform place = ((GameObject)RaceField(ui, "panelPrize" + i)).transform;
+				Kit.Label("Place", place, new[] { "First Place", "Second Place", "Third Place" }[i - 1]);
+				RacePut(ui, place, "imagePrize" + i, "imagePrize" + i + "Bar");
+				((GameObject)RaceField(ui, "imagePrize" + i + "Bar")).AddComponent<CanvasGroup>();
+			}
+
+			ui.panelResults.AddComponent<CanvasGroup>();
+			RacePut(ui, ui.panelResults.transform, "textResults", "textTimeResults", "panelRacers", "buttonContinueResults:Continue");
+			ui.panelRacers.AddComponent<GridLayoutGroup>();
+			ui.racerLinePrefab = RaceLine(typeof(RacerLineUI), "racerLinePrefab", prefabs);
+			ui.panelChampionshipResults.AddComponent<CanvasGroup>();
+			Kit.Label("Results", ui.panelChampionshipResults.transform, "Results");
+			RacePut(ui, ui.panelChampionshipResults.transform, "panelChampionshipRacers", "buttonContinueChampionshipResults:Continue");
+			ui.panelChampionshipRacers.AddComponent<GridLayoutGroup>();
+			ui.racerLineChampionshipPrefab = RaceLine(typeof(RacerLineChampionshipUI), "racerLineChampionshipPrefab", prefabs);
+
+			// The names over the cars and the minimap bullets follow their car.
+			ui.playerNamePrefab = Kit.UI("playerNamePrefab", prefabs, typeof(TextMeshProUGUI), typeof(FollowTarget));
+			ui.minimapEnemyBulletPrefab = Kit.UI("minimapEnemyBulletPrefab", prefabs, typeof(SpriteRenderer), typeof(FollowTarget));
+			ui.minimapPlayerBulletPrefab = Kit.UI("minimapPlayerBulletPrefab", prefabs, typeof(SpriteRenderer), typeof(FollowTarget));
+
+			// Time trials: the result panels and the leaderboard.
+			Kit.Label("Time Trial Complete", ui.panelTimeTrialResultSuccess.transform, "Time Trial Complete");
+			RacePut(ui, ui.panelTimeTrialResultSuccess.transform, "textTimeTrialResultSuccessTime", "textTimeTrialResultPrize", "buttonTimeTrialResultSuccessContinue:Continue");
+			Kit.Label("Time Trial Failed", ui.panelTimeTrialResultFail.transform, "Time Trial Failed");
+			RacePut(ui, ui.panelTimeTrialResultFail.transform, "textTimeTrialResultFailTime", "buttonTimeTrialResultFailContinue:Continue", "buttonTimeTrialResultFailTryAgain:Try Again");
+			Kit.Label("Uploading Score", ui.panelTimeTrialUploadScore.transform, "Uploading Score");
+			RacePut(ui, ui.panelTimeTrialUploadScore.transform, "buttonTimeTrialUploadScoreSkip:Skip");
+			Kit.Label("No Network", ui.panelTimeTrialNoNetwork.transform, "No Network");
+			RacePut(ui, ui.panelTimeTrialNoNetwork.transform, "buttonTimeTrialNoNetworkContinue:Continue", "buttonTimeTrialNoNetworkTryAgain:Try Again");
+			RacePut(ui, ui.panelTimeTrialResults.transform, "textTimeChallengeLabel", "scrollRectResults", "buttonTimeTrialResultsContinue:Continue");
+			ui.scrollRectResults.viewport = Kit.UI<RectTransform>("Viewport", ui.scrollRectResults.transform);
+			ui.scrollRectResults.content = Kit.UI<RectTransform>("Content", ui.scrollRectResults.viewport);
+
+			Kit.Wire(ui, canvas, 0);
+			foreach (GameObject hidden in new[] { ui.panelCounter, ui.panelOnlineCounter, ui.panelOnlineMessage, ui.panelOnlineFail,
+				ui.panelBackgroundOverlay, ui.panelPause, ui.panelPrize, ui.panelResults, ui.panelChampionshipResults, ui.panelFireworks,
+				ui.panelTimeTrialResultSuccess, ui.panelTimeTrialResultFail, ui.panelTimeTrialUploadScore, ui.panelTimeTrialNoNetwork,
+				ui.panelTimeTrialResults, ui.newLap, ui.finalLap, ui.txtFinish.gameObject, ui.textCompleteEvent.gameObject })
+				hidden.SetActive(false);
+		}
+
+		/// <summary>A results row prefab: position, name, car, time or points and prize, the avatar, a blinking highlight.</summary>
+		static GameObject RaceLine(Type type, string name, Transform prefabs)
+		{
+			GameObject line = Kit.UI(name, prefabs, type, typeof(CanvasGroup));
+			Kit.Wire(line.GetComponent(type), 0);
+			((Component)type.GetField("imageBlink").GetValue(line.GetComponent(type))).gameObject.SetActive(false);
+			return line;
+		}
+
+		static object RaceField(Component script, string name) => script.GetType().GetField(name).GetValue(script);
+
+		/// <summary>
+		/// Makes the named fields of the script under the parent, each of its field's type: a button or a text with
+		/// the language key after the colon as its label, a plain object, or an object holding that component.
+		/// </summary>
+		static void RacePut(Component script, Transform parent, params string[] specs)
+		{
+			foreach (string spec in specs)
+			{
+				string[] parts = spec.Split(':');
+				string name = parts[0], key = parts.Length > 1 ? parts[1] : null;
+				var field = script.GetType().GetField(name);
+				Type type = field.FieldType;
+				object made;
+				if (type == typeof(Button)) made = Kit.Button(name, parent, key);
+				else if (type == typeof(TextMeshProUGUI) && key != null) made = Kit.Label(name, parent, key);
+				else if (type == typeof(GameObject))
+				{
+					GameObject go = Kit.UI(name, parent);
+					if (key != null) Kit.Label("Text", go.transform, key);
+					made = go;
+				}
+				else if (typeof(Transform).IsAssignableFrom(type)) made = Kit.UI(name, parent).transform;
+				else made = Kit.UI(name, parent, type).GetComponent(type);
+				field.SetValue(script, made);
+			}
 		}
 	}
 }

@@ -277,9 +277,19 @@ public class IRDSDrivetrain : MonoBehaviour
     }
 }
 
-/// <summary>IRDS's own keyboard controls; the game's Rewired controls switch it off and drive the car instead.</summary>
+/// <summary>IRDS's own keyboard controls (arrows, Space for the handbrake) for the car the player drives; the game's
+/// Rewired controls switch it off and drive the car instead, except on network cars.</summary>
 public class IRDSPlayerControls : MonoBehaviour
 {
+    void Update()
+    {
+        IRDSCarControllInput input = GetComponent<IRDSCarControllInput>();
+        if (input == null || !input.carPilot || Time.timeScale == 0f) return;
+        input.inputTorque = Input.GetKey(KeyCode.UpArrow) ? 1f : 0f;
+        input.brake = Input.GetKey(KeyCode.DownArrow) ? 1f : 0f;
+        input.inputSteer = (Input.GetKey(KeyCode.RightArrow) ? 1f : 0f) - (Input.GetKey(KeyCode.LeftArrow) ? 1f : 0f);
+        input.handbrake = Input.GetKey(KeyCode.Space) ? 1f : 0f;
+    }
 }
 
 /// <summary>Chase camera: follows the target car from behind and above.</summary>

@@ -214,6 +214,7 @@ namespace UnityEngine
 		public static int height { get; private set; } = 1080;
 		public static bool fullScreen { get; set; } = true;
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		static Screen() { Engine.OnReset += () => SetResolution(1920, 1080, true); }
 		public static void SetResolution(int w, int h, bool full)
 		{
 			width = w; height = h; fullScreen = full;
@@ -223,6 +224,7 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		static int level = 3;
+		static QualitySettings() { Engine.OnReset += () => level = 3; }
 		public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
 		public static int GetQualityLevel() => level;
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);

@@ -62,6 +62,8 @@ namespace UnityEngine
 		/// <summary>Clears every object, scene, coroutine and the clock (tests start each case from here).</summary>
 		public static void Reset()
 		{
+			// The old objects are gone as after a restart: == null, so singletons holding them find the new ones.
+			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
 			objects.Clear(); live.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); pendingSceneOps.Clear();
 			pendingAwake.Clear(); building = 0; fixedAccumulator = 0; QuitRequested = false;
 			Scene.ResetAll();
@@ -79,7 +81,9 @@ namespace UnityEngine
 			for (int i = 0; i < frames && !QuitRequested; i++) Step();
 		}
 
-		public static void Step()
+		/// <summary>One frame; the host's pointer input (click, select, type) goes in where the EventSystem takes it,
+		/// after the pending Starts and before Update, so a scene loaded last frame has started first.</summary>
+		public static void Step(Action input = null)
 		{
 			Time.BeginFrame();
 			Component[] snapshot = live.ToArray();
@@ -98,6 +102,7 @@ namespace UnityEngine
 				CallAll("FixedUpdate");
 				ResumeCoroutines(c => c.wait is WaitForFixedUpdate);
 			}
+			if (input != null) { try { input(); } catch (Exception e) { Exception(e); } }
 			CallAll("Update");
 			ResumeCoroutines(c => c.Ready());
 			RunInvokes();
