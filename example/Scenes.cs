@@ -12,8 +12,8 @@ namespace Example
 		{
 			Engine.RegisterScene("Company", Company);
 			Engine.RegisterScene("Intro", Intro);
-			Engine.RegisterScene("MainMenu", MainMenu);
-			Engine.RegisterScene("MainMenu2", MainMenu2);
+			MenuScene("MainMenu", MainMenu);
+			MenuScene("MainMenu2", MainMenu2);
 			Engine.RegisterScene("Credits", () => Overlay(Kit.Menu<CreditsController>("CreditsCanvas"), "Credits"));
 			Engine.RegisterScene("ReleaseNotes", () => Overlay(Kit.Menu<ReleaseNotesController>("ReleaseNotesCanvas"), "Release Notes"));
 			RegisterOptions();
@@ -59,8 +59,10 @@ namespace Example
 			Buttons(menu, canvas, "buttonContinue", "Continue", "buttonNewGame", "New Game", "buttonQuickRace", "Quick Race",
 				"buttonOptions", "Options", "buttonCredits", "Credits", "buttonExitGame", "Exit Game", "buttonReleaseNotes", "Release Notes");
 			Kit.Wire(menu, canvas);
-			MenuMusic();
 		}
+
+		/// <summary>A menu scene: its builder, then the menu music that every menu holds.</summary>
+		static void MenuScene(string name, System.Action build) => Engine.RegisterScene(name, () => { build(); MenuMusic(); });
 
 		/// <summary>The menu music object that the menus share (it survives scene loads itself).</summary>
 		public static void MenuMusic()

@@ -10,7 +10,7 @@ namespace Example
 	{
 		static void RegisterEvents()
 		{
-			Engine.RegisterScene("MenuEvent", MenuEvent);
+			MenuScene("MenuEvent", MenuEvent);
 		}
 
 		const int CardsPerPage = 5;

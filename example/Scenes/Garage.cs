@@ -12,7 +12,7 @@ namespace Example
 	{
 		static void RegisterGarage()
 		{
-			Engine.RegisterScene("MenuGarage", MenuGarage);
+			MenuScene("MenuGarage", MenuGarage);
 		}
 
 		static void MenuGarage()

@@ -10,9 +10,9 @@ namespace Example
 	{
 		static void RegisterNewGame()
 		{
-			Engine.RegisterScene("MenuAvatar", MenuAvatar);
-			Engine.RegisterScene("MenuWelcome", MenuWelcome);
-			Engine.RegisterScene("MenuLobby", MenuLobby);
+			MenuScene("MenuAvatar", MenuAvatar);
+			MenuScene("MenuWelcome", MenuWelcome);
+			MenuScene("MenuLobby", MenuLobby);
 		}
 
 		static T At<T>(T c, float x, float y) where T : Component

@@ -10,7 +10,7 @@ namespace Example
 	{
 		static void RegisterOnline()
 		{
-			Engine.RegisterScene("MenuOnline", MenuOnline);
+			MenuScene("MenuOnline", MenuOnline);
 		}
 
 		static void MenuOnline()

@@ -12,7 +12,7 @@ namespace Example
 		static void RegisterOptions()
 		{
 			Engine.RegisterScene("MenuOptions", MenuOptions);
-			Engine.RegisterScene("MenuLanguage", MenuLanguage);
+			MenuScene("MenuLanguage", MenuLanguage);
 		}
 
 		/// <summary>

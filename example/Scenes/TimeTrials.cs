@@ -12,7 +12,7 @@ namespace Example
 
 		static void RegisterTimeTrials()
 		{
-			Engine.RegisterScene("MenuTimeTrials", MenuTimeTrials);
+			MenuScene("MenuTimeTrials", MenuTimeTrials);
 		}
 
 		static void MenuTimeTrials()

@@ -89,7 +89,6 @@ public class IRDSCarControllerAI : MonoBehaviour
     public float GetCurrentLapTime() => raceTime - lapStart;
     /// <summary>Best lap so far, 0 before the first lap is done.</summary>
     public float GetFastestLapTime() => fastestLapTime;
-    public int GetLapsCompleted() => lapsDone;
     public List<float> GetLapTimes() => new List<float>(lapTimes);
     public bool GetWrongWay() => wrongWay;
 

@@ -1,6 +1,6 @@
 // Stand-in for the other side of Photon PUN: the host's and tests' hand on the in-process game server, acting
 // as the other players' clients (joining, leaving, sending RPCs, taking views), adding rooms other clients made,
-// and dropping or refusing the connection. Each remote action reaches this client at the next frame, as a network
+// and dropping the connection. Each remote action reaches this client at the next frame, as a network
 // event would; mistakes (no room, unknown player, no such RPC) are logged as errors.
 using System;
 using System.Globalization;
@@ -112,11 +112,6 @@ public static class PhotonHost
 	/// <summary>The connection drops: OnConnectionFail(cause) then OnDisconnectedFromPhoton at the next frame; this
 	/// client is out of its room at once.</summary>
 	public static void Disconnect(DisconnectCause cause = DisconnectCause.DisconnectByServerTimeout) => PhotonNetwork.LoseConnection(cause);
-
-	/// <summary>The next ConnectUsingSettings fails: ExceptionOnConnect (also SecurityExceptionOnConnect,
-	/// InvalidRegion) gives OnFailedToConnectToPhoton; MaxCcuReached gives OnPhotonMaxCccuReached once connected;
-	/// any other cause OnConnectionFail; each followed by OnDisconnectedFromPhoton.</summary>
-	public static void RefuseNextConnect(DisconnectCause cause) => PhotonNetwork.RefuseNextConnect(cause);
 
 	static bool InRoom(string what)
 	{

@@ -31,7 +31,6 @@ public static class PhotonNetwork
 	static Room current;
 	static int nextRoomName;
 	static float epoch = -1;
-	static DisconnectCause? refuseNextConnect;
 	static bool roomListUpdatePending;
 	static readonly List<Room> rooms = new List<Room>();
 	static readonly List<(int due, Action action)> queue = new List<(int, Action)>();
@@ -55,7 +54,7 @@ public static class PhotonNetwork
 	static void Reset()
 	{
 		state = State.Disconnected; lobby = false; current = null; nextRoomName = 0; epoch = -1;
-		refuseNextConnect = null; roomListUpdatePending = false;
+		roomListUpdatePending = false;
 		rooms.Clear(); queue.Clear(); views.Clear(); undelivered.Clear(); allocatedViewIds.Clear();
 		logLevel = PhotonLogLevel.ErrorsOnly; autoJoinLobby = true; automaticallySyncScene = false; autoCleanUpPlayerObjects = true;
 		player = new PhotonPlayer(true, -1, string.Empty);
@@ -63,14 +62,11 @@ public static class PhotonNetwork
 
 	// ---- state ----
 	public static bool connected => state != State.Disconnected && state != State.Connecting && state != State.Disconnecting;
-	public static bool connecting => state == State.Connecting;
 	public static bool insideLobby => lobby;
 	public static bool inRoom => state == State.Joined;
 	public static Room room => inRoom ? current : null;
 	public static bool isMasterClient => inRoom && current.masterClientId == player.ID;
-	public static PhotonPlayer masterClient => inRoom ? PhotonPlayer.Find(current.masterClientId) : null;
 	public static PhotonPlayer[] playerList => inRoom ? current.players.OrderBy(p => p.ID).ToArray() : new[] { player };
-	public static PhotonPlayer[] otherPlayers => inRoom ? current.players.Where(p => p != player).OrderBy(p => p.ID).ToArray() : new PhotonPlayer[0];
 	public static string playerName { get => player.NickName; set => player.NickName = value ?? string.Empty; }
 
 	/// <summary>The server's clock in seconds (millisecond steps), shared by every client; counted from the first connect.</summary>
@@ -87,32 +83,10 @@ public static class PhotonNetwork
 		state = State.Connecting;
 		Later(1, () =>
 		{
-			if (refuseNextConnect == DisconnectCause.ExceptionOnConnect || refuseNextConnect == DisconnectCause.SecurityExceptionOnConnect || refuseNextConnect == DisconnectCause.InvalidRegion)
-			{
-				DisconnectCause cause = refuseNextConnect.Value;
-				refuseNextConnect = null;
-				state = State.Disconnected;
-				Broadcast("OnFailedToConnectToPhoton", cause);
-				Broadcast("OnDisconnectedFromPhoton");
-				return;
-			}
 			if (epoch < 0) epoch = Time.unscaledTime;
 			state = State.Authenticating;
 			Broadcast("OnConnectedToPhoton");
-			Later(1, () =>
-			{
-				if (refuseNextConnect != null)
-				{
-					DisconnectCause cause = refuseNextConnect.Value;
-					refuseNextConnect = null;
-					state = State.Disconnected;
-					if (cause == DisconnectCause.MaxCcuReached) Broadcast("OnPhotonMaxCccuReached");
-					else Broadcast("OnConnectionFail", cause);
-					Broadcast("OnDisconnectedFromPhoton");
-					return;
-				}
-				ArriveOnMaster();
-			});
+			Later(1, ArriveOnMaster);
 		});
 		return true;
 	}
@@ -175,8 +149,6 @@ public static class PhotonNetwork
 		lobby = false;
 		roomListUpdatePending = false;
 	}
-
-	internal static void RefuseNextConnect(DisconnectCause cause) => refuseNextConnect = cause;
 
 	// ---- lobby and matchmaking ----
 	public static RoomInfo[] GetRoomList() => lobby ? ListedRooms().Select(r => new RoomInfo(r)).ToArray() : new RoomInfo[0];
@@ -565,5 +537,4 @@ public static class PhotonNetwork
 
 	// ---- for PhotonHost ----
 	internal static Room ServerRoom(string name) => rooms.FirstOrDefault(r => r.name == name);
-	internal static IEnumerable<Room> ServerRooms => rooms;
 }

@@ -23,7 +23,6 @@ public class TypedLobby
 {
 	public string Name;
 	public LobbyType Type;
-	public static readonly TypedLobby Default = new TypedLobby();
 	public TypedLobby() { Name = string.Empty; Type = LobbyType.Default; }
 	public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
 }
@@ -61,7 +60,6 @@ public class PhotonPlayer
 
 	public int ID => actorID;
 	public string name { get => NickName; set => NickName = value; }
-	public bool isMasterClient => PhotonNetwork.room != null && PhotonNetwork.room.masterClientId == actorID && PhotonNetwork.room.players.Contains(this);
 
 	/// <summary>Merges the given properties (a null value removes its key) and tells every script.</summary>
 	public void SetCustomProperties(Hashtable propertiesToSet)

@@ -69,7 +69,6 @@ namespace Photon
 		public virtual void OnJoinedRoom() { }
 		public virtual void OnLeftRoom() { }
 		public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
-		public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
 		public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }

@@ -71,8 +71,6 @@ namespace Steamworks
 			if (call != SteamAPICall_t.Invalid) SteamClient.pending[call.m_SteamAPICall] = this;
 		}
 
-		public bool IsActive() => call != SteamAPICall_t.Invalid;
-
 		public void Cancel()
 		{
 			if (call != SteamAPICall_t.Invalid && SteamClient.pending.TryGetValue(call.m_SteamAPICall, out var p) && p == this)
@@ -96,8 +94,6 @@ namespace Steamworks
 
 		public Callback(DispatchDelegate func) { this.func = func; SteamClient.listeners.Add(this); }
 		public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
-		public void Unregister() => SteamClient.listeners.Remove(this);
-		public void Dispose() => Unregister();
 
 		bool SteamClient.IListener.Dead => func == null || (func.Target is UnityEngine.Object o && o == null);
 		void SteamClient.IListener.Hear(object reply) { if (reply is T t) func(t); }

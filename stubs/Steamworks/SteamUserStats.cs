@@ -70,9 +70,7 @@ namespace Steamworks
 
 		// A stat is an int or a float by its first use; reading or writing it as the other kind fails.
 		public static bool GetStat(string pchName, out int pData) { pData = 0; return Get(pchName, ref pData); }
-		public static bool GetStat(string pchName, out float pData) { pData = 0; return Get(pchName, ref pData); }
 		public static bool SetStat(string pchName, int nData) => Set(pchName, nData);
-		public static bool SetStat(string pchName, float fData) => Set(pchName, fData);
 
 		static bool Get<T>(string name, ref T value)
 		{
@@ -102,13 +100,6 @@ namespace Steamworks
 		{
 			if (!Ready || string.IsNullOrEmpty(pchName)) return false;
 			if (achieved.Add(pchName)) Engine.Print("steam: achievement " + pchName);
-			return true;
-		}
-
-		public static bool ClearAchievement(string pchName)
-		{
-			if (!Ready || string.IsNullOrEmpty(pchName)) return false;
-			achieved.Remove(pchName);
 			return true;
 		}
 

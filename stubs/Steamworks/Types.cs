@@ -11,10 +11,6 @@ namespace Steamworks
 		public CSteamID(ulong id) { m_SteamID = id; }
 		// An individual account in the public universe: the account number sits in the low 32 bits.
 		internal static CSteamID ForAccount(uint account) => new CSteamID(0x0110000100000000UL | account);
-		public uint GetAccountID() => (uint)m_SteamID;
-		public bool IsValid() => m_SteamID != 0;
-		public static explicit operator ulong(CSteamID id) => id.m_SteamID;
-		public static explicit operator CSteamID(ulong id) => new CSteamID(id);
 		public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
 		public static bool operator !=(CSteamID a, CSteamID b) => a.m_SteamID != b.m_SteamID;
 		public bool Equals(CSteamID o) => m_SteamID == o.m_SteamID;
@@ -28,8 +24,6 @@ namespace Steamworks
 		public ulong m_SteamAPICall;
 		public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0);
 		public SteamAPICall_t(ulong v) { m_SteamAPICall = v; }
-		public static explicit operator ulong(SteamAPICall_t h) => h.m_SteamAPICall;
-		public static explicit operator SteamAPICall_t(ulong v) => new SteamAPICall_t(v);
 		public static bool operator ==(SteamAPICall_t a, SteamAPICall_t b) => a.m_SteamAPICall == b.m_SteamAPICall;
 		public static bool operator !=(SteamAPICall_t a, SteamAPICall_t b) => a.m_SteamAPICall != b.m_SteamAPICall;
 		public bool Equals(SteamAPICall_t o) => m_SteamAPICall == o.m_SteamAPICall;
@@ -42,10 +36,6 @@ namespace Steamworks
 	{
 		public ulong m_SteamLeaderboard;
 		public SteamLeaderboard_t(ulong v) { m_SteamLeaderboard = v; }
-		public static explicit operator ulong(SteamLeaderboard_t h) => h.m_SteamLeaderboard;
-		public static explicit operator SteamLeaderboard_t(ulong v) => new SteamLeaderboard_t(v);
-		public static bool operator ==(SteamLeaderboard_t a, SteamLeaderboard_t b) => a.m_SteamLeaderboard == b.m_SteamLeaderboard;
-		public static bool operator !=(SteamLeaderboard_t a, SteamLeaderboard_t b) => a.m_SteamLeaderboard != b.m_SteamLeaderboard;
 		public bool Equals(SteamLeaderboard_t o) => m_SteamLeaderboard == o.m_SteamLeaderboard;
 		public override bool Equals(object o) => o is SteamLeaderboard_t h && Equals(h);
 		public override int GetHashCode() => m_SteamLeaderboard.GetHashCode();
@@ -56,10 +46,6 @@ namespace Steamworks
 	{
 		public ulong m_SteamLeaderboardEntries;
 		public SteamLeaderboardEntries_t(ulong v) { m_SteamLeaderboardEntries = v; }
-		public static explicit operator ulong(SteamLeaderboardEntries_t h) => h.m_SteamLeaderboardEntries;
-		public static explicit operator SteamLeaderboardEntries_t(ulong v) => new SteamLeaderboardEntries_t(v);
-		public static bool operator ==(SteamLeaderboardEntries_t a, SteamLeaderboardEntries_t b) => a.m_SteamLeaderboardEntries == b.m_SteamLeaderboardEntries;
-		public static bool operator !=(SteamLeaderboardEntries_t a, SteamLeaderboardEntries_t b) => a.m_SteamLeaderboardEntries != b.m_SteamLeaderboardEntries;
 		public bool Equals(SteamLeaderboardEntries_t o) => m_SteamLeaderboardEntries == o.m_SteamLeaderboardEntries;
 		public override bool Equals(object o) => o is SteamLeaderboardEntries_t h && Equals(h);
 		public override int GetHashCode() => m_SteamLeaderboardEntries.GetHashCode();
@@ -72,7 +58,6 @@ namespace Steamworks
 		/// <summary>No content attached (all bits set).</summary>
 		public static readonly UGCHandle_t Invalid = new UGCHandle_t(ulong.MaxValue);
 		public UGCHandle_t(ulong v) { m_UGCHandle = v; }
-		public static explicit operator ulong(UGCHandle_t h) => h.m_UGCHandle;
 		public static explicit operator UGCHandle_t(ulong v) => new UGCHandle_t(v);
 		public static bool operator ==(UGCHandle_t a, UGCHandle_t b) => a.m_UGCHandle == b.m_UGCHandle;
 		public static bool operator !=(UGCHandle_t a, UGCHandle_t b) => a.m_UGCHandle != b.m_UGCHandle;
@@ -86,10 +71,6 @@ namespace Steamworks
 	{
 		public uint m_AppId;
 		public AppId_t(uint v) { m_AppId = v; }
-		public static explicit operator uint(AppId_t h) => h.m_AppId;
-		public static explicit operator AppId_t(uint v) => new AppId_t(v);
-		public static bool operator ==(AppId_t a, AppId_t b) => a.m_AppId == b.m_AppId;
-		public static bool operator !=(AppId_t a, AppId_t b) => a.m_AppId != b.m_AppId;
 		public bool Equals(AppId_t o) => m_AppId == o.m_AppId;
 		public override bool Equals(object o) => o is AppId_t h && Equals(h);
 		public override int GetHashCode() => m_AppId.GetHashCode();
@@ -114,8 +95,8 @@ namespace Steamworks
 	}
 
 	// Replies. k_iCallback is the reply's id as the client numbers them (only printed by the scripts).
-	public struct UserStatsReceived_t { public const int k_iCallback = 1101; public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
-	public struct UserStatsStored_t { public const int k_iCallback = 1102; public ulong m_nGameID; public EResult m_eResult; }
+	public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
+	public struct UserStatsStored_t { public ulong m_nGameID; public EResult m_eResult; }
 	public struct LeaderboardFindResult_t { public const int k_iCallback = 1104; public SteamLeaderboard_t m_hSteamLeaderboard; public byte m_bLeaderboardFound; }
 	public struct LeaderboardScoresDownloaded_t { public const int k_iCallback = 1105; public SteamLeaderboard_t m_hSteamLeaderboard; public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries; public int m_cEntryCount; }
 	public struct LeaderboardScoreUploaded_t

@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro's text components: TMP_Text (text, colour, alpha) with TextMeshProUGUI for canvases
-// and TextMeshPro for the scene.
+// (the one kind the scripts use).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,6 +15,4 @@ namespace TMPro
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }
-
-	public class TextMeshPro : TMP_Text { }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine.EventSystems
 		public bool sendNavigationEvents { get; set; } = true;
 		public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
 		public GameObject currentSelectedGameObject => selected;
-		public bool alreadySelecting => selecting;
 
 		protected override void OnEnable() { base.OnEnable(); systems.Add(this); }
 		protected override void OnDisable() { systems.Remove(this); base.OnDisable(); }

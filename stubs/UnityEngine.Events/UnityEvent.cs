@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	[Serializable]
 	public abstract class UnityEventBase
@@ -16,7 +14,6 @@ namespace UnityEngine.Events
 		readonly List<Delegate> listeners = new List<Delegate>();
 
 		protected void AddCall(Delegate call) { if (call != null) listeners.Add(call); }
-		protected void RemoveCall(Delegate call) => listeners.RemoveAll(d => d.Equals(call));
 		public void RemoveAllListeners() => listeners.Clear();
 
 		// Listeners added or removed while the event runs take effect from the next Invoke, as in Unity.
@@ -34,7 +31,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) => AddCall(call);
-		public void RemoveListener(UnityAction call) => RemoveCall(call);
 		public void Invoke() => Raise<UnityAction>(a => a());
 	}
 
@@ -42,23 +38,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
 		public void Invoke(T0 arg0) => Raise<UnityAction<T0>>(a => a(arg0));
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-		public void Invoke(T0 arg0, T1 arg1) => Raise<UnityAction<T0, T1>>(a => a(arg0, arg1));
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Raise<UnityAction<T0, T1, T2>>(a => a(arg0, arg1, arg2));
 	}
 }

@@ -18,10 +18,8 @@ namespace UnityEngine.UI
 		bool focused, replaceOnType;
 
 		public string text { get => m_Text; set => SetText(value); }
-		public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text); } }
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-		public bool isFocused => focused;
 		public string displayedText => m_Text;
 
 		void SetText(string input)

@@ -33,7 +33,6 @@ namespace UnityEngine.UI
 
 		static readonly List<Selectable> enabledSelectables = new List<Selectable>();
 		static Selectable() { Engine.OnReset += () => enabledSelectables.Clear(); }
-		public static Selectable[] allSelectablesArray => enabledSelectables.ToArray();
 
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
@@ -85,12 +84,6 @@ namespace UnityEngine.UI
 		{
 			enabledSelectables.Remove(this);
 			base.OnDisable();
-		}
-
-		public virtual void Select()
-		{
-			if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-			EventSystem.current.SetSelectedGameObject(gameObject);
 		}
 
 		public virtual Selectable FindSelectableOnLeft() => Neighbour(m_Navigation.selectOnLeft, Navigation.Mode.Horizontal, Vector3.left);

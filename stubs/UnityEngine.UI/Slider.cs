@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 		[SerializeField] RectTransform m_FillRect;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); UpdateVisuals(); } }
 		public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); UpdateVisuals(); } }
 		public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); UpdateVisuals(); } }
 		public float value { get => m_Value; set => Set(value); }
@@ -25,7 +24,6 @@ namespace UnityEngine.UI
 			set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
 		}
 		public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
-		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
 		protected virtual void Set(float input)
 		{

@@ -7,14 +7,9 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView { get; set; } = 60f;
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; }
-		public float depth { get; set; }
-		public Color backgroundColor { get; set; }
 		public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-		public Vector3 WorldToScreenPoint(Vector3 p) => p;
-		public Vector3 ScreenToWorldPoint(Vector3 p) => p;
 	}
 
 	/// <summary>An audio clip: a name and a length in seconds (the host makes placeholders).</summary>
@@ -29,13 +24,9 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; }
-		public float spatialBlend { get; set; }
-		public float time { get; set; }
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
 		public float dopplerLevel { get; set; } = 1f;
@@ -53,46 +44,42 @@ namespace UnityEngine
 		{
 			if (clip == null) return;
 			playingUntil = Time.unscaledTime + clip.length;
-			if (!mute && isActiveAndEnabled) Engine.Print("sound: " + clip.name);
+			if (!starting.Contains(this)) starting.Add(this);
 		}
-		public void PlayDelayed(float delay) => Play();
+
+		/// <summary>Clips started this frame are heard at its end, as the mixer would: unless muted or stopped meanwhile.</summary>
+		static readonly System.Collections.Generic.List<AudioSource> starting = new System.Collections.Generic.List<AudioSource>();
+		static AudioSource() { Engine.EndOfFrame += Heard; Engine.OnReset += starting.Clear; }
+		static void Heard()
+		{
+			AudioSource[] started = starting.ToArray();
+			starting.Clear();
+			foreach (AudioSource s in started)
+				if (s != null && s.clip != null && !s.mute && s.isActiveAndEnabled && s.isPlaying) Engine.Print("sound: " + s.clip.name);
+		}
 		public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
 		{
 			if (oneShot != null && !mute && isActiveAndEnabled) Engine.Print("sound: " + oneShot.name);
 		}
 		public void Stop() => playingUntil = -1;
 		public void Pause() => playingUntil = -1;
-		public void UnPause() => Play();
 	}
 
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 
 	public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
 	/// <summary>Falls under gravity when not kinematic; moved in FixedUpdate.</summary>
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
-		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
 		public RigidbodyConstraints constraints { get; set; }
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
-			velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / (mode == ForceMode.Impulse ? mass : 1) : force * Time.fixedDeltaTime / mass;
-		public void AddTorque(Vector3 torque) { }
-		public void MovePosition(Vector3 p) => transform.position = p;
-		public void MoveRotation(Quaternion r) => transform.rotation = r;
-		public void Sleep() => velocity = Vector3.zero;
-		public void WakeUp() { }
 
 		void FixedUpdate()
 		{
@@ -109,22 +96,13 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
-		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 	}
 	public class BoxCollider : Collider { }
-	public class SphereCollider : Collider { }
-	public class MeshCollider : Collider { }
 
 	/// <summary>What OnCollisionEnter receives; the host or a test makes one when something hits an object.</summary>
 	public class Collision
 	{
 		public Collider collider { get; set; }
-		public Vector3 relativeVelocity { get; set; }
-		public GameObject gameObject => collider != null ? collider.gameObject : null;
-		public Transform transform => gameObject != null ? gameObject.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 		public Collision() { }
 		public Collision(Collider collider) { this.collider = collider; }
 	}
@@ -134,8 +112,6 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public Material() { }
 		public Material(Material source) { name = source.name; color = source.color; floats = new System.Collections.Generic.Dictionary<string, float>(source.floats); }
-		public void SetColor(string property, Color value) => color = value;
-		public Color GetColor(string property) => color;
 		readonly System.Collections.Generic.Dictionary<string, float> floats = new System.Collections.Generic.Dictionary<string, float>();
 		public void SetFloat(string property, float value) => floats[property] = value;
 		public float GetFloat(string property) => floats.TryGetValue(property, out float v) ? v : 0f;
@@ -144,7 +120,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material _material;
-		public bool enabled { get; set; } = true;
 		public Material sharedMaterial { get; set; } = new Material { name = "Default" };
 		/// <summary>As in Unity, reading material gives this renderer its own copy of the shared one.</summary>
 		public Material material
@@ -152,7 +127,6 @@ namespace UnityEngine
 			get { if (_material == null) { _material = new Material(sharedMaterial); sharedMaterial = _material; } return _material; }
 			set { _material = value; sharedMaterial = value; }
 		}
-		public Material[] materials { get => new[] { material }; set => material = value.FirstOrDefault(); }
 		internal protected override void OnCloned() => _material = null;
 	}
 	public class MeshRenderer : Renderer { }
@@ -161,8 +135,6 @@ namespace UnityEngine
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
 	}
-	public class SkinnedMeshRenderer : Renderer { }
-	public class MeshFilter : Component { }
 
 	public class Texture : Object
 	{
@@ -178,26 +150,8 @@ namespace UnityEngine
 	public class Sprite : Object
 	{
 		public Texture2D texture { get; set; }
-		public Rect rect => texture == null ? new Rect(0, 0, 1, 1) : new Rect(0, 0, texture.width, texture.height);
 		public Sprite() { }
 		public Sprite(string name) { this.name = name; texture = new Texture2D(1, 1); }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
-	}
-
-	public class Animator : Behaviour
-	{
-		public float speed { get; set; } = 1f;
-		public void SetTrigger(string name) { }
-		public void SetBool(string name, bool value) { }
-		public void SetFloat(string name, float value) { }
-		public void SetInteger(string name, int value) { }
-		public void Play(string stateName) { }
-	}
-
-	public class Light : Behaviour
-	{
-		public float intensity { get; set; } = 1f;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public struct Resolution
@@ -241,10 +195,8 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CursorLockMode { None, Locked, Confined }
 	public static class Cursor
 	{
 		public static bool visible { get; set; } = true;
-		public static CursorLockMode lockState { get; set; }
 	}
 }

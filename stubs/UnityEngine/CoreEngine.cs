@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop: frames of 1/50 s, the lifecycle callbacks, coroutines, Invoke,
+// Stand-in for the Unity engine's player loop: frames of 1/50 s, the lifecycle callbacks, coroutines,
 // Destroy at the end of the frame, and the scene loads that the host's builders carry out.
 using System;
 using System.Collections;
@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<Component> live = new List<Component>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
 		static readonly List<Action> pendingSceneOps = new List<Action>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -43,7 +42,6 @@ namespace UnityEngine
 		}
 
 		public static void RegisterScene(string name, Action build) => builders[name] = build;
-		public static bool HasScene(string name) => builders.ContainsKey(name);
 
 		/// <summary>Runs a builder the way a scene load does: Awake and OnEnable come after all its objects exist.</summary>
 		public static void Build(Action build)
@@ -64,7 +62,7 @@ namespace UnityEngine
 		{
 			// The old objects are gone as after a restart: == null, so singletons holding them find the new ones.
 			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
-			objects.Clear(); live.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); pendingSceneOps.Clear();
+			objects.Clear(); live.Clear(); coroutines.Clear(); destroys.Clear(); pendingSceneOps.Clear();
 			pendingAwake.Clear(); building = 0; fixedAccumulator = 0; QuitRequested = false;
 			Scene.ResetAll();
 			DontDestroyScene = Scene.Create("DontDestroyOnLoad");
@@ -105,7 +103,6 @@ namespace UnityEngine
 			if (input != null) { try { input(); } catch (Exception e) { Exception(e); } }
 			CallAll("Update");
 			ResumeCoroutines(c => c.Ready());
-			RunInvokes();
 			Safe(AfterUpdate);
 			CallAll("LateUpdate");
 			ResumeCoroutines(c => c.wait is WaitForEndOfFrame);
@@ -115,6 +112,7 @@ namespace UnityEngine
 			Action[] ops = pendingSceneOps.ToArray();
 			pendingSceneOps.Clear();
 			foreach (Action op in ops) op();
+			if (ops.Length > 0) ProcessDestroys();   // what a loaded scene's Awake destroys is gone before any Start
 			Input.EndFrame();
 		}
 
@@ -235,7 +233,7 @@ namespace UnityEngine
 			if (c.awoken) Call(c, "OnDestroy");
 			c.destroyed = true;
 			live.Remove(c);
-			if (c is MonoBehaviour mb) { StopCoroutines(co => co.owner == mb); invokes.RemoveAll(i => i.owner == mb); }
+			if (c is MonoBehaviour mb) StopCoroutines(co => co.owner == mb);
 		}
 
 		// ---- coroutines ----
@@ -291,22 +289,6 @@ namespace UnityEngine
 				co.waitStart = Time.time;
 				co.waitStartUnscaled = Time.unscaledTime;
 				return;
-			}
-		}
-
-		// ---- Invoke ----
-		internal class InvokeEntry { public MonoBehaviour owner; public string method; public float at; public float repeat; }
-
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) =>
-			invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-
-		static void RunInvokes()
-		{
-			foreach (InvokeEntry i in invokes.ToArray())
-			{
-				if (i.at > Time.time || !invokes.Contains(i)) continue;
-				if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-				if (!i.owner.destroyed) Call(i.owner, i.method);
 			}
 		}
 
@@ -493,13 +475,11 @@ namespace UnityEngine
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting => !predicate();
 	}
 	public sealed class WaitWhile : CustomYieldInstruction
 	{
 		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting => predicate();
 	}
 
@@ -509,15 +489,10 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float smoothDeltaTime => deltaTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime => 0.02f;
 		public static float fixedTime { get; internal set; }
-		public static float realtimeSinceStartup => unscaledTime;
-		public static float timeSinceLevelLoad => time - SceneManager.loadTime;
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float maximumDeltaTime { get; set; } = 0.3333f;
 
 		internal static void BeginFrame()
 		{
@@ -544,18 +519,14 @@ namespace UnityEngine.SceneManagement
 		internal static void ResetAll() => data.Clear();
 		internal void SetUnloaded() { if (data.ContainsKey(h)) data[h] = (data[h].name, false); }
 
-		public int handle => h;
 		public string name => data.TryGetValue(h, out var d) ? d.name : null;
 		public bool isLoaded => data.TryGetValue(h, out var d) && d.loaded;
-		public int buildIndex => -1;
-		public string path => name;
 		public bool IsValid() => h != 0 && data.ContainsKey(h);
 		public GameObject[] GetRootGameObjects()
 		{
 			int me = h;
 			return Engine.objects.Where(g => !g.destroyed && g.transform.parent == null && g.sceneRef.h == me).ToArray();
 		}
-		public int rootCount => GetRootGameObjects().Length;
 		public bool Equals(Scene other) => h == other.h;
 		public override bool Equals(object o) => o is Scene s && s.h == h;
 		public override int GetHashCode() => h;

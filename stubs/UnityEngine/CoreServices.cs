@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
 	{
 		internal static readonly List<Scene> loaded = new List<Scene>();
 		internal static Scene active;
-		internal static float loadTime;
 		static readonly List<AsyncOperation> loading = new List<AsyncOperation>();
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
@@ -18,7 +17,6 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene, Scene> activeSceneChanged;
 
 		public static int sceneCount => loaded.Count;
-		public static int sceneCountInBuildSettings => 0;
 		public static Scene GetActiveScene() => active;
 		public static Scene GetSceneAt(int index) => loaded[index];
 		public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
@@ -52,14 +50,6 @@ namespace UnityEngine.SceneManagement
 			Engine.UnloadNow(scene);
 			return true;
 		}
-		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			if (!scene.isLoaded) return null;
-			var op = new AsyncOperation(() => { Engine.UnloadNow(scene); return true; });
-			loading.Add(op);
-			return op;
-		}
 
 		internal static void MarkUnloaded(Scene s)
 		{
@@ -69,7 +59,6 @@ namespace UnityEngine.SceneManagement
 		}
 		internal static void RaiseLoaded(Scene s, LoadSceneMode mode)
 		{
-			if (mode == LoadSceneMode.Single) loadTime = Time.time;
 			sceneLoaded?.Invoke(s, mode);
 		}
 
@@ -88,7 +77,7 @@ namespace UnityEngine.SceneManagement
 		}
 		internal static void Reset()
 		{
-			loaded.Clear(); loading.Clear(); active = default; loadTime = 0;
+			loaded.Clear(); loading.Clear(); active = default;
 		}
 	}
 }
@@ -102,7 +91,6 @@ namespace UnityEngine
 		public float progress { get; internal set; }
 		public bool isDone { get; private set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 		internal void Finish()
 		{
@@ -115,7 +103,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> releaseAfterFrame = new HashSet<KeyCode>();
 
 		/// <summary>Host: the key goes down for the next frame; with stayDown it stays held until Release.</summary>
@@ -128,36 +116,18 @@ namespace UnityEngine
 		/// <summary>Host: the key comes up.</summary>
 		public static void Release(KeyCode key)
 		{
-			if (held.Remove(key)) up.Add(key);
+			held.Remove(key);
 		}
 		internal static void EndFrame()
 		{
-			down.Clear(); up.Clear();
+			down.Clear();
 			foreach (KeyCode k in releaseAfterFrame) held.Remove(k);
 			releaseAfterFrame.Clear();
 		}
-		internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); releaseAfterFrame.Clear(); }
+		internal static void Reset() { held.Clear(); down.Clear(); releaseAfterFrame.Clear(); }
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-		public static bool anyKey => held.Count > 0;
-		public static bool anyKeyDown => down.Count > 0;
-		public static float GetAxis(string axisName) => GetAxisRaw(axisName);
-		public static float GetAxisRaw(string axisName)
-		{
-			switch (axisName)
-			{
-				case "Horizontal": return (GetKey(KeyCode.RightArrow) ? 1 : 0) - (GetKey(KeyCode.LeftArrow) ? 1 : 0);
-				case "Vertical": return (GetKey(KeyCode.UpArrow) ? 1 : 0) - (GetKey(KeyCode.DownArrow) ? 1 : 0);
-				default: return 0;
-			}
-		}
-		public static bool GetButton(string buttonName) => false;
-		public static bool GetButtonDown(string buttonName) => false;
-		public static Vector3 mousePosition => Vector3.zero;
-		public static Vector3 acceleration => Vector3.zero;
-		public static bool GetMouseButtonDown(int button) => false;
 	}
 
 	public enum KeyCode
@@ -179,32 +149,12 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) => Engine.Print("log: " + message);
-		public static void Log(object message, Object context) => Log(message);
-		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 		public static void LogWarning(object message) => Engine.Print("warning: " + message);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Engine.Print("error: " + message);
-		public static void LogError(object message, Object context) => LogError(message);
-		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-		public static void LogException(Exception exception) => Engine.Exception(exception);
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
-		public static bool isDebugBuild => true;
 	}
-
-	public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer }
 
 	public static class Application
 	{
 		public static void Quit() => Engine.QuitRequested = true;
-		public static bool isPlaying => true;
-		public static bool isEditor => false;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static string version => "1.0";
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string persistentDataPath => Environment.CurrentDirectory;
-		public static string dataPath => AppContext.BaseDirectory;
-		public static void OpenURL(string url) => Engine.Print("url: " + url);
 	}
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
 			Vector3 w = rotation * Vector3.Scale(lossyScaleSafe(), p);
 			return w + position;
 		}
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
@@ -50,14 +49,10 @@ namespace UnityEngine
 			return new Vector3(s.x == 0 ? 1e-6f : s.x, s.y == 0 ? 1e-6f : s.y, s.z == 0 ? 1e-6f : s.z);
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 
 		public void Translate(Vector3 t, Space relativeTo = Space.Self) =>
 			position += relativeTo == Space.World ? t : TransformDirection(t);
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
 		{
 			Quaternion q = Quaternion.Euler(eulers);
@@ -72,7 +67,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
@@ -117,7 +111,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) => Find(path);
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 		public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
 		public void SetSiblingIndex(int index)
@@ -126,9 +119,6 @@ namespace UnityEngine
 			_parent.children.Remove(this);
 			_parent.children.Insert(Mathf.Clamp(index, 0, _parent.children.Count), this);
 		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
 		internal IEnumerable<Transform> Descendants()
@@ -153,7 +143,6 @@ namespace UnityEngine
 			get => new Vector2(localPosition.x, localPosition.y);
 			set => localPosition = new Vector3(value.x, value.y, localPosition.z);
 		}
-		public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 		public Vector2 offsetMin
 		{
 			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
@@ -165,8 +154,5 @@ namespace UnityEngine
 			set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
 		}
 		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-		public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
-			sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-		public enum Axis { Horizontal, Vertical }
 	}
 }

@@ -26,20 +26,15 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { lock (gate) { Load(); Remove(key); ints[key] = value; Write(); } }
-        public static void SetFloat(string key, float value) { lock (gate) { Load(); Remove(key); floats[key] = value; Write(); } }
         public static void SetString(string key, string value) { lock (gate) { Load(); Remove(key); strings[key] = value ?? ""; Write(); } }
 
         // A key holds one type; asking for another type gives the default, as in Unity.
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) { lock (gate) { Load(); return ints.TryGetValue(key, out var v) ? v : defaultValue; } }
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) { lock (gate) { Load(); return floats.TryGetValue(key, out var v) ? v : defaultValue; } }
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) { lock (gate) { Load(); return strings.TryGetValue(key, out var v) ? v : defaultValue; } }
 
         public static bool HasKey(string key) { lock (gate) { Load(); return ints.ContainsKey(key) || floats.ContainsKey(key) || strings.ContainsKey(key); } }
-        public static void DeleteKey(string key) { lock (gate) { Load(); Remove(key); Write(); } }
-        public static void DeleteAll() { lock (gate) { Load(); ints.Clear(); floats.Clear(); strings.Clear(); Write(); } }
         public static void Save() { lock (gate) { Load(); Write(); } }
 
         // Drops the in-memory copy; the next call reads the file again (a "restart").
