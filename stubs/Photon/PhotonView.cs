@@ -75,7 +75,6 @@ namespace Photon
 		public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
 		public virtual void OnDisconnectedFromPhoton() { }
 		public virtual void OnConnectionFail(DisconnectCause cause) { }
-		public virtual void OnFailedToConnectToPhoton(DisconnectCause cause) { }
 		public virtual void OnPhotonMaxCccuReached() { }
 		public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) { }
 		public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps) { }

@@ -112,7 +112,7 @@ namespace UnityEngine
 			Action[] ops = pendingSceneOps.ToArray();
 			pendingSceneOps.Clear();
 			foreach (Action op in ops) op();
-			if (ops.Length > 0) ProcessDestroys();   // what a loaded scene's Awake destroys is gone before any Start
+			ProcessDestroys();   // what a loaded scene's Awake destroys is gone before any Start
 			Input.EndFrame();
 		}
 
@@ -245,7 +245,7 @@ namespace UnityEngine
 				Print("error: Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = owner, root = routine, methodName = name };
+			var co = new Coroutine { owner = owner, methodName = name };
 			co.stack.Push(routine);
 			coroutines.Add(co);
 			Advance(co);
@@ -440,7 +440,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
