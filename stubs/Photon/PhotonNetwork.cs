@@ -173,9 +173,6 @@ public static class PhotonNetwork
 		return false;
 	}
 
-	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers) =>
-		JoinRandomRoom(expectedCustomRoomProperties, expectedMaxPlayers, MatchmakingMode.FillRoom, null, null);
-
 	/// <summary>Joins an open, visible room with space whose lobby-listed properties hold every expected pair (and
 	/// whose size is expectedMaxPlayers unless 0); else OnPhotonRandomJoinFailed. Rooms live in one default lobby:
 	/// a lobby without a name is the default one, where SQL filters do not apply, so sqlLobbyFilter is not read.</summary>

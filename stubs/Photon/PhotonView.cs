@@ -1,6 +1,5 @@
 // Stand-in for Photon PUN's PhotonView and its script bases Photon.MonoBehaviour and Photon.PunBehaviour: a view
 // has an ID that RPCs address, and an owner; PunBehaviour declares PUN's callbacks for scripts to override.
-using ExitGames.Client.Photon;
 
 public class PhotonView : UnityEngine.MonoBehaviour
 {
@@ -61,22 +60,15 @@ namespace Photon
 	/// <summary>A script base declaring PUN's callbacks, which PUN sends to every script by name.</summary>
 	public class PunBehaviour : MonoBehaviour
 	{
-		public virtual void OnConnectedToPhoton() { }
 		public virtual void OnConnectedToMaster() { }
 		public virtual void OnJoinedLobby() { }
 		public virtual void OnReceivedRoomListUpdate() { }
-		public virtual void OnCreatedRoom() { }
 		public virtual void OnJoinedRoom() { }
 		public virtual void OnLeftRoom() { }
-		public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
 		public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
-		public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
 		public virtual void OnDisconnectedFromPhoton() { }
-		public virtual void OnConnectionFail(DisconnectCause cause) { }
 		public virtual void OnPhotonMaxCccuReached() { }
-		public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) { }
-		public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps) { }
 	}
 }

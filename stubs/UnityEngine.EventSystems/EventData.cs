@@ -20,8 +20,6 @@ namespace UnityEngine.EventSystems
 	{
 		readonly EventSystem eventSystem;
 		public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-		public bool used { get; private set; }
-		public void Use() => used = true;
 		/// <summary>Setting it moves the EventSystem's selection, as navigation does.</summary>
 		public GameObject selectedObject
 		{

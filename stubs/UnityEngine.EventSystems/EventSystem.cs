@@ -64,7 +64,6 @@ namespace UnityEngine.EventSystems
 				ExecuteEvents.Execute<ISubmitHandler>(selected, data, (h, d) => h.OnSubmit(d));
 			if (Input.GetKeyDown(KeyCode.Escape))
 				ExecuteEvents.Execute<ICancelHandler>(selected, data, (h, d) => h.OnCancel(d));
-			if (data.used) return;
 			float x = (Input.GetKeyDown(KeyCode.RightArrow) ? 1 : 0) - (Input.GetKeyDown(KeyCode.LeftArrow) ? 1 : 0);
 			float y = (Input.GetKeyDown(KeyCode.UpArrow) ? 1 : 0) - (Input.GetKeyDown(KeyCode.DownArrow) ? 1 : 0);
 			if (x == 0 && y == 0) return;

@@ -62,14 +62,11 @@ namespace UnityEngine
 			if (oneShot != null && !mute && isActiveAndEnabled) Engine.Print("sound: " + oneShot.name);
 		}
 		public void Stop() => playingUntil = -1;
-		public void Pause() => playingUntil = -1;
 	}
 
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
-	public class AudioListener : Behaviour
-	{
-	}
+	public class AudioListener : Behaviour { }
 
 	public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
@@ -94,9 +91,7 @@ namespace UnityEngine
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 	}
 
-	public class Collider : Component
-	{
-	}
+	public class Collider : Component { }
 	public class BoxCollider : Collider { }
 
 	/// <summary>What OnCollisionEnter receives; the host or a test makes one when something hits an object.</summary>
