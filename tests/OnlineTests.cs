@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,22 +12,10 @@ namespace Tests
 	/// <summary>The online menu, its lobby and matchmaking, online races and leaving them, against the Photon stand-in.</summary>
 	public class OnlineTests
 	{
-		/// <summary>
-		/// A fresh start. Scenes of earlier tests are dropped without OnDisable, as at a restart, but the scripts' static
-		/// events are not cleared by the engine as a restart would: their handlers from old scenes are removed here.
-		/// </summary>
-		static Play Start()
-		{
-			foreach (FieldInfo f in typeof(MultiplayerConnector).GetFields(BindingFlags.Public | BindingFlags.Static))
-				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-			RPCManager.onCountdown = null;
-			return new Play();
-		}
-
 		/// <summary>The online menu, connected, with the event cards listed.</summary>
 		static Play Online()
 		{
-			Play play = Start();
+			var play = new Play();
 			play.Run("load MenuOnline", "wait 1");
 			return play;
 		}
@@ -64,7 +51,7 @@ namespace Tests
 		[Fact]
 		public void ConnectingShowsMessagesThenEventsWithOpenRoomCounts()
 		{
-			Play play = Start();
+			var play = new Play();
 			play.Run("load MenuOnline", "wait 0.02");
 			Assert.Equal("Connecting to the server...", play.Text("textOnlineMessage"));
 
@@ -154,7 +141,7 @@ namespace Tests
 		[Fact]
 		public void RoomsAreCountedAndMatchedByTheirEventAndOpenState()
 		{
-			Play play = Start();
+			var play = new Play();
 			PhotonHost.AddRoom("r3", new Hashtable { { "C0", 3 } }, players: new[] { "Dee" });
 			PhotonHost.AddRoom("r2 closed", new Hashtable { { "C0", 2 } }, players: new[] { "Cid" }, open: false);
 			play.Run("load MenuOnline", "wait 1");

@@ -60,8 +60,9 @@ namespace UnityEngine
 		/// <summary>Clears every object, scene, coroutine and the clock (tests start each case from here).</summary>
 		public static void Reset()
 		{
-			// The old objects are gone as after a restart: == null, so singletons holding them find the new ones.
-			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
+			// The old objects go as when the application quits (OnDisable, OnDestroy): == null, so singletons holding
+			// them find the new ones, and scripts drop their handlers from static events.
+			foreach (GameObject go in objects.Where(g => g.transform._parent == null).ToArray()) DestroyNow(go);
 			objects.Clear(); live.Clear(); coroutines.Clear(); destroys.Clear(); pendingSceneOps.Clear();
 			pendingAwake.Clear(); building = 0; fixedAccumulator = 0; QuitRequested = false;
 			Scene.ResetAll();
