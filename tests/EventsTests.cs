@@ -11,13 +11,7 @@ namespace Tests
 	public class EventsTests
 	{
 		/// <summary>Boots, lets the profile be set up, then enters the events menu.</summary>
-		static Play Enter(Action<PlayerData> setup = null)
-		{
-			var play = new Play();
-			setup?.Invoke(Play.Profile);
-			play.Run("load MenuEvent", "wait 1");
-			return play;
-		}
+		static Play Enter(Action<PlayerData> setup = null) => Play.At("MenuEvent", setup);
 
 		static void Place(PlayerData p, int position, params int[] ids)
 		{

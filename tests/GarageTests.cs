@@ -10,13 +10,7 @@ namespace Tests
 	/// <summary>The garage: the car list, buying, selecting and tuning cars, the collection stats, Escape.</summary>
 	public class GarageTests
 	{
-		static Play Garage(Action<PlayerData> setup = null)
-		{
-			var play = new Play();
-			setup?.Invoke(Play.Profile);
-			play.Run("load MenuGarage", "wait 0.5");
-			return play;
-		}
+		static Play Garage(Action<PlayerData> setup = null) => Play.At("MenuGarage", setup, 0.5f);
 
 		static PlayerData.CarProfile Car(int id, int level = 0, int color = 0) =>
 			new PlayerData.CarProfile { id = id, colorId = color, upgradeLevel = level, maxUpgradeLevel = level };

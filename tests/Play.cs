@@ -50,6 +50,15 @@ namespace Tests
 			return this;
 		}
 
+		/// <summary>Boots, lets the test set the profile up, then loads the scene and waits.</summary>
+		public static Play At(string scene, Action<PlayerData> setup = null, float wait = 1)
+		{
+			var play = new Play();
+			setup?.Invoke(Profile);
+			play.Run("load " + scene, "wait " + wait.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			return play;
+		}
+
 		public static PlayerData Profile => UnitySingleton<PlayerDataManager>.instance.playerData;
 	}
 }
