@@ -77,7 +77,9 @@ namespace Example
 					case "remote":
 						if (Arg(words, 1) == "join") PhotonHost.RemoteJoin(string.Join(" ", words.Skip(2)));
 						else if (words[1] == "rpc") PhotonHost.RemoteRpc(Arg(words, 2), words.Skip(3).ToArray());
-						else throw new HostError("remote join NAME | remote rpc METHOD [ARGS…]");
+						else if (words[1] == "leave") PhotonHost.RemoteLeave(string.Join(" ", words.Skip(2)));
+						else if (words[1] == "disconnect") PhotonHost.Disconnect();
+						else throw new HostError("remote join NAME | remote rpc METHOD [ARGS…] | remote leave NAME | remote disconnect");
 						Engine.Step();
 						break;
 					case "steam":
