@@ -80,6 +80,42 @@ namespace Example
 			return c;
 		}
 
+		/// <summary>
+		/// Makes the named fields of the script under the parent, each of its field's type: a button or a text with
+		/// the language key after the colon as its label, a plain object, or an object holding that component.
+		/// </summary>
+		public static void Put(Component script, Transform parent, params string[] specs)
+		{
+			foreach (string spec in specs)
+			{
+				string[] parts = spec.Split(':');
+				string name = parts[0], key = parts.Length > 1 ? parts[1] : null;
+				var field = script.GetType().GetField(name);
+				Type type = field.FieldType;
+				object made;
+				if (type == typeof(Button)) made = Button(name, parent, key);
+				else if (type == typeof(TextMeshProUGUI) && key != null) made = Label(name, parent, key);
+				else if (type == typeof(GameObject))
+				{
+					GameObject go = UI(name, parent);
+					if (key != null) Label("Text", go.transform, key);
+					made = go;
+				}
+				else if (typeof(Transform).IsAssignableFrom(type)) made = UI(name, parent).transform;
+				else made = UI(name, parent, type).GetComponent(type);
+				field.SetValue(script, made);
+			}
+		}
+
+		/// <summary>A hidden panel with the Background its contents sit on (the scripts scale it in and out).</summary>
+		public static GameObject Panel(string name, Transform parent, out Transform background)
+		{
+			GameObject panel = UI(name, parent);
+			background = UI("Background", panel.transform).transform;
+			panel.SetActive(false);
+			return panel;
+		}
+
 		/// <summary>A button with a localised label (its LocalizationText key).</summary>
 		public static Button Button(string name, Transform parent, string labelKey = null)
 		{
@@ -101,13 +137,10 @@ namespace Example
 		/// <summary>The message panel every menu shares: hidden, its text and buttons on its Background.</summary>
 		public static void MessagePanel(MenuController menu, Transform parent)
 		{
-			GameObject panel = UI("panelMessage", parent);
-			Transform bg = UI("Background", panel.transform).transform;
-			menu.panelMessage = panel;
+			menu.panelMessage = Panel("panelMessage", parent, out Transform bg);
 			menu.textMessage = UI<TextMeshProUGUI>("textMessage", bg);
 			menu.buttonMessageContinue = Button("buttonMessageContinue", bg, "Continue");
 			menu.buttonMessageCancel = Button("buttonMessageCancel", bg, "Cancel");
-			panel.SetActive(false);
 		}
 
 		/// <summary>A scene's canvas root with its controller object, the controller wired under the canvas.</summary>

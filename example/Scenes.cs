@@ -25,19 +25,12 @@ namespace Example
 			RegisterOnline();
 		}
 
-		/// <summary>Sets the button fields to labelled buttons under the parent: field name, then language key.</summary>
-		public static void Buttons(Component script, Transform parent, params string[] fieldsAndKeys)
-		{
-			for (int i = 0; i < fieldsAndKeys.Length; i += 2)
-				script.GetType().GetField(fieldsAndKeys[i]).SetValue(script, Kit.Button(fieldsAndKeys[i], parent, fieldsAndKeys[i + 1]));
-		}
-
 		/// <summary>A screen loaded over the main menu: its title and the Continue button that closes it.</summary>
 		static void Overlay(MenuController menu, string titleKey)
 		{
 			Transform canvas = menu.transform.parent;
 			Kit.Label("textTitle", canvas, titleKey);
-			Buttons(menu, canvas, "buttonContinue", "Continue");
+			Kit.Put(menu, canvas, "buttonContinue:Continue");
 		}
 
 		static void Company() => Kit.Wire(Kit.Menu<CompanyMenuController>());
@@ -47,7 +40,7 @@ namespace Example
 		static void MainMenu()
 		{
 			Menu1Controller menu = Kit.Menu<Menu1Controller>();
-			Buttons(menu, menu.transform.parent, "buttonSinglePlayer", "Single Player", "buttonMultiplayer", "Multiplayer");
+			Kit.Put(menu, menu.transform.parent, "buttonSinglePlayer:Single Player", "buttonMultiplayer:Multiplayer");
 			Kit.Wire(menu, menu.transform.parent);
 		}
 
@@ -56,8 +49,7 @@ namespace Example
 			Menu2Controller menu = Kit.Menu<Menu2Controller>();
 			Transform canvas = menu.transform.parent;
 			menu.mainCanvas = canvas.GetComponent<Canvas>();
-			Buttons(menu, canvas, "buttonContinue", "Continue", "buttonNewGame", "New Game", "buttonQuickRace", "Quick Race",
-				"buttonOptions", "Options", "buttonCredits", "Credits", "buttonExitGame", "Exit Game", "buttonReleaseNotes", "Release Notes");
+			Kit.Put(menu, canvas, "buttonContinue:Continue", "buttonNewGame:New Game", "buttonQuickRace:Quick Race", "buttonOptions:Options", "buttonCredits:Credits", "buttonExitGame:Exit Game", "buttonReleaseNotes:Release Notes");
 			Kit.Wire(menu, canvas);
 		}
 

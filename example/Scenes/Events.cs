@@ -47,26 +47,24 @@ namespace Example
 				return panel;
 			}).ToArray();
 
-			Transform race = Panel(menu, "panelRaceDetail", canvas);
-			Fields(menu, race, "imageTrack", "imageFlag", "textEventName", "textEventDetails1", "textEventDetails2", "textEventDetails3");
-			Buttons(menu, race, "buttonRace", "Race", "buttonCancelDetail", "Cancel");
+			menu.panelRaceDetail = Kit.Panel("panelRaceDetail", canvas, out Transform race);
+			Kit.Put(menu, race, "imageTrack", "imageFlag", "textEventName", "textEventDetails1", "textEventDetails2", "textEventDetails3",
+				"buttonRace:Race", "buttonCancelDetail:Cancel");
 			Place(menu.buttonRace, menu.buttonCancelDetail);
 
-			Transform championship = Panel(menu, "panelCCDetail", canvas);
-			Fields(menu, championship, "textChampionship1", "textChampionship2", "textChampionship3",
-				"textChampionshipDetails1", "textChampionshipDetails2", "panelRaces");
-			Buttons(menu, championship, "buttonChampionshipContinue", "Continue", "buttonChampionshipCancel", "Cancel");
+			menu.panelCCDetail = Kit.Panel("panelCCDetail", canvas, out Transform championship);
+			Kit.Put(menu, championship, "textChampionship1", "textChampionship2", "textChampionship3",
+				"textChampionshipDetails1", "textChampionshipDetails2", "panelRaces", "buttonChampionshipContinue:Continue", "buttonChampionshipCancel:Cancel");
 			Place(menu.buttonChampionshipContinue, menu.buttonChampionshipCancel);
 
 			GameObject row = Kit.UI("prefabRaceDetail", Kit.Prefabs(canvas), typeof(Image), typeof(RaceDetail));
-			Fields(row.GetComponent<RaceDetail>(), row.transform, "textRace", "textRaceName", "textPosition",
+			Kit.Put(row.GetComponent<RaceDetail>(), row.transform, "textRace", "textRaceName", "textPosition",
 				"imageTrophy1", "imageTrophy2", "imageTrophy3", "imageFlag");
 			menu.prefabRaceDetail = row;
 
-			Transform prize = Panel(menu, "panelPrizeCar", canvas);
+			menu.panelPrizeCar = Kit.Panel("panelPrizeCar", canvas, out Transform prize);
 			Kit.Label("Text", prize, "New car acquired");
-			Fields(menu, prize, "textPrizeCarName", "prizeCarAnchor");
-			Buttons(menu, prize, "buttonPrizeCarContinue", "Continue");
+			Kit.Put(menu, prize, "textPrizeCarName", "prizeCarAnchor", "buttonPrizeCarContinue:Continue");
 
 			Kit.Wire(menu, canvas);
 		}
@@ -77,7 +75,7 @@ namespace Example
 			EventUI card = Kit.UI("EventUI " + id, page, typeof(Image), typeof(CanvasGroup), typeof(EventUI)).GetComponent<EventUI>();
 			card.id = id;
 			card.transform.localPosition = new Vector3(x, 0, 0);
-			Fields(card, card.transform, "imagePoster", "imageTrophyGold", "imageTrophySilver", "imageTrophyBronze", "textTrophy");
+			Kit.Put(card, card.transform, "imagePoster", "imageTrophyGold", "imageTrophySilver", "imageTrophyBronze", "textTrophy");
 			card.buttonRace = CardButton("buttonRace", card.transform, -160);
 			Kit.Label("Text", card.buttonRace.transform, "Race");
 			card.buttonMissionRace = CardButton("buttonMissionRace", card.transform, -220);
@@ -90,26 +88,6 @@ namespace Example
 			GameObject go = Kit.UI(name, card, typeof(Image), typeof(MenuButton));
 			go.transform.localPosition = new Vector3(0, y, 0);
 			return go.GetComponent<MenuButton>();
-		}
-
-		/// <summary>A hidden panel set to the field of that name, with the Background its contents sit on.</summary>
-		static Transform Panel(Component script, string field, Transform parent)
-		{
-			GameObject panel = Kit.UI(field, parent);
-			panel.SetActive(false);
-			script.GetType().GetField(field).SetValue(script, panel);
-			return Kit.UI("Background", panel.transform).transform;
-		}
-
-		/// <summary>Sets the fields to new objects of their types, named after them, under the parent.</summary>
-		static void Fields(Component script, Transform parent, params string[] fields)
-		{
-			foreach (string name in fields)
-			{
-				var f = script.GetType().GetField(name);
-				GameObject go = f.FieldType == typeof(GameObject) ? Kit.UI(name, parent) : Kit.UI(name, parent, f.FieldType);
-				f.SetValue(script, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
-			}
 		}
 
 		/// <summary>Two buttons side by side under a panel's contents (arrow keys move between them).</summary>

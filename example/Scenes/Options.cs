@@ -26,22 +26,20 @@ namespace Example
 			menu.mainCanvas = canvas.GetComponent<Canvas>();
 
 			menu.panelMenu = Panel("panelMenu", canvas, "Options", out Transform main);
-			Buttons(menu, main, "buttonVideo", "Video", "buttonAudio", "Audio", "buttonLanguage", "Language",
-				"buttonControls", "Controls", "buttonBack", "Back");
+			Kit.Put(menu, main, "buttonVideo:Video", "buttonAudio:Audio", "buttonLanguage:Language", "buttonControls:Controls", "buttonBack:Back");
 
 			menu.panelVideo = Panel("panelVideo", canvas, "Video", out Transform video);
 			menu.buttonResolution = Choice("buttonResolution", video, "Resolution", out menu.textResolution);
 			menu.buttonQuality = Choice("buttonQuality", video, "Quality", out menu.textQuality);
-			Buttons(menu, video, "buttonVideoApply", "Apply", "buttonVideoCancel", "Cancel");
+			Kit.Put(menu, video, "buttonVideoApply:Apply", "buttonVideoCancel:Cancel");
 
 			menu.panelAudio = Panel("panelAudio", canvas, "Audio", out Transform audio);
 			menu.buttonMenuMusic = Choice("buttonMenuMusic", audio, "Menu Music", out menu.textMenuMusic);
 			menu.buttonRaceMusic = Choice("buttonRaceMusic", audio, "Race Music", out menu.textRaceMusic);
-			Buttons(menu, audio, "buttonAudioApply", "Apply", "buttonAudioCancel", "Cancel");
+			Kit.Put(menu, audio, "buttonAudioApply:Apply", "buttonAudioCancel:Cancel");
 
 			menu.panelLanguage = Panel("panelLanguage", canvas, "Language", out Transform language);
-			Buttons(menu, language, "buttonEnglish", "English", "buttonTurkish", "Turkish", "buttonPortuguese", "Portuguese",
-				"buttonLanguageCancel", "Cancel");
+			Kit.Put(menu, language, "buttonEnglish:English", "buttonTurkish:Turkish", "buttonPortuguese:Portuguese", "buttonLanguageCancel:Cancel");
 
 			foreach (Transform bg in new[] { main, video, audio, language }) Column(bg);
 			Side(menu.buttonVideoApply, menu.buttonVideoCancel);
@@ -58,8 +56,8 @@ namespace Example
 		/// <summary>A panel, its title and items on its Background.</summary>
 		static GameObject Panel(string name, Transform parent, string titleKey, out Transform bg)
 		{
-			GameObject panel = Kit.UI(name, parent);
-			bg = Kit.UI("Background", panel.transform).transform;
+			GameObject panel = Kit.Panel(name, parent, out bg);
+			panel.SetActive(true);
 			Kit.Label("Title", bg, titleKey).transform.localPosition = new Vector3(0, 300, 0);
 			return panel;
 		}
@@ -124,7 +122,7 @@ namespace Example
 			MenuLanguageController menu = Kit.Menu<MenuLanguageController>();
 			Transform canvas = menu.transform.parent;
 			Kit.Label("Title", canvas, "Select Language").transform.localPosition = new Vector3(0, 250, 0);
-			Buttons(menu, canvas, "buttonEnglish", "English", "buttonTurkish", "Turkish", "buttonPortuguese", "Portuguese", "buttonBack", "Back");
+			Kit.Put(menu, canvas, "buttonEnglish:English", "buttonTurkish:Turkish", "buttonPortuguese:Portuguese", "buttonBack:Back");
 			Kit.Wire(menu, canvas);
 			menu.imageLogo.transform.localPosition = new Vector3(0, 400, 0);
 			float y = 200;

@@ -62,13 +62,13 @@ namespace Example
 
 			// The HUD: lap, position, lap times, gauges, messages.
 			Transform hud = Kit.UI("HUD", canvas).transform;
-			RacePut(ui, hud, "lapGroup", "positionGroup", "lapTime", "gauges", "signChecker", "panelWrongWay", "newLap:New Lap", "finalLap:Final Lap",
+			Kit.Put(ui, hud, "lapGroup", "positionGroup", "lapTime", "gauges", "signChecker", "panelWrongWay", "newLap:New Lap", "finalLap:Final Lap",
 				"txtFinish:Finish", "bestLap", "goalLap", "textLapTime", "textCompleteEvent:Complete Event", "playerNamePanel");
 			Kit.Label("Lap", ui.lapGroup.transform, "Lap");
-			RacePut(ui, ui.lapGroup.transform, "txtPlayerLap", "txtEndLap");
+			Kit.Put(ui, ui.lapGroup.transform, "txtPlayerLap", "txtEndLap");
 			Kit.Label("Position", ui.positionGroup.transform, "Position");
-			RacePut(ui, ui.positionGroup.transform, "txtPosition");
-			RacePut(ui, ui.lapTime.transform, "textTime");
+			Kit.Put(ui, ui.positionGroup.transform, "txtPosition");
+			Kit.Put(ui, ui.lapTime.transform, "textTime");
 			ui.lapTimesUI = new LapTimeUI[6];
 			for (int i = 0; i < 6; i++)
 			{
@@ -78,48 +78,48 @@ namespace Example
 				row.star = Kit.Label("star", row.transform, "Best Lap").gameObject;
 				ui.lapTimesUI[i] = row;
 			}
-			RacePut(ui, ui.gauges.transform, "rpmNeedle", "speedNeedle");
+			Kit.Put(ui, ui.gauges.transform, "rpmNeedle", "speedNeedle");
 			ui.rpmNeedleSpeed = ui.speedNeedleSpeed = 5f;
 			Kit.Label("Wrong Way", ui.panelWrongWay.transform, "Wrong Way");
 			ui.panelWrongWay.AddComponent<CanvasGroup>().alpha = 0;
 			ui.playerNamePanel.AddComponent<CanvasGroup>();
 			Kit.Label("Best Lap", ui.bestLap.transform, "Best Lap");
-			RacePut(ui, ui.bestLap.transform, "textBestTime");
+			Kit.Put(ui, ui.bestLap.transform, "textBestTime");
 			Kit.Label("Goal Time", ui.goalLap.transform, "Goal Time");
-			RacePut(ui, ui.goalLap.transform, "textGoalTime");
+			Kit.Put(ui, ui.goalLap.transform, "textGoalTime");
 
-			RacePut(ui, canvas, "panelCounter", "panelOnlineCounter", "panelOnlineMessage", "panelOnlineFail", "panelBackgroundOverlay",
+			Kit.Put(ui, canvas, "panelCounter", "panelOnlineCounter", "panelOnlineMessage", "panelOnlineFail", "panelBackgroundOverlay",
 				"panelPause", "panelPrize", "panelResults", "panelChampionshipResults", "panelTimeTrialResultSuccess",
 				"panelTimeTrialResultFail", "panelTimeTrialUploadScore", "panelTimeTrialNoNetwork", "panelTimeTrialResults");
-			RacePut(ui, ui.panelCounter.transform, "txtCounter");
+			Kit.Put(ui, ui.panelCounter.transform, "txtCounter");
 			Kit.Label("Race Starts In", ui.panelOnlineCounter.transform, "Race Starts In");
-			RacePut(ui, ui.panelOnlineCounter.transform, "txtOnlineCounter");
-			RacePut(ui, ui.panelOnlineMessage.transform, "textOnlineMessage");
-			RacePut(ui, ui.panelOnlineFail.transform, "buttonOnlineFailContinue:Continue");
+			Kit.Put(ui, ui.panelOnlineCounter.transform, "txtOnlineCounter");
+			Kit.Put(ui, ui.panelOnlineMessage.transform, "textOnlineMessage");
+			Kit.Put(ui, ui.panelOnlineFail.transform, "buttonOnlineFailContinue:Continue");
 
 			Kit.Label("Pause", ui.panelPause.transform, "Pause");
-			RacePut(ui, ui.panelPause.transform, "buttonPauseContinue:Continue", "buttonPauseRestart:Restart", "buttonPauseOptions:Options", "buttonPauseExit");
+			Kit.Put(ui, ui.panelPause.transform, "buttonPauseContinue:Continue", "buttonPauseRestart:Restart", "buttonPauseOptions:Options", "buttonPauseExit");
 			Kit.UI<TextMeshProUGUI>("Text", ui.buttonPauseExit.transform);   // its label is set by the script (race or time trial)
 
 			// The prize: a cup for the first three places, the place's name for the others, the coins won.
 			ui.panelPrize.AddComponent<CanvasGroup>();
-			RacePut(ui, ui.panelPrize.transform, "panelPrize1", "panelPrize2", "panelPrize3", "panelPrizeOther", "panelFireworks", "textEndRace",
+			Kit.Put(ui, ui.panelPrize.transform, "panelPrize1", "panelPrize2", "panelPrize3", "panelPrizeOther", "panelFireworks", "textEndRace",
 				"textPrizeLabel:Prize", "textPrize", "textPrizePosition", "buttonContinuePrize:Continue");
 			for (int i = 1; i <= 3; i++)
 			{
 				Transform place = ((GameObject)RaceField(ui, "panelPrize" + i)).transform;
 				Kit.Label("Place", place, new[] { "First Place", "Second Place", "Third Place" }[i - 1]);
-				RacePut(ui, place, "imagePrize" + i, "imagePrize" + i + "Bar");
+				Kit.Put(ui, place, "imagePrize" + i, "imagePrize" + i + "Bar");
 				((GameObject)RaceField(ui, "imagePrize" + i + "Bar")).AddComponent<CanvasGroup>();
 			}
 
 			ui.panelResults.AddComponent<CanvasGroup>();
-			RacePut(ui, ui.panelResults.transform, "textResults", "textTimeResults", "panelRacers", "buttonContinueResults:Continue");
+			Kit.Put(ui, ui.panelResults.transform, "textResults", "textTimeResults", "panelRacers", "buttonContinueResults:Continue");
 			ui.panelRacers.AddComponent<GridLayoutGroup>();
 			ui.racerLinePrefab = RaceLine(typeof(RacerLineUI), "racerLinePrefab", prefabs);
 			ui.panelChampionshipResults.AddComponent<CanvasGroup>();
 			Kit.Label("Results", ui.panelChampionshipResults.transform, "Results");
-			RacePut(ui, ui.panelChampionshipResults.transform, "panelChampionshipRacers", "buttonContinueChampionshipResults:Continue");
+			Kit.Put(ui, ui.panelChampionshipResults.transform, "panelChampionshipRacers", "buttonContinueChampionshipResults:Continue");
 			ui.panelChampionshipRacers.AddComponent<GridLayoutGroup>();
 			ui.racerLineChampionshipPrefab = RaceLine(typeof(RacerLineChampionshipUI), "racerLineChampionshipPrefab", prefabs);
 
@@ -130,14 +130,14 @@ namespace Example
 
 			// Time trials: the result panels and the leaderboard.
 			Kit.Label("Time Trial Complete", ui.panelTimeTrialResultSuccess.transform, "Time Trial Complete");
-			RacePut(ui, ui.panelTimeTrialResultSuccess.transform, "textTimeTrialResultSuccessTime", "textTimeTrialResultPrize", "buttonTimeTrialResultSuccessContinue:Continue");
+			Kit.Put(ui, ui.panelTimeTrialResultSuccess.transform, "textTimeTrialResultSuccessTime", "textTimeTrialResultPrize", "buttonTimeTrialResultSuccessContinue:Continue");
 			Kit.Label("Time Trial Failed", ui.panelTimeTrialResultFail.transform, "Time Trial Failed");
-			RacePut(ui, ui.panelTimeTrialResultFail.transform, "textTimeTrialResultFailTime", "buttonTimeTrialResultFailContinue:Continue", "buttonTimeTrialResultFailTryAgain:Try Again");
+			Kit.Put(ui, ui.panelTimeTrialResultFail.transform, "textTimeTrialResultFailTime", "buttonTimeTrialResultFailContinue:Continue", "buttonTimeTrialResultFailTryAgain:Try Again");
 			Kit.Label("Uploading Score", ui.panelTimeTrialUploadScore.transform, "Uploading Score");
-			RacePut(ui, ui.panelTimeTrialUploadScore.transform, "buttonTimeTrialUploadScoreSkip:Skip");
+			Kit.Put(ui, ui.panelTimeTrialUploadScore.transform, "buttonTimeTrialUploadScoreSkip:Skip");
 			Kit.Label("No Network", ui.panelTimeTrialNoNetwork.transform, "No Network");
-			RacePut(ui, ui.panelTimeTrialNoNetwork.transform, "buttonTimeTrialNoNetworkContinue:Continue", "buttonTimeTrialNoNetworkTryAgain:Try Again");
-			RacePut(ui, ui.panelTimeTrialResults.transform, "textTimeChallengeLabel", "scrollRectResults", "buttonTimeTrialResultsContinue:Continue");
+			Kit.Put(ui, ui.panelTimeTrialNoNetwork.transform, "buttonTimeTrialNoNetworkContinue:Continue", "buttonTimeTrialNoNetworkTryAgain:Try Again");
+			Kit.Put(ui, ui.panelTimeTrialResults.transform, "textTimeChallengeLabel", "scrollRectResults", "buttonTimeTrialResultsContinue:Continue");
 			ui.scrollRectResults.viewport = Kit.UI<RectTransform>("Viewport", ui.scrollRectResults.transform);
 			ui.scrollRectResults.content = Kit.UI<RectTransform>("Content", ui.scrollRectResults.viewport);
 
@@ -159,32 +159,5 @@ namespace Example
 		}
 
 		static object RaceField(Component script, string name) => script.GetType().GetField(name).GetValue(script);
-
-		/// <summary>
-		/// Makes the named fields of the script under the parent, each of its field's type: a button or a text with
-		/// the language key after the colon as its label, a plain object, or an object holding that component.
-		/// </summary>
-		static void RacePut(Component script, Transform parent, params string[] specs)
-		{
-			foreach (string spec in specs)
-			{
-				string[] parts = spec.Split(':');
-				string name = parts[0], key = parts.Length > 1 ? parts[1] : null;
-				var field = script.GetType().GetField(name);
-				Type type = field.FieldType;
-				object made;
-				if (type == typeof(Button)) made = Kit.Button(name, parent, key);
-				else if (type == typeof(TextMeshProUGUI) && key != null) made = Kit.Label(name, parent, key);
-				else if (type == typeof(GameObject))
-				{
-					GameObject go = Kit.UI(name, parent);
-					if (key != null) Kit.Label("Text", go.transform, key);
-					made = go;
-				}
-				else if (typeof(Transform).IsAssignableFrom(type)) made = Kit.UI(name, parent).transform;
-				else made = Kit.UI(name, parent, type).GetComponent(type);
-				field.SetValue(script, made);
-			}
-		}
 	}
 }

@@ -36,28 +36,14 @@ namespace Example
 			for (int i = 0; i < trials.Count; i++)
 				TimeTrialCard(trials[i].id, menu.panelsClass[i / TimeTrialsPerPage].transform, i % TimeTrialsPerPage);
 
-			menu.panelRaceDetail = Panel("panelRaceDetail", canvas, out Transform detail);
-			menu.textTimeTrialName = Kit.UI<TextMeshProUGUI>("textTimeTrialName", detail);
-			menu.textTimeTrialDetail = Kit.UI<TextMeshProUGUI>("textTimeTrialDetail", detail);
-			menu.textPreviousRecord = Kit.UI<TextMeshProUGUI>("textPreviousRecord", detail);
-			Buttons(menu, detail, "buttonRace", "Race", "buttonCancelDetail", "Cancel");
+			menu.panelRaceDetail = Kit.Panel("panelRaceDetail", canvas, out Transform detail);
+			Kit.Put(menu, detail, "textTimeTrialName", "textTimeTrialDetail", "textPreviousRecord", "buttonRace:Race", "buttonCancelDetail:Cancel");
 
-			menu.panelPrizeCar = Panel("panelPrizeCar", canvas, out Transform prize);
+			menu.panelPrizeCar = Kit.Panel("panelPrizeCar", canvas, out Transform prize);
 			Kit.Label("textNewCar", prize, "New car acquired");
-			menu.textPrizeCarName = Kit.UI<TextMeshProUGUI>("textPrizeCarName", prize);
-			menu.prizeCarAnchor = Kit.UI("prizeCarAnchor", prize);
-			Buttons(menu, prize, "buttonPrizeCarContinue", "Continue");
+			Kit.Put(menu, prize, "textPrizeCarName", "prizeCarAnchor", "buttonPrizeCarContinue:Continue");
 
 			Kit.Wire(menu, canvas);
-		}
-
-		/// <summary>A hidden panel with the Background the scripts scale in and out.</summary>
-		static GameObject Panel(string name, Transform parent, out Transform background)
-		{
-			GameObject panel = Kit.UI(name, parent);
-			background = Kit.UI("Background", panel.transform).transform;
-			panel.SetActive(false);
-			return panel;
 		}
 
 		/// <summary>A time trial card, in a row across its page (arrows move between cards): poster, trophies, ranking and
