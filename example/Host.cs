@@ -15,12 +15,12 @@ namespace Example
 	{
 		public bool Finished => Engine.QuitRequested;
 
-		/// <summary>Registers the scenes, builds the persistent objects and loads the first scene, Company.</summary>
+		/// <summary>Builds the persistent objects, registers the scenes and loads the first scene, Company.</summary>
 		public void Start()
 		{
 			Engine.Reset();
-			Scenes.RegisterAll();
 			Engine.Build(Persistent.Build);
+			Scenes.RegisterAll();
 			SceneManager.LoadScene("Company");
 			Engine.Step();
 		}

@@ -2,7 +2,6 @@
 // race (lap length, laps), cameras and minimap, race music and ambience, the network RPC object, GameController and
 // the in-race interface (HUD, countdown, pause, prize, results, time-trial and online panels).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -15,13 +14,9 @@ namespace Example
 	{
 		static void RegisterRaces()
 		{
-			// Scenes are registered before the persistent objects exist, so the race list is read from the file itself.
-			string json = System.IO.File.ReadAllText(Persistent.Resource("Configuration.json"));
-			foreach (string scene in JsonUtility.FromJson<RaceList>(json).racesConfiguration.Select(r => r.sceneName).Distinct())
+			foreach (string scene in ConfigurationController.instance.racesConfiguration.Select(r => r.sceneName).Distinct())
 				Engine.RegisterScene(scene, () => RaceScene(scene));
 		}
-
-		[Serializable] class RaceList { public List<ConfigurationController.RaceConfiguration> racesConfiguration = new List<ConfigurationController.RaceConfiguration>(); }
 
 		static void RaceScene(string scene)
 		{
