@@ -15,14 +15,15 @@ namespace Example
 	{
 		public bool Finished => Engine.QuitRequested;
 
-		/// <summary>Builds the persistent objects, registers the scenes and loads the first scene, Company.</summary>
+		/// <summary>Loads the first scene, Company, with the persistent objects in it (so they start after its Awake has
+		/// applied the saved language), then registers the other scenes.</summary>
 		public void Start()
 		{
 			Engine.Reset();
-			Engine.Build(Persistent.Build);
-			Scenes.RegisterAll();
+			Engine.RegisterScene("Company", () => { Persistent.Build(); Scenes.Company(); });
 			SceneManager.LoadScene("Company");
 			Engine.Step();
+			Scenes.RegisterAll();
 		}
 
 		public void Execute(string line)
@@ -148,7 +149,7 @@ namespace Example
 			}
 		}
 
-		/// <summary>The text a player sees there: none when it or a canvas group above it is faded out.</summary>
+		/// <summary>The text (or a slider's value) a player sees there: none when it or a canvas group above it is faded out.</summary>
 		static string TextOf(GameObject go)
 		{
 			if (go.GetComponent<Graphic>() is Graphic g && g.color.a <= 0) return null;
@@ -156,7 +157,7 @@ namespace Example
 				if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0) return null;
 			foreach (IDisplayedText t in go.GetComponents<IDisplayedText>())
 				if (!(t is Behaviour b) || b.enabled) return t.displayedText;
-			return null;
+			return go.GetComponent<Slider>() is Slider s && s.enabled ? s.value.ToString("0.##", CultureInfo.InvariantCulture) : null;
 		}
 
 		static void Inspect(GameObject go)
@@ -167,7 +168,16 @@ namespace Example
 				.Append(" position ").Append(t.position).Append(" rotation ").Append(t.eulerAngles).Append(" scale ").Append(t.localScale);
 			Engine.Print(sb.ToString());
 			foreach (Component c in go.GetComponents<Component>())
-				Engine.Print("  " + c.GetType().Name + (c is Behaviour b ? (b.enabled ? " enabled" : " disabled") : ""));
+				Engine.Print("  " + c.GetType().Name + (c is Behaviour b ? (b.enabled ? " enabled" : " disabled") : "") + Looks(c));
 		}
+
+		/// <summary>What a picture shows: an image's or sprite renderer's sprite and colour, a renderer's material colour.</summary>
+		static string Looks(Component c) => c switch
+		{
+			Image i => " sprite " + (i.sprite ? i.sprite.name : "none") + " color " + i.color,
+			SpriteRenderer s => " sprite " + (s.sprite ? s.sprite.name : "none") + " color " + s.color,
+			Renderer r => " material color " + r.sharedMaterial.color,
+			_ => ""
+		};
 	}
 }

@@ -33,7 +33,7 @@ namespace Example
 			Kit.Put(menu, canvas, "buttonContinue:Continue");
 		}
 
-		static void Company() => Kit.Wire(Kit.Menu<CompanyMenuController>());
+		public static void Company() => Kit.Wire(Kit.Menu<CompanyMenuController>());
 
 		static void Intro() => Kit.Wire(Kit.Menu<IntroMenuController>());
 
@@ -41,6 +41,8 @@ namespace Example
 		{
 			Menu1Controller menu = Kit.Menu<Menu1Controller>();
 			Kit.Put(menu, menu.transform.parent, "buttonSinglePlayer:Single Player", "buttonMultiplayer:Multiplayer");
+			menu.buttonSinglePlayer.transform.position = new Vector3(-150, 0, 0);
+			menu.buttonMultiplayer.transform.position = new Vector3(150, 0, 0);
 			Kit.Wire(menu, menu.transform.parent);
 		}
 
@@ -49,7 +51,10 @@ namespace Example
 			Menu2Controller menu = Kit.Menu<Menu2Controller>();
 			Transform canvas = menu.transform.parent;
 			menu.mainCanvas = canvas.GetComponent<Canvas>();
-			Kit.Put(menu, canvas, "buttonContinue:Continue", "buttonNewGame:New Game", "buttonQuickRace:Quick Race", "buttonOptions:Options", "buttonCredits:Credits", "buttonExitGame:Exit Game", "buttonReleaseNotes:Release Notes");
+			string[] column = { "buttonContinue:Continue", "buttonNewGame:New Game", "buttonQuickRace:Quick Race", "buttonOptions:Options", "buttonCredits:Credits", "buttonExitGame:Exit Game", "buttonReleaseNotes:Release Notes" };
+			Kit.Put(menu, canvas, column);
+			// A column in the order the menu slides them in (each slides back to its own position).
+			for (int i = 0; i < column.Length; i++) canvas.Find(column[i].Split(':')[0]).position = new Vector3(0, 150 - 50 * i, 0);
 			Kit.Wire(menu, canvas);
 		}
 

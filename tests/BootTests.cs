@@ -65,10 +65,14 @@ namespace Tests
 			Assert.Equal(Constants.VERSION, play.Text("textVersion"));
 			Assert.Null(play.Text("buttonContinue/Text"));
 			Assert.Equal("buttonNewGame", Selected);
+			play.Run("press DownArrow");
+			Assert.Equal("buttonQuickRace", Selected);
 
 			play = AtMainMenu(saved: true);
 			Assert.Equal("Continue", play.Text("buttonContinue/Text"));
 			Assert.Equal("buttonContinue", Selected);
+			play.Run("press DownArrow", "press Return", "wait 0.5");
+			Assert.Equal("Start a new game? Your current progress will be lost.", play.Text("textMessage"));
 		}
 
 		[Fact]
@@ -140,14 +144,16 @@ namespace Tests
 			Assert.Equal("", play.Text("textSoon") ?? "");
 			play.Run("click buttonSinglePlayer", "wait 0.6");
 			Assert.Equal(new[] { "MainMenu" }, Scenes(play));
-			Assert.Equal(0f, single.position.x, 3);
+			Assert.Equal(-150f, single.position.x, 3);
 			Assert.Equal(0f, logo.position.y, 3);
 			string soon = play.Text("textSoon");
 			Assert.True(soon.Length > 0 && soon.Length < "Coming soon!".Length, soon);
 			play.Run("wait 0.3");
 			Assert.Equal("Coming soon!", play.Text("textSoon"));
 
-			Assert.Contains("sound: menu_selection", play.Run("click buttonSinglePlayer", "wait 0.5"));
+			play.Run("press RightArrow");
+			Assert.Equal("buttonMultiplayer", Selected);
+			Assert.Contains("sound: menu_selection", play.Run("press LeftArrow", "press Return", "wait 0.5"));
 			Assert.Equal(new[] { "MainMenu" }, Scenes(play));
 			Assert.True(single.position.x < -100 && logo.position.y > 100);
 			play.Run("wait 0.3");

@@ -136,6 +136,8 @@ namespace Tests
 
 			var restarted = new Play(play.PrefsPath);
 			Assert.Equal("tr", PlayerData.GetLanguage());
+			restarted.Run("wait 0.1");
+			Assert.Equal("Yükleniyor", Preload.instance.textLoading.text);
 			restarted.Run("load MainMenu2", "wait 1");
 			Assert.Equal("Yeni Oyun", restarted.Text("Canvas/buttonNewGame/Text"));
 		}

@@ -94,6 +94,7 @@ namespace Tests
 			var mine = UI.panelRacers.GetComponentsInChildren<RacerLineUI>().Single(l => l.pilotId == 0);
 			Assert.Equal(("1", "Ana", Utils.FloatToTimeStr(Player.GetTotalTime())), (mine.textPosition.text, mine.textName.text, mine.textTime.text));
 			Assert.Contains("scene: MenuEvent", play.Run("click buttonContinueResults", "wait 3", "show"));
+			Assert.Equal(("Ana", Utils.GetCurrency(coins + 6000)), (play.Text("playerName"), play.Text("playerCoins")));
 		}
 
 		[Fact]

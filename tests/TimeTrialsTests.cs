@@ -190,6 +190,7 @@ namespace Tests
 		public void LapWithinGoalWinsUploadsAndListsTheLeaderboard()
 		{
 			var play = new Play().ToMainMenu();
+			Play.Profile.playerName = "Ana";
 			var rival = Entry("TimeTrial1", 50_000, car: 52, helmet: 3);
 			SteamAPI.AddRemoteEntry("TimeTrial1", "Rival", 50_000, File(rival));
 			SteamAPI.AddRemoteEntry("TimeTrial1", "Slow", 80_000, File(Entry("TimeTrial1", 80_000, car: 12)));
@@ -226,6 +227,7 @@ namespace Tests
 			play.Run("click buttonTimeTrialResultsContinue", "wait 1");
 			Assert.Equal("Global ranking: Second", play.Text("TimeTrialUI 1/textGlobalRanking"));
 			Assert.True(Card(1).imageTrophyGold.enabled);
+			Assert.Equal(("Ana", Utils.GetCurrency(Play.Profile.coins)), (play.Text("playerName"), play.Text("playerCoins")));
 		}
 
 		[Fact]

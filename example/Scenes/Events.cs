@@ -67,6 +67,7 @@ namespace Example
 			Kit.Put(menu, prize, "textPrizeCarName", "prizeCarAnchor", "buttonPrizeCarContinue:Continue");
 
 			Kit.Wire(menu, canvas);
+			MiniAvatarPanel();
 		}
 
 		/// <summary>A card for the event: poster, trophies, its race button and the mission button with the mission name.</summary>

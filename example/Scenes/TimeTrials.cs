@@ -1,5 +1,5 @@
 // The host's scene builders for MenuTimeTrials: pages of time trial cards (`TimeTrialUI ID`) under panelContent with
-// their page bullets and arrows, the race detail panel and the prize car panel.
+// their page bullets and arrows, the race detail panel, the prize car panel and the player panel.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,6 +44,7 @@ namespace Example
 			Kit.Put(menu, prize, "textPrizeCarName", "prizeCarAnchor", "buttonPrizeCarContinue:Continue");
 
 			Kit.Wire(menu, canvas);
+			MiniAvatarPanel();
 		}
 
 		/// <summary>A time trial card, in a row across its page (arrows move between cards): poster, trophies, ranking and
