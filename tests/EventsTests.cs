@@ -106,6 +106,13 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AChampionshipOnlyStartedOpensNoNextOne()
+		{
+			Enter(p => { Place(p, 1, 11, 12, 13, 14); Place(p, 0, 20); });
+			Assert.False(Card(21).buttonRace.interactable);
+		}
+
+		[Fact]
 		public void SingleEventShowsDetailsAndRaceGoesThroughLoadingScreen()
 		{
 			var play = Enter();

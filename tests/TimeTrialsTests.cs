@@ -207,7 +207,7 @@ namespace Tests
 			string completed = play.Run("click buttonPauseExit", "wait 0.5");
 			Assert.Contains("steam: stat TIME_TRIAL_EVENTS_WON = 1", completed);
 			Assert.Contains("steam: progress CG_ACH_10 1/8", completed);
-			Assert.NotNull(play.Text("textTimeTrialResultSuccessTime"));
+			string time = play.Text("textTimeTrialResultSuccessTime");
 			Assert.Equal("Prize acquired: 5,000 coins", play.Text("textTimeTrialResultPrize"));
 			Assert.Equal(coins + 5000, Play.Profile.coins);
 			int score = Play.Profile.GetTimeTrialById(1).bestTime;
@@ -216,7 +216,7 @@ namespace Tests
 			play.Run("click buttonTimeTrialResultSuccessContinue", "wait 1");
 			Assert.Equal("Time Challenge - Tuscan Hills", play.Text("textTimeChallengeLabel"));
 			Assert.Equal("Player One", play.Text("Racer Line 2 - Player One/textName"));
-			Assert.Equal(Utils.FloatToTimeStr(score / 1000f), play.Text("Racer Line 2 - Player One/textTime"));
+			Assert.Equal(time, play.Text("Racer Line 2 - Player One/textTime"));
 			Assert.Equal("0:50.000", play.Text("Racer Line 1 - Rival/textTime"));
 			Assert.Equal("Desert Raid Truck", play.Text("Racer Line 1 - Rival/textCar"));
 			var rivalLine = GameObject.Find("Racer Line 1 - Rival").GetComponent<RacerLineUI>();
@@ -228,6 +228,20 @@ namespace Tests
 			Assert.Equal("Global ranking: Second", play.Text("TimeTrialUI 1/textGlobalRanking"));
 			Assert.True(Card(1).imageTrophyGold.enabled);
 			Assert.Equal(("Ana", Utils.GetCurrency(Play.Profile.coins)), (play.Text("playerName"), play.Text("playerCoins")));
+			play.Run("click TimeTrialUI 1/buttonRace", "wait 1");
+			Assert.Equal("Best Time :" + time, play.Text("textPreviousRecord"));
+		}
+
+		[Fact]
+		public void AClaimedPrizeIsNotPaidAgain()
+		{
+			var play = new Play().ToMainMenu();
+			Play.Profile.UpdateTimeTrialScore(1, 50_000, -1, isPrizeClaimed: true);
+			int coins = Play.Profile.coins;
+			ToTimeTrial(play, 1).Run("hold UpArrow 62", "press Escape", "wait 0.5", "click buttonPauseExit", "wait 0.5");
+			Assert.NotNull(play.Text("textTimeTrialResultSuccessTime"));
+			Assert.Null(play.Text("textTimeTrialResultPrize"));
+			Assert.Equal(coins, Play.Profile.coins);
 		}
 
 		[Fact]

@@ -279,7 +279,7 @@ public class InterfaceController : MenuController
 					{
 						ShowTimeTrialResultSuccess(true);
 
-						int prizeCoins = GameController.instance.GetPrize(0);
+						int prizeCoins = playerData.GetTimeTrialById(playerData.lastTimeTrialId)?.isPrizeClaimed == true ? 0 : GameController.instance.GetPrize(0);
 
 						playerData.UpdateTimeTrialScore(playerData.lastTimeTrialId, lapTimeInt, -1, isPrizeClaimed: true);
 						playerData.coins += prizeCoins;

@@ -255,7 +255,7 @@ public class PlayerData
         {
             PlayerData.EventProfile eventProfile = GetEventById(id);
 
-            if (eventProfile == null || eventProfile.bestPosition > 3)
+            if (eventProfile == null || eventProfile.bestPosition < 1 || eventProfile.bestPosition > 3)
             {
                 return false;
             }

@@ -69,7 +69,8 @@ public static class Utils
     }
 
     /// <summary>
-    /// A time in seconds as minutes, seconds and milliseconds, e.g. 65.25 gives "1:05.250".
+    /// A time in seconds as minutes, seconds and milliseconds, e.g. 65.25 gives "1:05.250"; cut to
+    /// the millisecond, as the game stores lap times.
     /// </summary>
     public static string FloatToTimeStr(float time)
     {
@@ -78,7 +79,13 @@ public static class Utils
             time = 0;
         }
 
-        int totalMilliseconds = Mathf.RoundToInt(time * 1000f);
+        int totalMilliseconds = (int)(time * 1000f);
+        // Whole milliseconds read back as seconds (score / 1000f) can land a hair under them.
+        if ((totalMilliseconds + 1) / 1000f <= time)
+        {
+            totalMilliseconds++;
+        }
+
         int minutes = totalMilliseconds / 60000;
         int seconds = (totalMilliseconds / 1000) % 60;
         int milliseconds = totalMilliseconds % 1000;
