@@ -51,11 +51,17 @@ namespace Example
 			Menu2Controller menu = Kit.Menu<Menu2Controller>();
 			Transform canvas = menu.transform.parent;
 			menu.mainCanvas = canvas.GetComponent<Canvas>();
-			string[] column = { "buttonContinue:Continue", "buttonNewGame:New Game", "buttonQuickRace:Quick Race", "buttonOptions:Options", "buttonCredits:Credits", "buttonExitGame:Exit Game", "buttonReleaseNotes:Release Notes" };
-			Kit.Put(menu, canvas, column);
-			// A column in the order the menu slides them in (each slides back to its own position).
-			for (int i = 0; i < column.Length; i++) canvas.Find(column[i].Split(':')[0]).position = new Vector3(0, 150 - 50 * i, 0);
+			// In the order the menu slides them in (each slides back to its own position).
+			Column(menu, canvas, 150, "buttonContinue:Continue", "buttonNewGame:New Game", "buttonQuickRace:Quick Race", "buttonOptions:Options", "buttonCredits:Credits", "buttonExitGame:Exit Game", "buttonReleaseNotes:Release Notes");
 			Kit.Wire(menu, canvas);
+		}
+
+		/// <summary>The menu's buttons (Kit.Put specs) one under another from top down, 50 apart: arrow keys step through
+		/// them in that order.</summary>
+		static void Column(Component menu, Transform canvas, float top, params string[] specs)
+		{
+			Kit.Put(menu, canvas, specs);
+			for (int i = 0; i < specs.Length; i++) canvas.Find(specs[i].Split(':')[0]).position = new Vector3(0, top - 50 * i, 0);
 		}
 
 		/// <summary>A menu scene: its builder, then the menu music that every menu holds.</summary>

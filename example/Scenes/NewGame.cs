@@ -73,9 +73,7 @@ namespace Example
 			Transform canvas = menu.transform.parent;
 			menu.mainCanvas = canvas.GetComponent<Canvas>();
 			menu.mainCamera = OrthoCamera();
-			Kit.Put(menu, canvas, "buttonGarage:Garage", "buttonEvents:Events", "buttonTimeTrials:Time Trials", "buttonOnline:Online", "buttonOptions:Options");
-			string[] order = { "buttonGarage", "buttonEvents", "buttonTimeTrials", "buttonOnline", "buttonOptions" };
-			for (int i = 0; i < order.Length; i++) canvas.Find(order[i]).position = new Vector3(0, 100 - 50 * i, 0);
+			Column(menu, canvas, 100, "buttonGarage:Garage", "buttonEvents:Events", "buttonTimeTrials:Time Trials", "buttonOnline:Online", "buttonOptions:Options");
 			menu.imageLobby = At(Kit.UI<Image>("imageLobby", canvas), 0, 300);
 			Kit.Label("Title", menu.imageLobby.transform, "Lobby");
 			menu.announcerAudioSource = Kit.UI<AudioSource>("announcerAudioSource", canvas);
