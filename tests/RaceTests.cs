@@ -257,6 +257,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void InAChampionshipRaceCarsStillRacingAtThePlayersFinishArePlacedBehindLaterFinishers()
+		{
+			var play = new Play().ToMainMenu();
+			var race = Config.GetRaceConfigurationById(1);
+			(race.laps, race.length) = (1, 300);
+			PlayerData p = Play.Profile;
+			p.ResetChampionship();
+			p.currentChampionship.id = 1;
+			p.raceType = PlayerData.RaceType.CHAMPIONSHIP;
+			p.lastPlayedEventId = 5;
+			try
+			{
+				play.Run("load RaceTuscany", "wait 3");
+				while (!Cars.Any(c => !c.IsPlayer && c.GetEndRace())) play.Run("wait 0.1");
+				play.Run(Q);
+				while (Cars.Count(c => c.GetEndRace()) < 3) play.Run("wait 0.02");
+				Assert.Equal(new[] { 1, 2, 3 }, Cars.Where(c => c.GetEndRace()).OrderBy(c => c.GetTotalTime()).Select(c => Game.GetRaceResult(c).position));
+				Assert.Equal(2, Game.GetRaceResult(Player).position);
+			}
+			finally { (race.laps, race.length) = (3, 2200); }
+		}
+
+		[Fact]
 		public void RightAltRightShiftQEndsThePlayersRaceAtOnce()
 		{
 			var play = Race(PlayerData.RaceType.NORMAL, 1, "RaceTuscany");

@@ -569,11 +569,13 @@ public class GameController : MonoBehaviour
 
         List<KeyValuePair<int, RaceResult>> raceResultList = raceResults.ToList();
 
-        // Positions follow ascending time over every entry in raceResults. An entry whose time has
-        // not been set keeps its default value and can sort ahead of cars that have finished.
+        // Positions put the cars that have finished first, by ascending time, then the others. In a
+        // championship the others hold their running time once the player has finished.
         raceResultList.Sort(delegate (KeyValuePair<int, RaceResult> firstPair,
             KeyValuePair<int, RaceResult> nextPair)
         {
+            if (firstPair.Value.endedRace != nextPair.Value.endedRace)
+                return nextPair.Value.endedRace.CompareTo(firstPair.Value.endedRace);
             return firstPair.Value.time.CompareTo(nextPair.Value.time);
         }
         );

@@ -121,13 +121,13 @@ public class GarageMenuController : MenuController
         carsUI = panelContent.GetComponentsInChildren<CarUI>();
 
         // Stacks the category panels vertically by index. With a height of 848, child 2 gets a top
-        // of -1696 and a bottom of -3392.
+        // of -1696 and a bottom of -2544.
         for (int i = 0; i < panelContent.transform.childCount; i++)
         {
             Transform child = panelContent.transform.GetChild(i);
             RectTransform childRect = child.GetComponent<RectTransform>();
             childRect.offsetMax = new Vector2(panelContent.offsetMax.x, i * -scrollCategory);
-            childRect.offsetMin = new Vector2(panelContent.offsetMax.x, (2 * i) * -scrollCategory);
+            childRect.offsetMin = new Vector2(panelContent.offsetMax.x, (i + 1) * -scrollCategory);
         }
 
 

@@ -383,6 +383,7 @@ public class InterfaceController : MenuController
 		TextMeshProUGUI textMeshPro = carNameObject.GetComponent<TextMeshProUGUI>();
 		textMeshPro.text = playerName;
 		color.a = textMeshPro.color.a;
+		textMeshPro.color = color;
 
 		FollowTarget followTarget = carNameObject.GetComponent<FollowTarget>();
 		followTarget.target = playerCar.transform;
@@ -983,7 +984,7 @@ public class InterfaceController : MenuController
 	{
 		float t = value / maxValue;
 		float a = Mathf.Lerp(minAngle, maxAngle, t);
-		Vector3 v = new Vector3(0f, 0f, Mathf.LerpAngle(needle.eulerAngles.z, a, Time.deltaTime * rpmNeedleSpeed));
+		Vector3 v = new Vector3(0f, 0f, Mathf.LerpAngle(needle.eulerAngles.z, a, Time.deltaTime * (needle == speedNeedle ? speedNeedleSpeed : rpmNeedleSpeed)));
 		needle.eulerAngles = v;
 	}
 

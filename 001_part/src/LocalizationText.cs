@@ -29,11 +29,11 @@ public class LocalizationText : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fetches the component again so LoadText also works if called before Awake has run.
+	/// Runs Awake's setup again so LoadText also works if called before Awake has run.
 	/// </summary>
 	public void LoadText()
 	{
-		text = GetComponent<TextMeshProUGUI>();
+		Awake();
 		text.text = LanguageManager.Instance.GetTextValue(key);
 	}
 	

@@ -37,8 +37,8 @@ public class MenuButton : Button, IPointerEnterHandler
         {
             buttonInactiveColor = colors.normalColor;
             buttonHighlightedColor = colors.highlightedColor;
-            textInactiveColor = textButton.color;
-            textHighlightedColor = textButton.color;
+            if (textButton)
+                textInactiveColor = textHighlightedColor = textButton.color;
         }
         if (transition == Transition.ColorTint)
             textHighlightedColor = ConvertColor(251, 221, 195, 255);    // Text instead of black has Golden color

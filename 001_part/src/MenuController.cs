@@ -66,8 +66,8 @@ public abstract class MenuController : MonoBehaviour {
             // Continue calls onContinueMessage without a null check, so every path that opens the
             // panel must assign it first.
             buttonMessageContinue.onClick.AddListener(delegate {
-                onContinueMessage();
                 ShowPanelMessage(false);
+                onContinueMessage();
             });
 
             if(buttonMessageCancel) {
@@ -101,7 +101,7 @@ public abstract class MenuController : MonoBehaviour {
 
     /// <summary>
     /// Clearing both buttons' highlight first stops a stale selected look from the previous dialog.
-    /// Focus lands on Cancel, so a careless confirm press declines.
+    /// Focus lands on Cancel where there is one, so a careless confirm press declines.
     /// </summary>
     public void ShowConfirmationMessage(string message, GameObject selectedGameObject, OnContinueMessage onContinueMessage, OnCancelMessage onCancelMessage = null) {
         ShowPanelMessage(true);
@@ -117,8 +117,7 @@ public abstract class MenuController : MonoBehaviour {
         this.onCancelMessage = onCancelMessage;
         this.selectedGameObject = selectedGameObject;
 
-        // Assumes buttonMessageCancel is set even though the lines above allow it to be missing.
-        EventSystem.current.SetSelectedGameObject(buttonMessageCancel.gameObject);
+        EventSystem.current.SetSelectedGameObject(buttonMessageCancel ? buttonMessageCancel.gameObject : buttonMessageContinue.gameObject);
     }
 
     public void ShowMessage(string message, GameObject selectedGameObject) {

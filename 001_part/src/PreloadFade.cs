@@ -63,6 +63,7 @@ public class PreloadFade : UnitySingleton<PreloadFade>
       if (isDone)
       {
         loading = false;
+        isDone = false;
 
         // Raycasts stay blocked until the fade out finishes.
         background.DOFade(0, 0.5f).SetEase(Ease.Linear).OnComplete(() =>

@@ -401,7 +401,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
         // The row count comes from the LeaderboardScoresDownloaded_t that the callback stored.
         // Rows for which GetDownloadedLeaderboardEntry returns false are skipped, so the list may
         // be shorter than that count or empty.
-        for (int i = 0; i <= m_LeaderboardScoresDownloaded.m_cEntryCount; i++)
+        for (int i = 0; i < m_LeaderboardScoresDownloaded.m_cEntryCount; i++)
         {
             var lid = new LeaderboardEntry_t();
             var result = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, i, out lid, null, 0);
@@ -453,6 +453,12 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
 
         // UGCRead
         string json = UGCRead();
+        if (steamState == SteamState.READING_UGC_RESULT_ERROR)
+        {
+            onComplete(false, null);
+            Destroy(gameObject);
+            yield break;
+        }
 
         // Create Entry
         var le = UnityEngine.JsonUtility.FromJson<LeaderboardEntry>(json);
@@ -719,7 +725,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
     {
         UnityEngine.Debug.Log("[" + LeaderboardScoreUploaded_t.k_iCallback + " - LeaderboardScoreUploaded] - " + pCallback.m_bSuccess + " -- " + pCallback.m_hSteamLeaderboard + " -- " + pCallback.m_nScore + " -- " + pCallback.m_bScoreChanged + " -- " + pCallback.m_nGlobalRankNew + " -- " + pCallback.m_nGlobalRankPrevious);
 
-        if (bIOFailure)
+        if (bIOFailure || pCallback.m_bSuccess == 0)
         {
             steamState = SteamState.UPLOADING_SCORE_ERROR;
         }
@@ -774,7 +780,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
     {
         UnityEngine.Debug.Log("[" + RemoteStorageDownloadUGCResult_t.k_iCallback + " - RemoteStorageDownloadUGCResult] - " + pCallback.m_eResult + " -- " + pCallback.m_hFile + " -- " + pCallback.m_nAppID + " -- " + pCallback.m_nSizeInBytes + " -- " + pCallback.m_pchFileName + " -- " + pCallback.m_ulSteamIDOwner);
 
-        if (bIOFailure)
+        if (bIOFailure || pCallback.m_eResult != EResult.k_EResultOK)
         {
             steamState = SteamState.DOWNLOADING_UGC_RESULT_ERROR;
         }
@@ -787,11 +793,8 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
 
 
 
-    /// <summary>
-    /// This runs for any stats reply and always sets success, whatever the reply's result says.
-    /// </summary>
     private void OnUserStatsReceived(UserStatsReceived_t pCallback)
-    {        steamState = SteamState.RECEIVING_STATS_SUCCESS;    }
+    {        steamState = pCallback.m_eResult == EResult.k_EResultOK ? SteamState.RECEIVING_STATS_SUCCESS : SteamState.RECEIVING_STATS_ERROR;    }
 
     private void OnUserStatsStored(UserStatsStored_t pCallback)
     {        

@@ -20,6 +20,8 @@ public class SwitchButton : Selectable, ISubmitHandler {
     /// </summary>
     public override void OnPointerDown(PointerEventData eventData) {
         base.OnPointerDown(eventData);
+        if (eventData.button != PointerEventData.InputButton.Left || !IsInteractable())
+            return;
 
         UpdateSwitch(!state);
         SoundManager.PlaySFX("menu_selection");
