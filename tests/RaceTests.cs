@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -225,18 +226,25 @@ namespace Tests
 			return play.Run(Q, "wait 9");
 		}
 
-		[Fact]
-		public void SingleRacePlacesByFinishTimeAndPaysThePrizeOfThePlaceKeepingTheBest()
+		/// <summary>Boots and runs the race with race 1 cut to one lap of 300 m, then puts its laps and length back.</summary>
+		static void OneLapRace(PlayerData.RaceType type, int eventId, Action<Play, PlayerData> run)
 		{
 			var play = new Play().ToMainMenu();
 			var race = Config.GetRaceConfigurationById(1);
 			(race.laps, race.length) = (1, 300);
 			PlayerData p = Play.Profile;
-			p.raceType = PlayerData.RaceType.NORMAL;
-			p.lastPlayedEventId = 1;
-			int coins = p.coins;
-			try
+			p.raceType = type;
+			p.lastPlayedEventId = eventId;
+			try { run(play, p); }
+			finally { (race.laps, race.length) = (3, 2200); }
+		}
+
+		[Fact]
+		public void SingleRacePlacesByFinishTimeAndPaysThePrizeOfThePlaceKeepingTheBest()
+		{
+			OneLapRace(PlayerData.RaceType.NORMAL, 1, (play, p) =>
 			{
+				int coins = p.coins;
 				FinishAfter(play, 2);
 				Assert.Equal(3, Game.GetRaceResult(Player).position);
 				var finished = Cars.Where(c => c.GetEndRace()).OrderBy(c => c.GetTotalTime()).Select(c => Game.GetRaceResult(c).position).ToList();
@@ -252,31 +260,23 @@ namespace Tests
 				Assert.Null(play.Text("panelPrize3/Place"));
 				Assert.Equal(coins + 2400 + 900, p.coins);
 				Assert.Equal(3, p.GetEventById(1).bestPosition);
-			}
-			finally { (race.laps, race.length) = (3, 2200); }
+			});
 		}
 
 		[Fact]
 		public void InAChampionshipRaceCarsStillRacingAtThePlayersFinishArePlacedBehindLaterFinishers()
 		{
-			var play = new Play().ToMainMenu();
-			var race = Config.GetRaceConfigurationById(1);
-			(race.laps, race.length) = (1, 300);
-			PlayerData p = Play.Profile;
-			p.ResetChampionship();
-			p.currentChampionship.id = 1;
-			p.raceType = PlayerData.RaceType.CHAMPIONSHIP;
-			p.lastPlayedEventId = 5;
-			try
+			OneLapRace(PlayerData.RaceType.CHAMPIONSHIP, 5, (play, p) =>
 			{
+				p.ResetChampionship();
+				p.currentChampionship.id = 1;
 				play.Run("load RaceTuscany", "wait 3");
 				while (!Cars.Any(c => !c.IsPlayer && c.GetEndRace())) play.Run("wait 0.1");
 				play.Run(Q);
 				while (Cars.Count(c => c.GetEndRace()) < 3) play.Run("wait 0.02");
 				Assert.Equal(new[] { 1, 2, 3 }, Cars.Where(c => c.GetEndRace()).OrderBy(c => c.GetTotalTime()).Select(c => Game.GetRaceResult(c).position));
 				Assert.Equal(2, Game.GetRaceResult(Player).position);
-			}
-			finally { (race.laps, race.length) = (3, 2200); }
+			});
 		}
 
 		[Fact]
