@@ -81,7 +81,7 @@ public class InterfaceController : MenuController
     public Button buttonTimeTrialResultsContinue;
     public ScrollRect scrollRectResults;
     public TextMeshProUGUI textTimeChallengeLabel;
-    private int timeTrialResults;
+    private int timeTrialResultsCount;
 
     [Header("Results")]
     public GameObject panelResults;
@@ -455,9 +455,9 @@ public class InterfaceController : MenuController
 
 	private void InitializeResults()
 	{
-		foreach (Transform child2 in panelRacers.transform)
+		foreach (Transform child in panelRacers.transform)
 		{
-			Destroy(child2.gameObject);
+			Destroy(child.gameObject);
 		}
 
 		foreach (Transform child in panelChampionshipRacers.transform)
@@ -471,8 +471,8 @@ public class InterfaceController : MenuController
 			GameObject go = Instantiate(racerLinePrefab);
 			RacerLineUI racerLine = go.GetComponent<RacerLineUI>();
 
-            GameObject go2 = Instantiate(racerLineChampionshipPrefab);
-            RacerLineChampionshipUI racerLine2 = go2.GetComponent<RacerLineChampionshipUI>();
+            GameObject goChampionship = Instantiate(racerLineChampionshipPrefab);
+            RacerLineChampionshipUI racerLineChampionship = goChampionship.GetComponent<RacerLineChampionshipUI>();
 
             ConfigurationController.EventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
 
@@ -511,8 +511,8 @@ public class InterfaceController : MenuController
             else
             {
 				ConfigurationController.PilotConfiguration pilotConfig = UnitySingleton<ConfigurationController>.instance.GetPilotByName(driver.GetDriverName());
-				ConfigurationController.PilotEventConfiguration pilotConfiguration = eventConfiguration.GetPilotById(pilotConfig.id);
-                ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(pilotConfiguration.carId);
+				ConfigurationController.PilotEventConfiguration pilotEventConfiguration = eventConfiguration.GetPilotById(pilotConfig.id);
+                ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(pilotEventConfiguration.carId);
 
                 racerLine.textName.text = driver.GetDriverName();
 				racerLine.textCar.text = carConfiguration.carName;
@@ -522,22 +522,22 @@ public class InterfaceController : MenuController
 				racerLine.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(pilotConfig.faceId).sprite;
 			}
 
-            racerLine2.pilotId = racerLine.pilotId;
-            racerLine2.textName.text = racerLine.textName.text;
-            racerLine2.textCar.text = racerLine.textCar.text;
-            racerLine2.imageAvatarHelmet.sprite = racerLine.imageAvatarHelmet.sprite;
-            racerLine2.imageAvatarGoggle.sprite = racerLine.imageAvatarGoggle.sprite;
-            racerLine2.imageAvatarMoustache.sprite = racerLine.imageAvatarMoustache.sprite;
-            racerLine2.imageAvatarFace.sprite = racerLine.imageAvatarFace.sprite;
+            racerLineChampionship.pilotId = racerLine.pilotId;
+            racerLineChampionship.textName.text = racerLine.textName.text;
+            racerLineChampionship.textCar.text = racerLine.textCar.text;
+            racerLineChampionship.imageAvatarHelmet.sprite = racerLine.imageAvatarHelmet.sprite;
+            racerLineChampionship.imageAvatarGoggle.sprite = racerLine.imageAvatarGoggle.sprite;
+            racerLineChampionship.imageAvatarMoustache.sprite = racerLine.imageAvatarMoustache.sprite;
+            racerLineChampionship.imageAvatarFace.sprite = racerLine.imageAvatarFace.sprite;
 
 			go.transform.SetParent(panelRacers.transform);
             go.transform.localScale = Vector3.one;
             go.transform.localPosition = Vector3.zero;
             go.transform.localRotation = Quaternion.identity;
 
-            go2.transform.SetParent(panelChampionshipRacers.transform);
-            go2.transform.localScale = Vector3.one;
-            go2.transform.localPosition = Vector3.zero;
+            goChampionship.transform.SetParent(panelChampionshipRacers.transform);
+            goChampionship.transform.localScale = Vector3.one;
+            goChampionship.transform.localPosition = Vector3.zero;
         }
 	}
 
@@ -887,10 +887,10 @@ public class InterfaceController : MenuController
 		RectTransform viewportRectTransform = scrollRectResults.viewport.GetComponent<RectTransform>();
 		RectTransform contentRectTransform = scrollRectResults.content;
 
-		timeTrialResults = scrollRectResults.content.transform.childCount;
+		timeTrialResultsCount = scrollRectResults.content.transform.childCount;
 
         int siblingIndex = target.GetSiblingIndex();
-        float verticalPosition = 1 - ((float)siblingIndex / (float)timeTrialResults);
+        float verticalPosition = 1 - ((float)siblingIndex / (float)timeTrialResultsCount);
         scrollRectResults.verticalNormalizedPosition = verticalPosition;
 		foreach (Transform child in  scrollRectResults.content.transform)
 		{
@@ -959,11 +959,11 @@ public class InterfaceController : MenuController
 		{
 			RaceResult raceResult = GameController.instance.GetRaceResult(driver);
 			int points = raceResult.points;
-			int playerPilotId = raceResult.pilotId;
+			int pilotId = raceResult.pilotId;
 			int currPosition = raceResult.position;
 			int racePrize = championshipConfiguration.GetRacePrizeByRacePosition(raceConfiguration.id, raceResult.position);
 
-			RacerLineChampionshipUI racerLine = GetRacerLineChampionshipByPilotId(playerPilotId);
+			RacerLineChampionshipUI racerLine = GetRacerLineChampionshipByPilotId(pilotId);
             racerLine.textPosition.text = currPosition.ToString();
             racerLine.textPoints.text = points.ToString();
 			racerLine.textPrize.text = Utils.GetCurrency(racePrize);
@@ -983,8 +983,8 @@ public class InterfaceController : MenuController
 	private void UpdateNeedle(float value, float maxValue, float minAngle, float maxAngle, Transform needle)
 	{
 		float t = value / maxValue;
-		float a = Mathf.Lerp(minAngle, maxAngle, t);
-		Vector3 v = new Vector3(0f, 0f, Mathf.LerpAngle(needle.eulerAngles.z, a, Time.deltaTime * (needle == speedNeedle ? speedNeedleSpeed : rpmNeedleSpeed)));
+		float targetAngle = Mathf.Lerp(minAngle, maxAngle, t);
+		Vector3 v = new Vector3(0f, 0f, Mathf.LerpAngle(needle.eulerAngles.z, targetAngle, Time.deltaTime * (needle == speedNeedle ? speedNeedleSpeed : rpmNeedleSpeed)));
 		needle.eulerAngles = v;
 	}
 
@@ -1058,9 +1058,9 @@ public class InterfaceController : MenuController
 
     private void ResetLapTime()
     {
-		foreach(LapTimeUI lapTimesUI in lapTimesUI)
+		foreach(LapTimeUI lapTimeUI in lapTimesUI)
 		{
-            lapTimesUI.gameObject.SetActive(false);
+            lapTimeUI.gameObject.SetActive(false);
 		}
     }
 
