@@ -24,12 +24,12 @@ public class EndRaceForceStop : MonoBehaviour
             // Disabling the AI below makes this branch run only once per finished car.
             if (car.GetEndRace() == true && car.enabled == true)
             {
-                IRDSCarControllInput carp = car.GetCarInputs();
+                IRDSCarControllInput carInput = car.GetCarInputs();
 
                 car.enabled = false;
-                carp.setThrottleInput(0);
-                carp.setBrakeInput(1);
-                carp.setHandBrakeInput(1);
+                carInput.setThrottleInput(0);
+                carInput.setBrakeInput(1);
+                carInput.setHandBrakeInput(1);
             }
         }
     }
