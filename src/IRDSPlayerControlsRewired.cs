@@ -31,7 +31,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
     private float throttle = 0f;
 
     private float throttleInput = 0f;
-    private float throttleInput1 = 0f;
+    private float brakeInput = 0f;
     private float steering = 0f;
     private float handbrake = 0f;
 
@@ -89,7 +89,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
 
     public float ThrottleInput1
     {
-        get { return throttleInput1; }
+        get { return brakeInput; }
     }
 
     public float Steering
@@ -171,7 +171,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
             brake = 0;
             throttle = 0;
             throttleInput = 0;
-            throttleInput1 = 0;
+            brakeInput = 0;
             steering = 0;
        }
     }
@@ -191,8 +191,8 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
             Vector3 fVelDir = body.velocity * (1 / fVelMag);
             // This is the slip angle between velocity and heading, scaled by the max steer lock.
             // For example, 5° of slip with a 25° lock gives 0.2.
-            float fACosAngle = -Mathf.Asin(Mathf.Clamp(Vector3.Cross(fVelDir, carDir).y, -1f, 1f));
-            float fAngle = fACosAngle / (carInputs.maxSteerLock * Mathf.Deg2Rad);
+            float slipAngle = -Mathf.Asin(Mathf.Clamp(Vector3.Cross(fVelDir, carDir).y, -1f, 1f));
+            float fAngle = slipAngle / (carInputs.maxSteerLock * Mathf.Deg2Rad);
             if (fVelMag < 1f) fAngle = 0f;
 
             float fInput = 0f;
@@ -231,17 +231,17 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
             // 1 ≈ 0.017, so each frame moves about 1.7% toward the input.
             steerRawInput.LowPassFilterFactor = steerRawInput.updateInterval / steerRawInput.LowPassKernelWidthInSeconds; // tweakable
 
-            float accX = rewiredPlayer.GetAxis(steeringAxis);
+            float steerInput = rewiredPlayer.GetAxis(steeringAxis);
 
-            float accXFiltered = LowPassFilterAccelerometer(accX, ref steerRawInput.lowPassValue, steerRawInput.LowPassFilterFactor);
+            float filteredSteer = LowPassFilterAccelerometer(steerInput, ref steerRawInput.lowPassValue, steerRawInput.LowPassFilterFactor);
 
-            if (accXFiltered > steerRawInput.deadZone || accXFiltered < -steerRawInput.deadZone)
+            if (filteredSteer > steerRawInput.deadZone || filteredSteer < -steerRawInput.deadZone)
             {
                 // The remaining range is rescaled so output starts at 0 just past the dead zone.
                 // With deadZone 0.01, an input of 0.505 becomes 0.495/0.99 = 0.5.
-                accXFiltered = Mathf.Sign(accXFiltered) * ((Mathf.Abs(accXFiltered) - steerRawInput.deadZone) / (1 - steerRawInput.deadZone));
+                filteredSteer = Mathf.Sign(filteredSteer) * ((Mathf.Abs(filteredSteer) - steerRawInput.deadZone) / (1 - steerRawInput.deadZone));
 
-                steering = accXFiltered * steerRawInput.sensitivity;
+                steering = filteredSteer * steerRawInput.sensitivity;
             }
             else
             {
@@ -251,7 +251,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
 
         //Common Throttle and Brake
         throttleInput = Mathf.Clamp(rewiredPlayer.GetAxis(throttleAxis), -1.0f, 1.0f);
-        throttleInput1 = Mathf.Clamp(rewiredPlayer.GetAxis(brakeAxis), -1.0f, 1.0f);
+        brakeInput = Mathf.Clamp(rewiredPlayer.GetAxis(brakeAxis), -1.0f, 1.0f);
 
         // In the pit lane, throttle is cut while above the pit speed limit. Braking is unaffected.
         if (carInputs.GetGoPits())
@@ -284,13 +284,13 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
 
             float accX_2 = throttleInput;
 
-            float accXFiltered_2 = LowPassFilterAccelerometer(accX_2, ref throttleRawInput.lowPassValue, throttleRawInput.LowPassFilterFactor);
+            float filteredThrottle = LowPassFilterAccelerometer(accX_2, ref throttleRawInput.lowPassValue, throttleRawInput.LowPassFilterFactor);
 
-            if (accXFiltered_2 > throttleRawInput.deadZone || accXFiltered_2 < -throttleRawInput.deadZone)
+            if (filteredThrottle > throttleRawInput.deadZone || filteredThrottle < -throttleRawInput.deadZone)
             {
-                accXFiltered_2 = Mathf.Sign(accXFiltered_2) * ((Mathf.Abs(accXFiltered_2) - throttleRawInput.deadZone) / (1 - throttleRawInput.deadZone));
+                filteredThrottle = Mathf.Sign(filteredThrottle) * ((Mathf.Abs(filteredThrottle) - throttleRawInput.deadZone) / (1 - throttleRawInput.deadZone));
 
-                throttleAxisInput = accXFiltered_2 * throttleRawInput.sensitivity;
+                throttleAxisInput = filteredThrottle * throttleRawInput.sensitivity;
             }
             else
             {
@@ -308,21 +308,21 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         if (brakeRawInput.analogRawInputs == false)
         {
             // The non-filtered brake follows the axis directly, with no ramp.
-            brakeAxisInput = throttleInput1;
+            brakeAxisInput = brakeInput;
         }
         else
         {
             brakeRawInput.LowPassFilterFactor = brakeRawInput.updateInterval / brakeRawInput.LowPassKernelWidthInSeconds; // tweakable
 
-            float accX_3 = throttleInput1;
+            float accX_3 = brakeInput;
 
-            float accXFiltered_3 = LowPassFilterAccelerometer(accX_3, ref brakeRawInput.lowPassValue, brakeRawInput.LowPassFilterFactor);
+            float filteredBrake = LowPassFilterAccelerometer(accX_3, ref brakeRawInput.lowPassValue, brakeRawInput.LowPassFilterFactor);
 
-            if (accXFiltered_3 > brakeRawInput.deadZone || accXFiltered_3 < -brakeRawInput.deadZone)
+            if (filteredBrake > brakeRawInput.deadZone || filteredBrake < -brakeRawInput.deadZone)
             {
-                accXFiltered_3 = Mathf.Sign(accXFiltered_3) * ((Mathf.Abs(accXFiltered_3) - brakeRawInput.deadZone) / (1 - brakeRawInput.deadZone));
+                filteredBrake = Mathf.Sign(filteredBrake) * ((Mathf.Abs(filteredBrake) - brakeRawInput.deadZone) / (1 - brakeRawInput.deadZone));
 
-                brakeAxisInput = accXFiltered_3 * brakeRawInput.sensitivity;
+                brakeAxisInput = filteredBrake * brakeRawInput.sensitivity;
             }
             else
             {
