@@ -282,9 +282,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         {
             throttleRawInput.LowPassFilterFactor = throttleRawInput.updateInterval / throttleRawInput.LowPassKernelWidthInSeconds; // tweakable
 
-            float accX_2 = throttleInput;
-
-            float filteredThrottle = LowPassFilterAccelerometer(accX_2, ref throttleRawInput.lowPassValue, throttleRawInput.LowPassFilterFactor);
+            float filteredThrottle = LowPassFilterAccelerometer(throttleInput, ref throttleRawInput.lowPassValue, throttleRawInput.LowPassFilterFactor);
 
             if (filteredThrottle > throttleRawInput.deadZone || filteredThrottle < -throttleRawInput.deadZone)
             {
@@ -314,9 +312,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         {
             brakeRawInput.LowPassFilterFactor = brakeRawInput.updateInterval / brakeRawInput.LowPassKernelWidthInSeconds; // tweakable
 
-            float accX_3 = brakeInput;
-
-            float filteredBrake = LowPassFilterAccelerometer(accX_3, ref brakeRawInput.lowPassValue, brakeRawInput.LowPassFilterFactor);
+            float filteredBrake = LowPassFilterAccelerometer(brakeInput, ref brakeRawInput.lowPassValue, brakeRawInput.LowPassFilterFactor);
 
             if (filteredBrake > brakeRawInput.deadZone || filteredBrake < -brakeRawInput.deadZone)
             {
