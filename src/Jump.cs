@@ -19,7 +19,7 @@ public partial class Jump : MonoBehaviour
 			// PingPong keeps i between 0 and 1 and reverses at each end, so one full trip from
 			// pointA to pointB and back takes 2 / speed seconds, or 2 s at the default speed of 1.
 			float i = global::UnityEngine.Mathf.PingPong(
-				global::UnityEngine.Time.time * this.speed, (float)1
+				global::UnityEngine.Time.time * this.speed, 1f
 			);
 			this.transform.position = global::UnityEngine.Vector3.Lerp(
 				this.pointA, this.pointB.position, i
