@@ -20,21 +20,21 @@ public partial class SmoothFollow : MonoBehaviour
 		if (!this.target)
 			return;
 		float wantedHeight = this.target.position.y + this.height;
-		float y = this.transform.position.y;
+		float currentHeight = this.transform.position.y;
 		// Height eases toward target height plus height, closing about heightDamping * deltaTime
 		// of the gap each frame, roughly 3% at 60 fps.
-		y = global::UnityEngine.Mathf.Lerp(
-			y, wantedHeight, this.heightDamping * Time.deltaTime
+		currentHeight = global::UnityEngine.Mathf.Lerp(
+			currentHeight, wantedHeight, this.heightDamping * Time.deltaTime
 		);
 		// Quaternion.Euler(Vector3.zero) is the identity rotation, so the camera always sits
 		// distance units along world -Z from the target.
-		Quaternion quaternion = Quaternion.Euler(Vector3.zero);
+		Quaternion rotation = Quaternion.Euler(Vector3.zero);
 		this.transform.position = this.target.position;
 		this.transform.position =
 			this.transform.position -
-			quaternion * Vector3.forward * this.distance;
+			rotation * Vector3.forward * this.distance;
 		Vector3 position = this.transform.position;
-		position.y = y;
+		position.y = currentHeight;
 		this.transform.position = position;
 		this.transform.LookAt(this.target);
 	}
