@@ -904,10 +904,10 @@ public class EventMenuController : MenuController
             // The race to load is indexed by the number of recorded results, the same rule the
             // details panel uses for its flag.
             int raceId = championshipConfiguration.racePrizes[playerData.currentChampionship.racesResults.Count].raceId;
-            string sceneNmae = ConfigurationController.instance.GetRaceConfigurationById(raceId).sceneName;
+            string sceneName = ConfigurationController.instance.GetRaceConfigurationById(raceId).sceneName;
 
             PlayerDataManager.Save();
-            Preload.instance.LoadScene(sceneNmae, false);
+            Preload.instance.LoadScene(sceneName, false);
         }
     }
 

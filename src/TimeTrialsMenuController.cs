@@ -183,11 +183,11 @@ public class TimeTrialsMenuController : MenuController
 		scrollCategory = Screen.currentResolution.width;
 		for(int i = 0; i < panelContent.transform.childCount; i++)
 		{
-			Transform page = panelContent.transform.GetChild(i);
+			Transform child = panelContent.transform.GetChild(i);
 
-			RectTransform rtp = page.GetComponent<RectTransform>();
-			rtp.offsetMax = new Vector2(i*scrollCategory, panelContent.offsetMax.y);
-			rtp.offsetMin = new Vector2(i*scrollCategory, panelContent.offsetMin.y);
+			RectTransform panelGroup = child.GetComponent<RectTransform>();
+			panelGroup.offsetMax = new Vector2(i*scrollCategory, panelContent.offsetMax.y);
+			panelGroup.offsetMin = new Vector2(i*scrollCategory, panelContent.offsetMin.y);
 		}
 
 		var timeTrialId = playerData.lastTimeTrialId;
@@ -244,11 +244,11 @@ public class TimeTrialsMenuController : MenuController
 					// s target becomes 90000 and a best of 89500 earns gold.
 					int configurationTime = configuration.time * 1000;
 
-					int thropyType = 0;
+					int trophyType = 0;
 					if (timeTrialProfile.bestTime <= configurationTime) 
-						thropyType = 1;
+						trophyType = 1;
 
-					switch (thropyType) 
+					switch (trophyType) 
 					{
 					case 0:
 						break;
@@ -423,14 +423,14 @@ public class TimeTrialsMenuController : MenuController
 			
 			if(selectable)
 			{
-				TimeTrialUI _timeTrialUI = selectable.GetComponentInParent<TimeTrialUI>();
+				TimeTrialUI timeTrialUI = selectable.GetComponentInParent<TimeTrialUI>();
 
 				if(selectable.GetType() == typeof(TimeTrialUI))
-					_timeTrialUI = (TimeTrialUI)selectable;
+					timeTrialUI = (TimeTrialUI)selectable;
 				
-				if(_timeTrialUI)
+				if(timeTrialUI)
 				{
-					selectedTimeTrialUI = _timeTrialUI;
+					selectedTimeTrialUI = timeTrialUI;
 					EventSystem.current.firstSelectedGameObject = selectedTimeTrialUI.gameObject;
 
 					Transform parent = selectedTimeTrialUI.transform.parent;
