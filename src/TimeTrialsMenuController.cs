@@ -593,7 +593,7 @@ public class TimeTrialsMenuController : MenuController
 				Destroy (item.gameObject);
 			}
 
-			GameObject carClone = GameObject.Instantiate(carConfiguration.prefab) as GameObject;
+			GameObject carClone = GameObject.Instantiate(carConfiguration.prefab);
 			carClone.transform.SetParent (prizeCarAnchor.transform);
 			carClone.transform.localPosition = Vector3.zero;
 			carClone.transform.localScale = Vector3.one;
