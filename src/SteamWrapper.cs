@@ -257,8 +257,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
     /// reports SetAchievement's own return value.
     /// </summary>
     public static void SetAchievement(string achName, Action<bool> onComplete){
-        var achievement = SteamUserStats.SetAchievement(achName);
-        onComplete(achievement);
+        onComplete(SteamUserStats.SetAchievement(achName));
     }
 
     private IEnumerator UploadScoreCR(LeaderboardEntry entry, Action<bool> onComplete)
@@ -461,8 +460,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
         }
 
         // Create Entry
-        var le = UnityEngine.JsonUtility.FromJson<LeaderboardEntry>(json);
-        onComplete(true, le);
+        onComplete(true, UnityEngine.JsonUtility.FromJson<LeaderboardEntry>(json));
         Destroy(gameObject);
     }
 
@@ -633,7 +631,7 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
         int nRead = SteamRemoteStorage.UGCRead(m_UGCHandle, json, m_FileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close);
         // Only the bytes actually read are decoded. If nRead is less than the size reported by
         // GetUGCDetails, the rest of the buffer is ignored.
-        string strJson = System.Text.Encoding.UTF8.GetString(json, 0, (int)nRead);
+        string strJson = System.Text.Encoding.UTF8.GetString(json, 0, nRead);
         print("UGCRead(" + m_UGCHandle + ", Data, m_FileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close) - " + nRead + " -- " + strJson);
 
         return strJson;
