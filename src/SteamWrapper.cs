@@ -229,21 +229,21 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
         yield return StartCoroutine(RequestCurrentStats());
 
         // Update max
-        int val;
-        bool foundStat = SteamUserStats.GetStat(statName, out val);
+        int storedValue;
+        bool foundStat = SteamUserStats.GetStat(statName, out storedValue);
         // If the stat name is unknown to Steam, nothing is written and no progress is shown.
         if (foundStat)
         {
             // The stat only ever rises. For example, a stored value of 7 with a reported value of
             // 5 keeps 7, while a reported 9 stores 9.
-            int maxStat = Math.Max(statValue, val);
+            int maxStat = Math.Max(statValue, storedValue);
             SteamUserStats.SetStat(statName, maxStat);
 
             yield return StartCoroutine(StoreStats());
 
             // Progress is shown only when the new value beat the stored one. Here maxStat equals
             // statValue, so a call with 9 against a max of 20 shows progress 9/20.
-            if (statValue > val)
+            if (statValue > storedValue)
             {
                 SteamUserStats.IndicateAchievementProgress(achName,(uint)maxStat, (uint)maxStatValue);
             }
@@ -605,18 +605,18 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
 
         // The size starts at 0 and GetUGCDetails fills it in. A download with no details reads
         // into a zero-length buffer.
-        int m_FileSizeInBytes = 0;
+        int fileSizeInBytes = 0;
         AppId_t appId;
-        string m_pchFileName;
+        string fileName;
         CSteamID steamIDOwner;
         // Handle 0 means no file is attached. The method then returns an empty string and sets the
         // error state.
         if (m_UGCHandle != (UGCHandle_t)0)
         {
 
-            bool resultUGCDetails = SteamRemoteStorage.GetUGCDetails(m_UGCHandle, out appId, out m_pchFileName, out m_FileSizeInBytes, out steamIDOwner);
+            bool resultUGCDetails = SteamRemoteStorage.GetUGCDetails(m_UGCHandle, out appId, out fileName, out fileSizeInBytes, out steamIDOwner);
 
-            print("GetUGCDetails(m_UGCHandle, out AppID, Name, out FileSizeInBytes, out SteamIDOwner) : " + resultUGCDetails + " -- " + appId + " -- " + m_pchFileName + " -- " + m_FileSizeInBytes + " -- " + steamIDOwner);
+            print("GetUGCDetails(m_UGCHandle, out AppID, Name, out FileSizeInBytes, out SteamIDOwner) : " + resultUGCDetails + " -- " + appId + " -- " + fileName + " -- " + fileSizeInBytes + " -- " + steamIDOwner);
         }
         else
         {
@@ -625,10 +625,10 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
             return string.Empty;
         }
 
-        byte[] json = new byte[m_FileSizeInBytes];
+        byte[] json = new byte[fileSizeInBytes];
         // Close releases the downloaded UGC after this read, so a second read would need another
         // UGCDownload.
-        int nRead = SteamRemoteStorage.UGCRead(m_UGCHandle, json, m_FileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close);
+        int nRead = SteamRemoteStorage.UGCRead(m_UGCHandle, json, fileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close);
         // Only the bytes actually read are decoded. If nRead is less than the size reported by
         // GetUGCDetails, the rest of the buffer is ignored.
         string strJson = System.Text.Encoding.UTF8.GetString(json, 0, nRead);
