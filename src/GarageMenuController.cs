@@ -582,17 +582,17 @@ public class GarageMenuController : MenuController
             // The count of cars with the IT flag is passed with a limit of 4, together with its
             // achievement key.
             SteamWrapper.UpdateMaxStat("MAX_ITALIAN_CARS", "CG_ACH_09", howManyItalianCars, 4);
-            int howManyColletedCars = 0;
+            int howManyCollectedCars = 0;
             foreach (PlayerData.CarProfile playerCar in playerCars)
             {
                 ConfigurationController.CarConfiguration config = ConfigurationController.instance.GetCarById(playerCar.id);
                 // Special-class cars do not count toward the collection total.
                 if (config.classType != ConfigurationController.ClassType.SPECIAL)
                 {
-                    howManyColletedCars++;
+                    howManyCollectedCars++;
                 }
             }
-            SteamWrapper.UpdateMaxStat("MAX_CARS_COLLECTED", "CG_ACH_20", howManyColletedCars, 26);
+            SteamWrapper.UpdateMaxStat("MAX_CARS_COLLECTED", "CG_ACH_20", howManyCollectedCars, 26);
         }
         catch (System.Exception err)
         {
