@@ -22,8 +22,8 @@ public class ColorButton : MonoBehaviour, IEventSystemHandler, IPointerEnterHand
 	/// </summary>
 	void Awake()
 	{
-        ConfigurationController.ColorConfiguration cc = UnitySingleton<ConfigurationController>.instance.GetColorById(colorId);
-        GetComponent<UnityEngine.UI.Image>().color = cc.color;
+        ConfigurationController.ColorConfiguration colorConfig = UnitySingleton<ConfigurationController>.instance.GetColorById(colorId);
+        GetComponent<UnityEngine.UI.Image>().color = colorConfig.color;
 	}
 
 	void Start()
