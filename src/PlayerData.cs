@@ -171,7 +171,7 @@ public class PlayerData
 
     public override string ToString()
     {
-        return PlayerDataManager.Serialize(this).ToString();
+        return PlayerDataManager.Serialize(this);
     }
 
     public CarProfile GetCarById(int id)
@@ -335,80 +335,62 @@ public class PlayerData
 
     public static KeyCode GetKeyAcceleration()
     {
-        string keyDefaultName = "Acceleration";
-        KeyCode defaultKeyCode = KeyCode.UpArrow;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("Acceleration", KeyCode.UpArrow);
     }
 
     public static void SetKeyAcceleration(KeyCode key)
     {
-        string keyDefaultName = "Acceleration";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("Acceleration", key);
     }
 
     public static KeyCode GetKeyBrake()
     {
-        string keyDefaultName = "Brake";
-        KeyCode defaultKeyCode = KeyCode.DownArrow;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("Brake", KeyCode.DownArrow);
     }
 
     public static void SetKeyBrake(KeyCode key)
     {
-        string keyDefaultName = "Brake";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("Brake", key);
     }
 
     public static KeyCode GetKeyLeft()
     {
-        string keyDefaultName = "Left";
-        KeyCode defaultKeyCode = KeyCode.LeftArrow;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("Left", KeyCode.LeftArrow);
     }
 
     public static void SetKeyLeft(KeyCode key)
     {
-        string keyDefaultName = "Left";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("Left", key);
     }
 
     public static KeyCode GetKeyRight()
     {
-        string keyDefaultName = "Right";
-        KeyCode defaultKeyCode = KeyCode.RightArrow;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("Right", KeyCode.RightArrow);
     }
 
     public static void SetKeyRight(KeyCode key)
     {
-        string keyDefaultName = "Right";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("Right", key);
     }
 
     public static KeyCode GetKeyHandBrake()
     {
-        string keyDefaultName = "HandBrake";
-        KeyCode defaultKeyCode = KeyCode.Space;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("HandBrake", KeyCode.Space);
     }
 
     public static void SetKeyHandBrake(KeyCode key)
     {
-        string keyDefaultName = "HandBrake";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("HandBrake", key);
     }
 
     public static KeyCode GetKeyReset()
     {
-        string keyDefaultName = "Reset";
-        KeyCode defaultKeyCode = KeyCode.R;
-        return GetKeyBind(keyDefaultName, defaultKeyCode);
+        return GetKeyBind("Reset", KeyCode.R);
     }
 
     public static void SetKeyReset(KeyCode key)
     {
-        string keyDefaultName = "Reset";
-        SetKeyBind(keyDefaultName, key);
+        SetKeyBind("Reset", key);
     }
     
     static KeyCode GetKeyBind(string defaultName, KeyCode defaultKeyCode)
