@@ -234,11 +234,11 @@ public class ConfigurationController : UnitySingleton<ConfigurationController>
 		/// <summary>
 		/// The search matches on pilotId, not carId, and returns the first match or null.
 		/// </summary>
-		public PilotEventConfiguration GetPilotById(int id)
+		public PilotEventConfiguration GetPilotById(int pilotId)
 		{
 			foreach (PilotEventConfiguration p in pilots)
 			{
-				if (p.pilotId == id) return p;
+				if (p.pilotId == pilotId) return p;
 			}
 
 			return null;

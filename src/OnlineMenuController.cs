@@ -340,11 +340,11 @@ public class OnlineMenuController : MenuController {
 
         // Tracks the focused event tile, or the tile owning a focused button, so focus can return
         // to it after messages and reconnects.
-        GameObject obj = EventSystem.current.currentSelectedGameObject;
-        if (obj != null) {
-            Selectable selectable = obj.GetComponent<Button>();
+        GameObject selectedObject = EventSystem.current.currentSelectedGameObject;
+        if (selectedObject != null) {
+            Selectable selectable = selectedObject.GetComponent<Button>();
             if (selectable == null) {
-                selectable = obj.GetComponent<OnlineEventUI>();
+                selectable = selectedObject.GetComponent<OnlineEventUI>();
             }
 
             if (selectable) {

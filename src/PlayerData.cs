@@ -70,11 +70,11 @@ public class PlayerData
         public int id;
         public List<RaceResultsProfile> racesResults;
 
-        public RaceResultsProfile GetRaceResultById(int id)
+        public RaceResultsProfile GetRaceResultById(int raceId)
         {
             foreach (RaceResultsProfile raceResultsProfile in racesResults)
             {
-                if (raceResultsProfile.raceId == id)
+                if (raceResultsProfile.raceId == raceId)
                 {
                     return raceResultsProfile;
                 }
@@ -393,13 +393,13 @@ public class PlayerData
         SetKeyBind("Reset", key);
     }
     
-    static KeyCode GetKeyBind(string defaultName, KeyCode defaultKeyCode)
+    static KeyCode GetKeyBind(string bindingName, KeyCode defaultKeyCode)
     {
-        if (PlayerPrefs.HasKey(PlayerData.KEY_MAP_KEY + defaultName))
+        if (PlayerPrefs.HasKey(PlayerData.KEY_MAP_KEY + bindingName))
         {
             // The key code is stored as its int value, so changing KeyCode numbering would change
             // saved bindings.
-            return (KeyCode)PlayerPrefs.GetInt(PlayerData.KEY_MAP_KEY + defaultName);
+            return (KeyCode)PlayerPrefs.GetInt(PlayerData.KEY_MAP_KEY + bindingName);
         }
         else
         {
@@ -407,9 +407,9 @@ public class PlayerData
         }
     }
 
-    static void SetKeyBind(string defaultName, KeyCode key)
+    static void SetKeyBind(string bindingName, KeyCode key)
     {
-        PlayerPrefs.SetInt(PlayerData.KEY_MAP_KEY + defaultName, (int)key);
+        PlayerPrefs.SetInt(PlayerData.KEY_MAP_KEY + bindingName, (int)key);
     }
 
     /// <summary>
