@@ -44,8 +44,8 @@ public class Menu1Controller : MenuController
 		var imageSinglePlayerOriginalY = imageSinglePlayer.transform.position.y;
 		var imageMultiPlayerOriginalY = imageMultiPlayer.transform.position.y;
 
-		var buttonStartOriginalX = buttonSinglePlayer.transform.position.x;
-		var buttonOptionsOriginalX = buttonMultiplayer.transform.position.x;
+		var buttonSinglePlayerOriginalX = buttonSinglePlayer.transform.position.x;
+		var buttonMultiplayerOriginalX = buttonMultiplayer.transform.position.x;
 
 		var screenHeight = Utils.GetResolutionHeight();
 		var screenWidth = Utils.GetResolutionWidth();
@@ -76,13 +76,13 @@ public class Menu1Controller : MenuController
 		}));
 		seq.Insert(0.35f,  imageMultiPlayer.transform.DOMoveY(imageMultiPlayerOriginalY, 0.05f));
 		
-		seq.Insert(0.1f,  buttonSinglePlayer.transform.DOMoveX(buttonStartOriginalX + 10, 0.25f));
-		seq.Insert(0.35f,  buttonSinglePlayer.transform.DOMoveX(buttonStartOriginalX, 0.05f));
+		seq.Insert(0.1f,  buttonSinglePlayer.transform.DOMoveX(buttonSinglePlayerOriginalX + 10, 0.25f));
+		seq.Insert(0.35f,  buttonSinglePlayer.transform.DOMoveX(buttonSinglePlayerOriginalX, 0.05f));
 		
-		seq.Insert(0.35f,  buttonMultiplayer.transform.DOMoveX(buttonOptionsOriginalX - 10, 0.25f));
+		seq.Insert(0.35f,  buttonMultiplayer.transform.DOMoveX(buttonMultiplayerOriginalX - 10, 0.25f));
 		// This completion callback belongs to the whole sequence, so the "Soon" text starts after
 		// the last button lands.
-		seq.Insert(0.6f,  buttonMultiplayer.transform.DOMoveX(buttonOptionsOriginalX, 0.05f)).OnComplete(() =>
+		seq.Insert(0.6f,  buttonMultiplayer.transform.DOMoveX(buttonMultiplayerOriginalX, 0.05f)).OnComplete(() =>
 		{
 			StartCoroutine(AnimateText(LanguageManager.Instance.GetTextValue("Soon"), textSoon, 0.01f));
 		});
