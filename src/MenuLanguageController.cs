@@ -52,9 +52,9 @@ public class MenuLanguageController : MenuController {
         seq.SetAutoKill(false);
 
         float logoY = imageLogo.transform.position.y;
-        float btn1Y = buttonEnglish.transform.position.y;
-        float btn2Y = buttonTurkish.transform.position.y;
-        float btn3Y = buttonPortuguese.transform.position.y;
+        float buttonEnglishY = buttonEnglish.transform.position.y;
+        float buttonTurkishY = buttonTurkish.transform.position.y;
+        float buttonPortugueseY = buttonPortuguese.transform.position.y;
 
         float resHeight = Utils.GetResolutionHeight();
         // Elements start a full screen height away: the logo above, the buttons below, then slide
@@ -71,18 +71,18 @@ public class MenuLanguageController : MenuController {
 
         // Each button overshoots 2.5 units above its rest spot, settles in 0.1 s, and starts 0.1 s
         // after the previous one.
-        seq.Insert(interval, buttonEnglish.transform.DOMoveY(btn1Y + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
-        seq.Insert(interval + 0.5f, buttonEnglish.transform.DOMoveY(btn1Y, 0.1f));
+        seq.Insert(interval, buttonEnglish.transform.DOMoveY(buttonEnglishY + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
+        seq.Insert(interval + 0.5f, buttonEnglish.transform.DOMoveY(buttonEnglishY, 0.1f));
 
         interval += 0.1f;
 
-        seq.Insert(interval, buttonTurkish.transform.DOMoveY(btn2Y + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
-        seq.Insert(interval + 0.5f, buttonTurkish.transform.DOMoveY(btn2Y, 0.1f));
+        seq.Insert(interval, buttonTurkish.transform.DOMoveY(buttonTurkishY + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
+        seq.Insert(interval + 0.5f, buttonTurkish.transform.DOMoveY(buttonTurkishY, 0.1f));
 
         interval += 0.1f;
 
-        seq.Insert(interval, buttonPortuguese.transform.DOMoveY(btn3Y + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
-        seq.Insert(interval + 0.5f, buttonPortuguese.transform.DOMoveY(btn3Y, 0.1f));
+        seq.Insert(interval, buttonPortuguese.transform.DOMoveY(buttonPortugueseY + 2.5f, 0.5f).OnComplete(() => SoundManager.PlaySFX("whoosh")));
+        seq.Insert(interval + 0.5f, buttonPortuguese.transform.DOMoveY(buttonPortugueseY, 0.1f));
     }
 
     protected override void Update() {
