@@ -85,14 +85,14 @@ public class Preload : UnitySingleton<Preload>
   /// </summary>
   void Animate()
   {
-    Sequence s = DOTween.Sequence();
-    s.Append(DOTween.To(() => textLoading.alpha, (x) => textLoading.alpha = x, 0.3f, 0.25f));
-    s.Append(DOTween.To(() => textLoading.alpha, (x) => textLoading.alpha = x, 1, 0.25f));
-    s.SetLoops(-1);
+    Sequence textSequence = DOTween.Sequence();
+    textSequence.Append(DOTween.To(() => textLoading.alpha, (x) => textLoading.alpha = x, 0.3f, 0.25f));
+    textSequence.Append(DOTween.To(() => textLoading.alpha, (x) => textLoading.alpha = x, 1, 0.25f));
+    textSequence.SetLoops(-1);
 
-    Sequence s2 = DOTween.Sequence();
-    s2.Append(cogInternal.DORotate(new Vector3(0, 0, -360), 1, RotateMode.FastBeyond360).SetEase(Ease.Linear));
-    s2.SetLoops(-1);
+    Sequence cogSequence = DOTween.Sequence();
+    cogSequence.Append(cogInternal.DORotate(new Vector3(0, 0, -360), 1, RotateMode.FastBeyond360).SetEase(Ease.Linear));
+    cogSequence.SetLoops(-1);
   }
 
   void Update()
