@@ -139,11 +139,11 @@ public class MiniAvatarController : MenuController
 
             // Only the root and its direct children move to the layer; deeper descendants keep
             // their own layer.
-            int layerGame = LayerMask.NameToLayer("UI Avatar Mini");
-            car.layer = layerGame;
+            int layerAvatarMini = LayerMask.NameToLayer("UI Avatar Mini");
+            car.layer = layerAvatarMini;
             foreach (Transform child in car.transform)
             {
-                child.gameObject.layer = layerGame;
+                child.gameObject.layer = layerAvatarMini;
             }
         }
         // Toggling the panel off and on forces it to rebuild and redraw with the new values.
