@@ -150,7 +150,7 @@ namespace DG.Tweening
 	public sealed class Sequence : Tween
 	{
 		internal readonly List<Tween> children = new List<Tween>();  // ordered by start time, then by insertion
-		float lastStart, lastQ;
+		float lastStart, lastTimelineTime;
 		int lastLoop;
 
 		internal Sequence() { ease = Ease.Linear; }
@@ -181,7 +181,7 @@ namespace DG.Tweening
 		internal override bool Startup() => true;
 
 		// Timeline time for a loop and a position in it (yoyo turns odd loops round, then the ease applies).
-		float Q(int loop, float pos)
+		float TimelineTime(int loop, float pos)
 		{
 			if (duration <= 0) return 0;
 			float raw = Reversed(loop) ? duration - pos : pos;
@@ -191,17 +191,17 @@ namespace DG.Tweening
 		internal override bool Render(bool callbacks)
 		{
 			int loop = LoopIndex;
-			float q = Q(loop, position);
+			float timelineTime = TimelineTime(loop, position);
 			if (loop != lastLoop)
 			{
 				// Leave the old loop at its edge, then come in at the new loop's edge (a restart rewinds the children).
 				bool forward = loop > lastLoop;
-				float exit = Q(lastLoop, forward ? duration : 0), enter = Q(loop, forward ? 0 : duration);
-				if (!Pass(lastQ, exit, callbacks) || !Pass(exit, enter, false)) return false;
-				lastQ = enter;
+				float exit = TimelineTime(lastLoop, forward ? duration : 0), enter = TimelineTime(loop, forward ? 0 : duration);
+				if (!Pass(lastTimelineTime, exit, callbacks) || !Pass(exit, enter, false)) return false;
+				lastTimelineTime = enter;
 			}
-			bool ok = Pass(lastQ, q, callbacks);
-			lastQ = q;
+			bool ok = Pass(lastTimelineTime, timelineTime, callbacks);
+			lastTimelineTime = timelineTime;
 			lastLoop = loop;
 			return ok;
 		}

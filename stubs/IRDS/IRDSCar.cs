@@ -137,9 +137,9 @@ public class IRDSCarControllerAI : MonoBehaviour
             speed = Mathf.MoveTowards(speed, 0f, (drivetrain.brakeDeceleration * (throttle + handbrake) + drivetrain.Drag(speed)) * dt);
         else
         {
-            float a = throttle * drivetrain.DriveAcceleration(speed) - brake * drivetrain.brakeDeceleration
+            float acceleration = throttle * drivetrain.DriveAcceleration(speed) - brake * drivetrain.brakeDeceleration
                 - handbrake * drivetrain.handbrakeDeceleration - (throttle > 0f ? 0f : drivetrain.Drag(speed));
-            speed = Mathf.Clamp(speed + a * dt, 0f, Mathf.Max(top, speed - drivetrain.Drag(speed) * dt));
+            speed = Mathf.Clamp(speed + acceleration * dt, 0f, Mathf.Max(top, speed - drivetrain.Drag(speed) * dt));
         }
         drivetrain.UpdateEngine(speed, throttle, top);
 

@@ -192,8 +192,8 @@ public static class PhotonNetwork
 				Broadcast("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
 				return;
 			}
-			Room r0 = matchingType == MatchmakingMode.RandomMatching ? found[UnityEngine.Random.Range(0, found.Count)] : found[0];
-			EnterRoom(r0, false);
+			Room chosen = matchingType == MatchmakingMode.RandomMatching ? found[UnityEngine.Random.Range(0, found.Count)] : found[0];
+			EnterRoom(chosen, false);
 		});
 		return true;
 	}

@@ -514,23 +514,23 @@ namespace UnityEngine.SceneManagement
 	{
 		static readonly Dictionary<int, (string name, bool loaded)> data = new Dictionary<int, (string, bool)>();
 		static int next = 1;
-		int h;
-		internal static Scene Create(string name) { var s = new Scene { h = next++ }; data[s.h] = (name, true); return s; }
+		int handle;
+		internal static Scene Create(string name) { var s = new Scene { handle = next++ }; data[s.handle] = (name, true); return s; }
 		internal static void ResetAll() => data.Clear();
-		internal void SetUnloaded() { if (data.ContainsKey(h)) data[h] = (data[h].name, false); }
+		internal void SetUnloaded() { if (data.ContainsKey(handle)) data[handle] = (data[handle].name, false); }
 
-		public string name => data.TryGetValue(h, out var d) ? d.name : null;
-		public bool isLoaded => data.TryGetValue(h, out var d) && d.loaded;
-		public bool IsValid() => h != 0 && data.ContainsKey(h);
+		public string name => data.TryGetValue(handle, out var d) ? d.name : null;
+		public bool isLoaded => data.TryGetValue(handle, out var d) && d.loaded;
+		public bool IsValid() => handle != 0 && data.ContainsKey(handle);
 		public GameObject[] GetRootGameObjects()
 		{
-			int me = h;
-			return Engine.objects.Where(g => !g.destroyed && g.transform.parent == null && g.sceneRef.h == me).ToArray();
+			int me = handle;
+			return Engine.objects.Where(g => !g.destroyed && g.transform.parent == null && g.sceneRef.handle == me).ToArray();
 		}
-		public bool Equals(Scene other) => h == other.h;
-		public override bool Equals(object o) => o is Scene s && s.h == h;
-		public override int GetHashCode() => h;
-		public static bool operator ==(Scene a, Scene b) => a.h == b.h;
-		public static bool operator !=(Scene a, Scene b) => a.h != b.h;
+		public bool Equals(Scene other) => handle == other.handle;
+		public override bool Equals(object o) => o is Scene s && s.handle == handle;
+		public override int GetHashCode() => handle;
+		public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+		public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
 	}
 }

@@ -62,8 +62,8 @@ namespace UnityEngine
                     if (p.Value.ValueKind == JsonValueKind.Number) ints[p.Name] = p.Value.TryGetInt32(out int i) ? i : (int)p.Value.GetDouble();
                 foreach (var p in Section(doc.RootElement, "floats"))
                 {
-                    if (p.Value.ValueKind == JsonValueKind.Number) floats[p.Name] = p.Value.TryGetSingle(out float f1) ? f1 : (float)p.Value.GetDouble();
-                    else if (p.Value.ValueKind == JsonValueKind.String && float.TryParse(p.Value.GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) floats[p.Name] = f;
+                    if (p.Value.ValueKind == JsonValueKind.Number) floats[p.Name] = p.Value.TryGetSingle(out float number) ? number : (float)p.Value.GetDouble();
+                    else if (p.Value.ValueKind == JsonValueKind.String && float.TryParse(p.Value.GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out float parsed)) floats[p.Name] = parsed;
                 }
                 foreach (var p in Section(doc.RootElement, "strings"))
                     if (p.Value.ValueKind == JsonValueKind.String) strings[p.Name] = p.Value.GetString();
