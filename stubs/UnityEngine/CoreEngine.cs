@@ -313,7 +313,6 @@ namespace UnityEngine
 			scene = Scene.Create(name);
 			SceneManager.loaded.Add(scene);
 			if (mode == LoadSceneMode.Single) SceneManager.active = scene;
-			Scene previous = TargetScene;
 			TargetScene = scene;
 			try { Build(build); }
 			finally { TargetScene = SceneManager.active.IsValid() ? SceneManager.active : scene; }
