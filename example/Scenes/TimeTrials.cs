@@ -54,14 +54,14 @@ namespace Example
 			TimeTrialUI card = Kit.UI<TimeTrialUI>("TimeTrialUI " + id, page);
 			card.transform.localPosition = new Vector3(-450 + 300 * column, 0, 0);
 			card.id = id;
-			card.buttonRace = GlowButton("buttonRace", card.transform, "Race");
-			card.buttonMissionRace = GlowButton("buttonMissionRace", card.transform, null);
+			card.buttonRace = TimeTrialCardButton("buttonRace", card.transform, "Race");
+			card.buttonMissionRace = TimeTrialCardButton("buttonMissionRace", card.transform, null);
 			card.buttonMissionRace.gameObject.SetActive(false);
 			Kit.Wire(card);
 		}
 
 		/// <summary>A MenuButton: it colours the Image on its own object and the text under it.</summary>
-		public static MenuButton GlowButton(string name, Transform parent, string labelKey)
+		public static MenuButton TimeTrialCardButton(string name, Transform parent, string labelKey)
 		{
 			GameObject go = Kit.UI(name, parent, typeof(Image), typeof(MenuButton));
 			if (labelKey != null) Kit.Label("Text", go.transform, labelKey);
