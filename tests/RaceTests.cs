@@ -9,7 +9,7 @@ namespace Tests
 	/// <summary>Racing: single races, the pause menu, quick race, championships, the finish, prizes and results.</summary>
 	public class RaceTests
 	{
-		const string Q = "press RightAlt RightShift Q";
+		const string EndRaceKeys = "press RightAlt RightShift Q";
 
 		/// <summary>Boots, sets the profile as the menus would and loads the race scene; waits past the countdown.</summary>
 		static Play Race(PlayerData.RaceType type, int eventId, string scene)
@@ -146,7 +146,7 @@ namespace Tests
 			var speeds = Enumerable.Range(10, 4).Select(id => Config.GetCarById(id).GetCarUpgrade(0).topSpeed / 3.6f);
 			Assert.Contains(speeds, s => Mathf.Approximately(s, Player.GetCarInputs().topSpeedLimit));
 
-			play.Run(Q, "wait 9");
+			play.Run(EndRaceKeys, "wait 9");
 			Assert.Equal("First Place", play.Text("panelPrize1/Place"));
 			Assert.Null(play.Text("textPrize"));
 			Assert.Equal(coins, p.coins);
@@ -164,7 +164,7 @@ namespace Tests
 			int coins = p.coins;
 			p.raceType = PlayerData.RaceType.CHAMPIONSHIP;
 			p.lastPlayedEventId = 5;
-			play.Run("load RaceTuscany", "wait 6", Q, "wait 8");
+			play.Run("load RaceTuscany", "wait 6", EndRaceKeys, "wait 8");
 
 			var race = Assert.Single(p.currentChampionship.racesResults);
 			Assert.Equal(1, race.raceId);
@@ -202,7 +202,7 @@ namespace Tests
 			p.lastPlayedEventId = 5;
 			play.Run("load RaceDesert", "wait 6");
 			Assert.True(Game.isLastChampionshipRace);
-			play.Run(Q, "wait 8");
+			play.Run(EndRaceKeys, "wait 8");
 
 			// Race 3 won (4,000) and second in the standings (pilot 1 has more points): the event's second prize.
 			Assert.Equal(1, Game.GetRaceResult(0).position);
@@ -223,7 +223,7 @@ namespace Tests
 		{
 			play.Run("load RaceTuscany", "wait 3");
 			while (Cars.Count(c => !c.IsPlayer && c.GetEndRace()) < aiFinished) play.Run("wait 0.1");
-			return play.Run(Q, "wait 9");
+			return play.Run(EndRaceKeys, "wait 9");
 		}
 
 		/// <summary>Boots and runs the race with race 1 cut to one lap of 300 m, then puts its laps and length back.</summary>
@@ -272,7 +272,7 @@ namespace Tests
 				p.currentChampionship.id = 1;
 				play.Run("load RaceTuscany", "wait 3");
 				while (!Cars.Any(c => !c.IsPlayer && c.GetEndRace())) play.Run("wait 0.1");
-				play.Run(Q);
+				play.Run(EndRaceKeys);
 				while (Cars.Count(c => c.GetEndRace()) < 3) play.Run("wait 0.02");
 				Assert.Equal(new[] { 1, 2, 3 }, Cars.Where(c => c.GetEndRace()).OrderBy(c => c.GetTotalTime()).Select(c => Game.GetRaceResult(c).position));
 				Assert.Equal(2, Game.GetRaceResult(Player).position);
@@ -285,7 +285,7 @@ namespace Tests
 			var play = Race(PlayerData.RaceType.NORMAL, 1, "RaceTuscany");
 			play.Run("press Q", "press RightAlt Q", "press RightShift Q");
 			Assert.False(Player.GetEndRace());
-			string output = play.Run(Q, "wait 0.1");
+			string output = play.Run(EndRaceKeys, "wait 0.1");
 			Assert.True(Player.GetEndRace());
 			Assert.Contains("log: OnRaceEnd: 0", output);
 			Assert.Equal("Finish", play.Text("txtFinish"));
@@ -296,14 +296,14 @@ namespace Tests
 		public void StatsAndAchievementsAreAskedForAfterEachRace()
 		{
 			var play = Race(PlayerData.RaceType.NORMAL, 1, "RaceTuscany");
-			string output = play.Run(Q, "wait 1");
+			string output = play.Run(EndRaceKeys, "wait 1");
 			foreach (string stat in new[] { "MAX_EVENTS_CLASS = 1", "SINGLE_RACE_EVENTS_WON = 1", "EVENTS_WON = 1", "MAX_SPEED_RECORD = 0", "TIME_TRIAL_EVENTS_WON = 0" })
 				Assert.Contains("steam: stat " + stat, output);
 			Assert.Contains("steam: achievement CG_ACH_02", output);
 
 			// A quick race next, driven a little: only the changed stat (the top speed) is sent again.
 			Play.Profile.raceType = PlayerData.RaceType.QUICK_RACE;
-			output = play.Run("load RaceTuscany", "wait 6", "hold UpArrow 5", Q, "wait 1");
+			output = play.Run("load RaceTuscany", "wait 6", "hold UpArrow 5", EndRaceKeys, "wait 1");
 			Assert.Contains("steam: stat MAX_SPEED_RECORD = ", output);
 			Assert.DoesNotContain("steam: stat SINGLE_RACE_EVENTS_WON", output);
 		}
