@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Boo.Lang.Runtime;
-using Boo.Lang.Runtime.DynamicDispatching;
 using UnityEngine;
 
 [Serializable]
@@ -10,7 +8,7 @@ public partial class Jump : MonoBehaviour
 {
 	public Jump() => this.speed = 1f;
 
-	public virtual global::System.Collections.IEnumerator Start()
+	public virtual IEnumerator Start()
 	{
 		// The start point is captured once, so moving the object later does not change the glide.
 		this.pointA = this.transform.position;
@@ -18,10 +16,10 @@ public partial class Jump : MonoBehaviour
 		{
 			// PingPong keeps i between 0 and 1 and reverses at each end, so one full trip from
 			// pointA to pointB and back takes 2 / speed seconds, or 2 s at the default speed of 1.
-			float i = global::UnityEngine.Mathf.PingPong(
-				global::UnityEngine.Time.time * this.speed, 1f
+			float i = Mathf.PingPong(
+				Time.time * this.speed, 1f
 			);
-			this.transform.position = global::UnityEngine.Vector3.Lerp(
+			this.transform.position = Vector3.Lerp(
 				this.pointA, this.pointB.position, i
 			);
 			yield return null;

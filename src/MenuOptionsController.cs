@@ -1,5 +1,4 @@
 using SmartLocalization;
-using SmartLocalization.Examples;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

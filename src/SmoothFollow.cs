@@ -1,6 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
-using Boo.Lang.Runtime.DynamicDispatching;
 using UnityEngine;
 
 [Serializable]
@@ -23,7 +21,7 @@ public partial class SmoothFollow : MonoBehaviour
 		float currentHeight = this.transform.position.y;
 		// Height eases toward target height plus height, closing about heightDamping * deltaTime
 		// of the gap each frame, roughly 3% at 60 fps.
-		currentHeight = global::UnityEngine.Mathf.Lerp(
+		currentHeight = Mathf.Lerp(
 			currentHeight, wantedHeight, this.heightDamping * Time.deltaTime
 		);
 		// Quaternion.Euler(Vector3.zero) is the identity rotation, so the camera always sits
