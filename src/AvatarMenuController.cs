@@ -53,11 +53,11 @@ public class AvatarMenuController : MenuController
 
 		// Sprites are loaded from the saved ids, so those ids must be within range of the
 		// configuration lists.
-		imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
-		imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
-		imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
-		imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
-		imageAvatarShadow.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(playerData.avatarFaceId).shadowSprite;
+		imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
+		imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
+		imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
+		imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
+		imageAvatarShadow.sprite = ConfigurationController.instance.GetAvatarFaceById(playerData.avatarFaceId).shadowSprite;
 
 		if(SteamManager.Initialized)
 		{
@@ -288,15 +288,15 @@ public class AvatarMenuController : MenuController
 		{
 			// Wraps around: with 5 helmets, right from 4 gives 0 and left from 0 gives 4. An empty
 			// list gives -1.
-			id = (id >= UnitySingleton<ConfigurationController>.instance.avatarHelmetsConfiguration.Count - 1) ? 0 : id += 1;
+			id = (id >= ConfigurationController.instance.avatarHelmetsConfiguration.Count - 1) ? 0 : id += 1;
 		}
 		else
 		{
-			id = (id <= 0) ? UnitySingleton<ConfigurationController>.instance.avatarHelmetsConfiguration.Count - 1 : id -= 1;
+			id = (id <= 0) ? ConfigurationController.instance.avatarHelmetsConfiguration.Count - 1 : id -= 1;
 		}
 
 		playerData.avatarHelmetId = id;
-		imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(id).sprite;
+		imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(id).sprite;
 
 		UpdateSelectionText();
 
@@ -309,15 +309,15 @@ public class AvatarMenuController : MenuController
 
 		if (isRight)
 		{
-			id = (id >= UnitySingleton<ConfigurationController>.instance.avatarGogglesConfiguration.Count - 1) ? 0 : id += 1;
+			id = (id >= ConfigurationController.instance.avatarGogglesConfiguration.Count - 1) ? 0 : id += 1;
 		}
 		else
 		{
-			id = (id <= 0) ? UnitySingleton<ConfigurationController>.instance.avatarGogglesConfiguration.Count - 1 : id -= 1;
+			id = (id <= 0) ? ConfigurationController.instance.avatarGogglesConfiguration.Count - 1 : id -= 1;
 		}
 		
 		playerData.avatarGoggleId = id;
-		imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(id).sprite;
+		imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(id).sprite;
 
 		UpdateSelectionText();
 
@@ -330,15 +330,15 @@ public class AvatarMenuController : MenuController
 
 		if (isRight)
 		{
-			id = (id >= UnitySingleton<ConfigurationController>.instance.avatarMoustachesConfiguration.Count - 1) ? 0 : id += 1;
+			id = (id >= ConfigurationController.instance.avatarMoustachesConfiguration.Count - 1) ? 0 : id += 1;
 		}
 		else
 		{
-			id = (id <= 0) ? UnitySingleton<ConfigurationController>.instance.avatarMoustachesConfiguration.Count - 1 : id -= 1;
+			id = (id <= 0) ? ConfigurationController.instance.avatarMoustachesConfiguration.Count - 1 : id -= 1;
 		}
 		
 		playerData.avatarMoustacheId = id;
-		imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(id).sprite;
+		imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(id).sprite;
 
 		UpdateSelectionText();
 
@@ -351,16 +351,16 @@ public class AvatarMenuController : MenuController
 
 		if (isRight)
 		{
-			id = (id >= UnitySingleton<ConfigurationController>.instance.avatarFacesConfiguration.Count - 1) ? 0 : id += 1;
+			id = (id >= ConfigurationController.instance.avatarFacesConfiguration.Count - 1) ? 0 : id += 1;
 		}
 		else
 		{
-			id = (id <= 0) ? UnitySingleton<ConfigurationController>.instance.avatarFacesConfiguration.Count - 1 : id -= 1;
+			id = (id <= 0) ? ConfigurationController.instance.avatarFacesConfiguration.Count - 1 : id -= 1;
 		}
 		
 		playerData.avatarFaceId = id;
-		imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(id).sprite;
-		imageAvatarShadow.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(id).shadowSprite;
+		imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(id).sprite;
+		imageAvatarShadow.sprite = ConfigurationController.instance.GetAvatarFaceById(id).shadowSprite;
 
 		UpdateSelectionText();
 
@@ -370,9 +370,9 @@ public class AvatarMenuController : MenuController
 	void UpdateSelectionText()
 	{
 		// Shows ids from one: id 0 of 5 reads "1/5".
-		textAvatarHelmet.text = (playerData.avatarHelmetId + 1) + "/" + UnitySingleton<ConfigurationController>.instance.avatarHelmetsConfiguration.Count;
-		textAvatarGoggle.text = (playerData.avatarGoggleId + 1) + "/" + UnitySingleton<ConfigurationController>.instance.avatarGogglesConfiguration.Count;
-		textAvatarMoustache.text = (playerData.avatarMoustacheId + 1) + "/" + UnitySingleton<ConfigurationController>.instance.avatarMoustachesConfiguration.Count;
-		textAvatarFace.text = (playerData.avatarFaceId + 1) + "/" + UnitySingleton<ConfigurationController>.instance.avatarFacesConfiguration.Count;
+		textAvatarHelmet.text = (playerData.avatarHelmetId + 1) + "/" + ConfigurationController.instance.avatarHelmetsConfiguration.Count;
+		textAvatarGoggle.text = (playerData.avatarGoggleId + 1) + "/" + ConfigurationController.instance.avatarGogglesConfiguration.Count;
+		textAvatarMoustache.text = (playerData.avatarMoustacheId + 1) + "/" + ConfigurationController.instance.avatarMoustachesConfiguration.Count;
+		textAvatarFace.text = (playerData.avatarFaceId + 1) + "/" + ConfigurationController.instance.avatarFacesConfiguration.Count;
 	}
 }

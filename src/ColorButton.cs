@@ -22,7 +22,7 @@ public class ColorButton : MonoBehaviour, IEventSystemHandler, IPointerEnterHand
 	/// </summary>
 	void Awake()
 	{
-        ConfigurationController.ColorConfiguration colorConfig = UnitySingleton<ConfigurationController>.instance.GetColorById(colorId);
+        ConfigurationController.ColorConfiguration colorConfig = ConfigurationController.instance.GetColorById(colorId);
         GetComponent<UnityEngine.UI.Image>().color = colorConfig.color;
 	}
 

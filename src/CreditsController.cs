@@ -20,7 +20,7 @@ public class CreditsController : MenuController
         {
             SoundManager.PlaySFX("menu_selection");
 
-            UnitySingleton<PreloadFade>.instance.UnloadScene("Credits");
+            PreloadFade.instance.UnloadScene("Credits");
         });
     }
 

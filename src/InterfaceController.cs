@@ -197,7 +197,7 @@ public class InterfaceController : MenuController
             lapTime.SetActive(false);
 			positionGroup.SetActive(false);
 
-			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById(playerData.lastTimeTrialId);
+			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById(playerData.lastTimeTrialId);
 			textGoalTime.text = Utils.GetTime(timeTrialConfiguration.time);
 			buttonPauseExit.GetComponentInChildren<TextMeshProUGUI>(true).text = LanguageManager.Instance.GetTextValue("Complete Event");
 			textCompleteEvent.gameObject.SetActive(true);
@@ -271,7 +271,7 @@ public class InterfaceController : MenuController
                     break;
 				case PlayerData.RaceType.TIME_TRIAL:
 					textLapTime.gameObject.SetActive(false);
-					ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById(playerData.lastTimeTrialId);
+					ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById(playerData.lastTimeTrialId);
 					int lapTimeInt = (int)(playerCar.GetFastestLapTime() * 1000);
 
                     // Player Exit
@@ -378,7 +378,7 @@ public class InterfaceController : MenuController
 
     public void SetPlayerName(IRDSCarControllerAI playerCar, string playerName, int colorId)
 	{
-		Color color = UnitySingleton<ConfigurationController>.instance.GetColorById(colorId).color;
+		Color color = ConfigurationController.instance.GetColorById(colorId).color;
 		GameObject carNameObject = Instantiate(playerNamePrefab);
 		TextMeshProUGUI textMeshPro = carNameObject.GetComponent<TextMeshProUGUI>();
 		textMeshPro.text = playerName;
@@ -474,21 +474,21 @@ public class InterfaceController : MenuController
             GameObject goChampionship = Instantiate(racerLineChampionshipPrefab);
             RacerLineChampionshipUI racerLineChampionship = goChampionship.GetComponent<RacerLineChampionshipUI>();
 
-            ConfigurationController.EventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
+            ConfigurationController.EventConfiguration eventConfiguration = ConfigurationController.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
 
 			int pilotId = GameController.instance.GetPilotId(driver);
 			racerLine.pilotId = pilotId;
 
             if (driver.IsPlayer && !driver.isNetworkCar)
             {
-				ConfigurationController.CarConfiguration cc = UnitySingleton<ConfigurationController>.instance.GetCarById(playerData.selectedCarId);
+				ConfigurationController.CarConfiguration cc = ConfigurationController.instance.GetCarById(playerData.selectedCarId);
 
                 racerLine.textName.text = playerData.playerName;
                 racerLine.textCar.text = cc.carName;
-                racerLine.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
-                racerLine.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
-                racerLine.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
-                racerLine.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
+                racerLine.imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
+                racerLine.imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
+                racerLine.imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
+                racerLine.imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
             }
 			else if (driver.isNetworkCar)
             {
@@ -502,24 +502,24 @@ public class InterfaceController : MenuController
                 int upgradeLevel = (int)photonPlayer.customProperties["upgradeLevel"];
 
                 racerLine.textName.text = driver.GetDriverName();
-				racerLine.textCar.text = UnitySingleton<ConfigurationController>.instance.GetCarById(carId).carName;
-                racerLine.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(avatarHelmetId).sprite;
-				racerLine.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(avatarGoggleId).sprite;
-				racerLine.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(avatarMoustacheId).sprite;
-				racerLine.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(avatarFaceId).sprite;
+				racerLine.textCar.text = ConfigurationController.instance.GetCarById(carId).carName;
+                racerLine.imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(avatarHelmetId).sprite;
+				racerLine.imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(avatarGoggleId).sprite;
+				racerLine.imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(avatarMoustacheId).sprite;
+				racerLine.imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(avatarFaceId).sprite;
 			}
             else
             {
-				ConfigurationController.PilotConfiguration pilotConfig = UnitySingleton<ConfigurationController>.instance.GetPilotByName(driver.GetDriverName());
+				ConfigurationController.PilotConfiguration pilotConfig = ConfigurationController.instance.GetPilotByName(driver.GetDriverName());
 				ConfigurationController.PilotEventConfiguration pilotEventConfiguration = eventConfiguration.GetPilotById(pilotConfig.id);
-                ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(pilotEventConfiguration.carId);
+                ConfigurationController.CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById(pilotEventConfiguration.carId);
 
                 racerLine.textName.text = driver.GetDriverName();
 				racerLine.textCar.text = carConfiguration.carName;
-                racerLine.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(pilotConfig.helmetId).sprite;
-				racerLine.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(pilotConfig.goggleId).sprite;
-				racerLine.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(pilotConfig.moustacheId).sprite;
-				racerLine.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(pilotConfig.faceId).sprite;
+                racerLine.imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(pilotConfig.helmetId).sprite;
+				racerLine.imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(pilotConfig.goggleId).sprite;
+				racerLine.imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(pilotConfig.moustacheId).sprite;
+				racerLine.imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(pilotConfig.faceId).sprite;
 			}
 
             racerLineChampionship.pilotId = racerLine.pilotId;
@@ -614,7 +614,7 @@ public class InterfaceController : MenuController
 
         if (player.GetButtonDown("Pause") || Input.GetKeyDown(KeyCode.Escape))
         {            
-            if (UnitySingleton<TransitionCircle>.instance == null || !UnitySingleton<TransitionCircle>.instance.isActive)
+            if (TransitionCircle.instance == null || !TransitionCircle.instance.isActive)
             {
                 if (!GameController.instance.raceEnded)
                 {
@@ -755,7 +755,7 @@ public class InterfaceController : MenuController
 			EventSystem.current.SetSelectedGameObject(buttonTimeTrialUploadScoreSkip.gameObject);
 			EventSystem.current.firstSelectedGameObject = buttonTimeTrialUploadScoreSkip.gameObject;
 
-			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById(playerData.lastTimeTrialId);
+			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById(playerData.lastTimeTrialId);
 			PlayerData.TimeTrialProfile timeTrialProfile = playerData.GetTimeTrialById(playerData.lastTimeTrialId);
 			PlayerData.CarProfile carProfile = playerData.GetCarById(playerData.selectedCarId);
 			float lapTime = playerCar.GetFastestLapTime();
@@ -813,7 +813,7 @@ public class InterfaceController : MenuController
 
 	private void DownloadTimeTrialEntries()
 	{
-		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById(playerData.lastTimeTrialId);
+		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById(playerData.lastTimeTrialId);
 		string leaderBordId = timeTrialConfiguration.leaderboardId;
 		SteamWrapper.LoadEntries(leaderBordId, (bool result, List<LeaderboardEntry> entries) =>
 		{
@@ -839,7 +839,7 @@ public class InterfaceController : MenuController
             EventSystem.current.SetSelectedGameObject(buttonTimeTrialResultsContinue.gameObject);
 			EventSystem.current.firstSelectedGameObject = buttonTimeTrialResultsContinue.gameObject;
 
-			ConfigurationController.RaceConfiguration raceConfiguration = UnitySingleton<ConfigurationController>.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
+			ConfigurationController.RaceConfiguration raceConfiguration = ConfigurationController.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
             textTimeChallengeLabel.text = string.Format(LanguageManager.Instance.GetTextValue("Time Challenge Label"), raceConfiguration.raceName);
 
 			foreach (Transform child in scrollRectResults.content.transform)
@@ -903,13 +903,13 @@ public class InterfaceController : MenuController
 		return (bool result, LeaderboardEntry entry) => {
 			if (result && entry != null)
 			{
-				ConfigurationController.CarConfiguration cc = UnitySingleton<ConfigurationController>.instance.GetCarById(entry.selectedCarId);
+				ConfigurationController.CarConfiguration cc = ConfigurationController.instance.GetCarById(entry.selectedCarId);
 				racerLine.pilotId = 0;
 				racerLine.textCar.text = cc.carName;
-                racerLine.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(entry.avatarHelmetId).sprite;
-                racerLine.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(entry.avatarGoggleId).sprite;
-                racerLine.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(entry.avatarMoustacheId).sprite;
-                racerLine.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(entry.avatarFaceId).sprite;
+                racerLine.imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(entry.avatarHelmetId).sprite;
+                racerLine.imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(entry.avatarGoggleId).sprite;
+                racerLine.imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(entry.avatarMoustacheId).sprite;
+                racerLine.imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(entry.avatarFaceId).sprite;
             }
         };
     }
@@ -951,9 +951,9 @@ public class InterfaceController : MenuController
     private void UpdateResultsChampionship()
 	{
 		List<IRDSCarControllerAI> list = IRDSStatistics.instance.GetAllDriversList();
-		ConfigurationController.RaceConfiguration raceConfiguration = UnitySingleton<ConfigurationController>.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
-        ConfigurationController.EventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
-        ConfigurationController.ChampionshipConfiguration championshipConfiguration = UnitySingleton<ConfigurationController>.instance.GetChampionshipConfigurationById(eventConfiguration.championshipId);
+		ConfigurationController.RaceConfiguration raceConfiguration = ConfigurationController.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
+        ConfigurationController.EventConfiguration eventConfiguration = ConfigurationController.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
+        ConfigurationController.ChampionshipConfiguration championshipConfiguration = ConfigurationController.instance.GetChampionshipConfigurationById(eventConfiguration.championshipId);
 
 		foreach (IRDSCarControllerAI driver in list)
 		{
@@ -1337,7 +1337,7 @@ public class InterfaceController : MenuController
 		imagePrize2.gameObject.SetActive(false);
 		imagePrize3.gameObject.SetActive(false);
 
-		ConfigurationController.EventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
+		ConfigurationController.EventConfiguration eventConfiguration = ConfigurationController.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
 		int prize = GameController.instance.GetPrize(playerPos);
 
 		if (playerPos <= 3)

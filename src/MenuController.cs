@@ -34,7 +34,7 @@ public abstract class MenuController : MonoBehaviour {
 
     public PlayerData playerData { 
         get { 
-            return UnitySingleton<PlayerDataManager>.instance.playerData; 
+            return PlayerDataManager.instance.playerData; 
         }
     }
 
@@ -193,7 +193,7 @@ public abstract class MenuController : MonoBehaviour {
     protected bool IsCancelPressed() {
         // Cancel is ignored while the transition circle is active, so a press during a scene
         // change does nothing.
-        return player.GetButtonDown("UICancel") && (UnitySingleton<TransitionCircle>.instance == null || !UnitySingleton<TransitionCircle>.instance.isActive);
+        return player.GetButtonDown("UICancel") && (TransitionCircle.instance == null || !TransitionCircle.instance.isActive);
     }
 
     #endregion

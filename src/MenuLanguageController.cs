@@ -126,7 +126,7 @@ public class MenuLanguageController : MenuController {
     private void LoadLanguage(string lang, GameObject button) {
         // The language is switched before reading the prompt, so the confirmation appears in the
         // language being previewed.
-        UnitySingleton<PlayerDataManager>.instance.ChangeLanguage(lang);
+        PlayerDataManager.instance.ChangeLanguage(lang);
 
         string message = LanguageManager.Instance.GetTextValue("Language Confirmation");
 
@@ -134,7 +134,7 @@ public class MenuLanguageController : MenuController {
             selectedLang = lang;
             buttonBack.onClick.Invoke();
         }, delegate {
-            UnitySingleton<PlayerDataManager>.instance.ChangeLanguage(previousLang);
+            PlayerDataManager.instance.ChangeLanguage(previousLang);
         });
 
         // Inactive children are included so every localized label on the panel is reloaded in the

@@ -388,7 +388,7 @@ public class MenuOptionsController : MenuController
     /// </summary>
     void LoadLanguage(string lang, GameObject button)
     {
-        UnitySingleton<PlayerDataManager>.instance.ChangeLanguage(lang);
+        PlayerDataManager.instance.ChangeLanguage(lang);
         string confirmation = LanguageManager.Instance.GetTextValue("Language Confirmation");
         ShowConfirmationMessage(confirmation, button, () =>
         {
@@ -413,7 +413,7 @@ public class MenuOptionsController : MenuController
             buttonLanguageCancel.onClick.Invoke();
         }, () =>
         {
-            UnitySingleton<PlayerDataManager>.instance.ChangeLanguage(previousLang);
+            PlayerDataManager.instance.ChangeLanguage(previousLang);
             buttonLanguageCancel.onClick.Invoke();
         });
 

@@ -15,7 +15,7 @@ public class MiniAvatar : MonoBehaviour
     public Image imageAvatarMoustache;
     public Image imageAvatarFace;
 
-    public PlayerData playerData { get { return UnitySingleton<PlayerDataManager>.instance.playerData; } }
+    public PlayerData playerData { get { return PlayerDataManager.instance.playerData; } }
 
     void Start()
     {
@@ -27,9 +27,9 @@ public class MiniAvatar : MonoBehaviour
     /// </summary>
     public void UpdateValues()
     {
-        imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
-        imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
-        imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
-        imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
+        imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
+        imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
+        imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
+        imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
     }
 }

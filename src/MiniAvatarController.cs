@@ -69,7 +69,7 @@ public class MiniAvatarController : MenuController
         base.Update();
         if (Input.GetKeyDown(KeyCode.U) && Input.GetKey(KeyCode.RightAlt) && Input.GetKey(KeyCode.RightShift))
         {
-            foreach (ConfigurationController.EventConfiguration ev in UnitySingleton<ConfigurationController>.instance.eventsConfiguration)
+            foreach (ConfigurationController.EventConfiguration ev in ConfigurationController.instance.eventsConfiguration)
             {
                 PlayerData.EventProfile eventProfile = new PlayerData.EventProfile();
                 eventProfile.id = ev.id;
@@ -92,10 +92,10 @@ public class MiniAvatarController : MenuController
     /// </summary>
     public void UpdateValues()
     {
-        imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
-        imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
-        imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
-        imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
+        imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(playerData.avatarHelmetId).sprite;
+        imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(playerData.avatarGoggleId).sprite;
+        imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(playerData.avatarMoustacheId).sprite;
+        imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(playerData.avatarFaceId).sprite;
 
         if (playerName)
         {
@@ -109,9 +109,9 @@ public class MiniAvatarController : MenuController
 
         if (carAnchor)
         {
-            ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(playerData.selectedCarId);
+            ConfigurationController.CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById(playerData.selectedCarId);
             PlayerData.CarProfile carProfile = playerData.GetCarById(playerData.selectedCarId);
-            ConfigurationController.ColorConfiguration colorConfiguration = UnitySingleton<ConfigurationController>.instance.GetColorById(carProfile.colorId);
+            ConfigurationController.ColorConfiguration colorConfiguration = ConfigurationController.instance.GetColorById(carProfile.colorId);
 
             carName.text = carConfiguration.carName;
             string classText = carConfiguration.classType.ToString();

@@ -86,7 +86,7 @@ public class OnlineMenuController : MenuController {
         foreach (OnlineEventUI onlineEventUI in onlineEventsUI) {
             int eventId = onlineEventUI.id;
 
-            OnlineEventConfiguration onlineEventConfiguration = UnitySingleton<ConfigurationController>.instance.GetOnlineEventConfigurationById(eventId);
+            OnlineEventConfiguration onlineEventConfiguration = ConfigurationController.instance.GetOnlineEventConfigurationById(eventId);
             if (onlineEventConfiguration != null) {
                 onlineEventUI.imagePoster.sprite = onlineEventConfiguration.posterImage;
 
@@ -322,7 +322,7 @@ public class OnlineMenuController : MenuController {
 
         // Cancel is ignored while loading or while a status message is shown, which also prevents
         // leaving a room twice.
-        if (IsCancelPressed() && !UnitySingleton<Preload>.instance.isActive && !panelOnlineMessage.activeInHierarchy) {
+        if (IsCancelPressed() && !Preload.instance.isActive && !panelOnlineMessage.activeInHierarchy) {
 
             if (panelLobby.activeInHierarchy) {
                 SoundManager.PlaySFX("menu_cancel_back");
@@ -380,8 +380,8 @@ public class OnlineMenuController : MenuController {
         return new UnityAction(() => {
             SoundManager.PlaySFX("menu_select");
 
-            OnlineEventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetOnlineEventConfigurationById(eventId);
-            CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(playerData.selectedCarId);
+            OnlineEventConfiguration eventConfiguration = ConfigurationController.instance.GetOnlineEventConfigurationById(eventId);
+            CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById(playerData.selectedCarId);
 
             if (eventConfiguration.isClassRestricted && !CheckCarClass(carConfiguration.classType, eventConfiguration.classType)) {
                 string textClassError = SmartLocalization.LanguageManager.Instance.GetTextValue(TEXT_CLASS_ERROR_KEY);
@@ -445,7 +445,7 @@ public class OnlineMenuController : MenuController {
         panelLobby.SetActive(isShow);
 
         if (isShow) {
-            OnlineEventConfiguration onlineEventConfiguration = UnitySingleton<ConfigurationController>.instance.GetOnlineEventConfigurationById(selectedEventUI.id);
+            OnlineEventConfiguration onlineEventConfiguration = ConfigurationController.instance.GetOnlineEventConfigurationById(selectedEventUI.id);
             textLobbyName.text = onlineEventConfiguration.onlineEventName;
 
             UpdateRacersLobby();
@@ -475,16 +475,16 @@ public class OnlineMenuController : MenuController {
                 int helmetId = (int)photonPlayer.customProperties["avatarHelmetId"];
                 int moustacheId = (int)photonPlayer.customProperties["avatarMoustacheId"];
 
-                CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(carId);
+                CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById(carId);
 
                 racerLineOnlineUI.textName.text = photonPlayer.name;
                 racerLineOnlineUI.textCar.text = carConfiguration.carName;
                 racerLineOnlineUI.imageBlink.gameObject.SetActive(photonPlayer.ID == PhotonNetwork.player.ID);
 
-                racerLineOnlineUI.imageAvatarHelmet.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarHelmetById(helmetId).sprite;
-                racerLineOnlineUI.imageAvatarFace.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarFaceById(faceId).sprite;
-                racerLineOnlineUI.imageAvatarGoggle.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarGoggleById(goggleId).sprite;
-                racerLineOnlineUI.imageAvatarMoustache.sprite = UnitySingleton<ConfigurationController>.instance.GetAvatarMoustacheById(moustacheId).sprite;
+                racerLineOnlineUI.imageAvatarHelmet.sprite = ConfigurationController.instance.GetAvatarHelmetById(helmetId).sprite;
+                racerLineOnlineUI.imageAvatarFace.sprite = ConfigurationController.instance.GetAvatarFaceById(faceId).sprite;
+                racerLineOnlineUI.imageAvatarGoggle.sprite = ConfigurationController.instance.GetAvatarGoggleById(goggleId).sprite;
+                racerLineOnlineUI.imageAvatarMoustache.sprite = ConfigurationController.instance.GetAvatarMoustacheById(moustacheId).sprite;
             }
             else {
                 racerLineOnlineUI.SetActive(false);
@@ -505,8 +505,8 @@ public class OnlineMenuController : MenuController {
     public void StartRace() {
         SoundManager.PlaySFX("race_button");
 
-        OnlineEventConfiguration eventConfiguration = UnitySingleton<ConfigurationController>.instance.GetOnlineEventConfigurationById(selectedEventUI.id);
-        RaceConfiguration raceConfiguration = UnitySingleton<ConfigurationController>.instance.GetRaceConfigurationById(eventConfiguration.raceId);
+        OnlineEventConfiguration eventConfiguration = ConfigurationController.instance.GetOnlineEventConfigurationById(selectedEventUI.id);
+        RaceConfiguration raceConfiguration = ConfigurationController.instance.GetRaceConfigurationById(eventConfiguration.raceId);
 
         playerData.raceType = RaceType.ONLINE;
         playerData.lastOnlineEventId = selectedEventUI.id;
@@ -517,7 +517,7 @@ public class OnlineMenuController : MenuController {
         if (PhotonNetwork.isMasterClient) { PhotonNetwork.room.open = false; }
 
 
-        UnitySingleton<Preload>.instance.LoadScene(raceConfiguration.sceneName, false);
+        Preload.instance.LoadScene(raceConfiguration.sceneName, false);
 
     }
 }

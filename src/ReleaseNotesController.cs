@@ -30,7 +30,7 @@ public class ReleaseNotesController : MenuController {
 
             // Focus moves to the main menu, which must already be loaded since
             // Menu2Controller.instance is used right away.
-            UnitySingleton<PreloadFade>.instance.UnloadScene("ReleaseNotes");
+            PreloadFade.instance.UnloadScene("ReleaseNotes");
 
             bool isNew = playerData.IsNew();
             if (isNew) {

@@ -202,7 +202,7 @@ public class TimeTrialsMenuController : MenuController
 		{
 			TimeTrialUI timeTrialUI = timeTrialsUI [i];
 			int id = timeTrialUI.id;
-			ConfigurationController.TimeTrialConfiguration configuration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById (id);
+			ConfigurationController.TimeTrialConfiguration configuration = ConfigurationController.instance.GetTimeTrialById (id);
 
 			if (id == timeTrialId) 
 			{
@@ -327,7 +327,7 @@ public class TimeTrialsMenuController : MenuController
 				if (entry != null) 
 				{
 					// The online score and rank are written into player data as well as shown.
-					UnitySingleton<PlayerDataManager>.instance.playerData.UpdateTimeTrialScore (timeTrialUI.id, entry.score, entry.globalRank);
+					PlayerDataManager.instance.playerData.UpdateTimeTrialScore (timeTrialUI.id, entry.score, entry.globalRank);
 					timeTrialUI.textGlobalRanking.text = TimeTrialsMenuController.GetRankString (entry.globalRank);
 				}
 			}
@@ -481,8 +481,8 @@ public class TimeTrialsMenuController : MenuController
 	{
 		return () => 
 		{
-			ConfigurationController.TimeTrialConfiguration timeTrialPropertyCurrent = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById (selectedTimeTrialUI.id);
-			ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById(playerData.selectedCarId) ;
+			ConfigurationController.TimeTrialConfiguration timeTrialPropertyCurrent = ConfigurationController.instance.GetTimeTrialById (selectedTimeTrialUI.id);
+			ConfigurationController.CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById(playerData.selectedCarId) ;
 
 			// Ids map to array slots as id-1, so ids must be 1-based and follow child order: id 3
 			// is the third TimeTrialUI found.
@@ -503,8 +503,8 @@ public class TimeTrialsMenuController : MenuController
 
 		if (show) 
 		{
-			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById (selectedTimeTrialUI.id);
-			ConfigurationController.RaceConfiguration raceConfiguration = UnitySingleton<ConfigurationController>.instance.GetRaceConfigurationById(timeTrialConfiguration.raceId); 
+			ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById (selectedTimeTrialUI.id);
+			ConfigurationController.RaceConfiguration raceConfiguration = ConfigurationController.instance.GetRaceConfigurationById(timeTrialConfiguration.raceId); 
 			PlayerData.TimeTrialProfile timeTrialProfile = playerData.GetTimeTrialById (selectedTimeTrialUI.id);
 
 			textTimeTrialName.text = string.Format (LanguageManager.Instance.GetTextValue ("Time Trials Name"), raceConfiguration.raceName);
@@ -541,12 +541,12 @@ public class TimeTrialsMenuController : MenuController
 		playerData.raceType = PlayerData.RaceType.TIME_TRIAL;
 
 		SoundManager.PlaySFX("race_button");
-		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById (selectedTimeTrialUI.id);
+		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById (selectedTimeTrialUI.id);
 			
 		// Saved so this event is reselected and its page shown when the menu is reopened.
 		playerData.lastTimeTrialId =selectedTimeTrialUI.id;
 		PlayerDataManager.Save ();
-		ConfigurationController.RaceConfiguration raceConfiguration = UnitySingleton<ConfigurationController>.instance.GetRaceConfigurationById(timeTrialConfiguration.raceId); 
+		ConfigurationController.RaceConfiguration raceConfiguration = ConfigurationController.instance.GetRaceConfigurationById(timeTrialConfiguration.raceId); 
 		Preload.instance.LoadScene (raceConfiguration.sceneName);
 	}
 
@@ -557,7 +557,7 @@ public class TimeTrialsMenuController : MenuController
 	bool CheckPrizeCars(int carId, int timeTrialId) 
 	{
 		PlayerData.TimeTrialProfile timeTrialProfile = playerData.GetTimeTrialById (timeTrialId);
-		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = UnitySingleton<ConfigurationController>.instance.GetTimeTrialById (timeTrialId);
+		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById (timeTrialId);
 
 		bool carExists = (playerData.GetCarById (carId) != null);
 
@@ -567,8 +567,8 @@ public class TimeTrialsMenuController : MenuController
 		{
 			ShowPanelPrizeCar (true);
 
-			ConfigurationController.CarConfiguration carConfiguration = UnitySingleton<ConfigurationController>.instance.GetCarById (carId);
-			ConfigurationController.ColorConfiguration colorConfiguration = UnitySingleton<ConfigurationController>.instance.GetColorById (carConfiguration.defaultColorId);
+			ConfigurationController.CarConfiguration carConfiguration = ConfigurationController.instance.GetCarById (carId);
+			ConfigurationController.ColorConfiguration colorConfiguration = ConfigurationController.instance.GetColorById (carConfiguration.defaultColorId);
 
 			PlayerData.CarProfile carProfile = new PlayerData.CarProfile ();
 			carProfile.id = carId;
