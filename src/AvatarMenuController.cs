@@ -287,7 +287,7 @@ public class AvatarMenuController : MenuController
 		if (isRight)
 		{
 			// Wraps around: with 5 helmets, right from 4 gives 0 and left from 0 gives 4. An empty
-			// list gives -1.
+			// list gives 0 to the right and -1 to the left.
 			id = (id >= ConfigurationController.instance.avatarHelmetsConfiguration.Count - 1) ? 0 : id += 1;
 		}
 		else

@@ -512,8 +512,6 @@ public class GameController : MonoBehaviour
             // is sent once across the room.
             if (photonView.ownerId == PhotonNetwork.player.ID)
             {
-                // Checked before this car is marked as finished in UpdatePlayerResult, so the last
-                // finisher still sees false here.
                 bool gameEnded = CheckOnlineGameEnd();
 
                 if (id == PhotonNetwork.player.ID)

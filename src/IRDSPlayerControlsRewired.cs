@@ -120,8 +120,8 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         drivetrain = GetComponent<IRDSDrivetrain>();
         myTransform = transform;
 
-        // Zero times become float.Epsilon so the later 1/time and deltaTime/time divisions stay
-        // finite. The change then completes within one frame.
+        // Zero times become float.Epsilon so the later 1/time and deltaTime/time divisions do not
+        // divide by zero. The change then completes within one frame.
         if (handbrakeTime == 0)
             handbrakeTime = float.Epsilon;
         if (handbrakeReleaseTime == 0)
@@ -186,7 +186,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         {
             Vector3 carDir = transform.forward;
             float fVelMag = body.velocity.magnitude;
-            // At rest this divides by zero. Line 178 discards the resulting angle whenever speed
+            // At rest this divides by zero. The check below discards the resulting angle whenever speed
             // is under 1.
             Vector3 fVelDir = body.velocity * (1 / fVelMag);
             // This is the slip angle between velocity and heading, scaled by the max steer lock.

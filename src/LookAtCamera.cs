@@ -18,6 +18,6 @@ public class LookAtCamera : MonoBehaviour
         // LookAt points the forward axis at the camera; the 180 degree turn makes the visible side
         // face it.
         transform.LookAt(cameraToLookAt.transform);
-        transform.Rotate(0f, 180, 0f); //make it look at camera correclty (not invert)
+        transform.Rotate(0f, 180, 0f); //make it look at camera correctly (not invert)
     }
 }

@@ -10,7 +10,8 @@ using Rewired.UI.ControlMapper;
 
 /// <summary>
 /// Options screen loaded as its own scene; each sub-panel edits local copies of settings that are
-/// only written to PlayerData on Apply, so Cancel just discards them.
+/// only written to PlayerData on Apply, so Cancel just discards them. A language is switched at
+/// once, and declining its confirmation switches back.
 /// </summary>
 public class MenuOptionsController : MenuController
 {
@@ -65,9 +66,6 @@ public class MenuOptionsController : MenuController
     public delegate void OnOptionsClose();
     public OnOptionsClose onOptionsClose;
 
-    /// <summary>
-    /// Unused by the code shown here; kept as a field so it is computed once per instance.
-    /// </summary>
     Color buttonHighlightedColor = Utils.ConvertColor(215, 215, 185, 255);
 
     /// <summary>

@@ -42,9 +42,9 @@ public class MultiplayerConnector : Photon.PunBehaviour
 
             PhotonNetwork.autoJoinLobby = true;
 
+            PhotonNetwork.autoCleanUpPlayerObjects = false;
             // #Critical
             // this makes sure we can use PhotonNetwork.LoadLevel() on the master client and all clients in the same room sync their level automatically
-            PhotonNetwork.autoCleanUpPlayerObjects = false;
             PhotonNetwork.automaticallySyncScene = true;
         }
 

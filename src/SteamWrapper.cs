@@ -82,8 +82,8 @@ public class SteamWrapper : UnityEngine.MonoBehaviour
 
     private void OnEnable()
     {
-        // The CallResults and Callbacks below are created even when init fails. The coroutines
-        // check isInitialized themselves and report false instead of calling Steam.
+        // The CallResults and Callbacks below are created even when init fails. The leaderboard
+        // coroutines check isInitialized themselves and report false instead of calling Steam.
         isInitialized = SteamAPI.Init();
 
         LeaderboardFindResult = CallResult<LeaderboardFindResult_t>.Create(OnLeaderboardFindResult);

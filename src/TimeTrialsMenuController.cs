@@ -144,7 +144,7 @@ public class TimeTrialsMenuController : MenuController
 
 	#endregion
 
-	#region Bullet Constatns
+	#region Bullet Constants
 
 	/// <summary>
 	/// The selected page color.
@@ -152,7 +152,7 @@ public class TimeTrialsMenuController : MenuController
 	Color selectedPageColor = Utils.ConvertColor (132, 30, 16, 255);
 
 	/// <summary>
-	/// The pressed page color.
+	/// The color of the pages not selected.
 	/// </summary>
 	Color deSelectedPageColor = Utils.ConvertColor (210, 75, 53, 255);
 
@@ -519,7 +519,7 @@ public class TimeTrialsMenuController : MenuController
 			else 
 			{
 				// Best time is stored in milliseconds and divided by 1000 for display, so 89500
-				// shows as 89.5 seconds.
+				// shows as 1:29.500.
 				textPreviousRecord.text = LanguageManager.Instance.GetTextValue("Best Time")+" :" + Utils.GetTime(timeTrialProfile.bestTime / 1000f);
 			}
 
