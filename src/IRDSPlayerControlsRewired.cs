@@ -87,7 +87,7 @@ public class IRDSPlayerControlsRewired : MonoBehaviour
         get { return throttleInput; }
     }
 
-    public float ThrottleInput1
+    public float BrakeInput
     {
         get { return brakeInput; }
     }

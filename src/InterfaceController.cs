@@ -376,7 +376,7 @@ public class InterfaceController : MenuController
 		});
 	}
 
-    public void SetPlayerName(IRDSCarControllerAI playerCar, string playerName, int colorId)
+    public void SetPlayerName(IRDSCarControllerAI car, string playerName, int colorId)
 	{
 		Color color = ConfigurationController.instance.GetColorById(colorId).color;
 		GameObject carNameObject = Instantiate(playerNamePrefab);
@@ -386,7 +386,7 @@ public class InterfaceController : MenuController
 		textMeshPro.color = color;
 
 		FollowTarget followTarget = carNameObject.GetComponent<FollowTarget>();
-		followTarget.target = playerCar.transform;
+		followTarget.target = car.transform;
 		carNameObject.transform.SetParent(playerNamePanel.transform);
         carNameObject.transform.localScale = Vector3.one;
     }
