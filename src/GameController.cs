@@ -914,7 +914,6 @@ public class GameController : MonoBehaviour
                 ConfigurationController.EventConfiguration ec = ConfigurationController.instance.GetEventConfigurationById(playerData.lastPlayedEventId);
                 ConfigurationController.RaceConfiguration rc = ConfigurationController.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
                 ConfigurationController.ChampionshipConfiguration cc = ConfigurationController.instance.GetChampionshipConfigurationById(ec.championshipId);
-                ConfigurationController.RaceConfiguration rcr = ConfigurationController.instance.GetRaceConfigurationBySceneName(SceneManager.GetActiveScene().name);
 
                 prize = cc.GetRacePrizeByRacePosition(rc.id, racePosition);
                 break;

@@ -780,9 +780,9 @@ public class InterfaceController : MenuController
                                 playerName = SteamFriends.GetPersonaName(),
                                 selectedCarId = playerData.selectedCarId,
                                 carColorId = carProfile.colorId
-                            }, (bool result2) =>
+                            }, (bool uploaded) =>
                             {
-                                if (result2)
+                                if (uploaded)
                                 {
                                     DownloadTimeTrialEntries();
                                 }
@@ -814,8 +814,8 @@ public class InterfaceController : MenuController
 	private void DownloadTimeTrialEntries()
 	{
 		ConfigurationController.TimeTrialConfiguration timeTrialConfiguration = ConfigurationController.instance.GetTimeTrialById(playerData.lastTimeTrialId);
-		string leaderBordId = timeTrialConfiguration.leaderboardId;
-		SteamWrapper.LoadEntries(leaderBordId, (bool result, List<LeaderboardEntry> entries) =>
+		string leaderboardId = timeTrialConfiguration.leaderboardId;
+		SteamWrapper.LoadEntries(leaderboardId, (bool result, List<LeaderboardEntry> entries) =>
 		{
 			if (result && entries.Count > 0)
 			{

@@ -40,7 +40,7 @@ public abstract class MenuController : MonoBehaviour {
 
     #endregion
 
-    #region Methods - Intialize
+    #region Methods - Initialize
 
     /// <summary>
     /// Buttons are wired before the saved language is applied; an empty saved language keeps

@@ -31,7 +31,7 @@ public class MenuLanguageController : MenuController {
 
     #endregion
 
-    #region Methods -Intialize
+    #region Methods -Initialize
     void Start() {
         instance = this;
         EventSystem.current.firstSelectedGameObject = buttonEnglish.gameObject;
